@@ -1,0 +1,290 @@
+using Valberio.Engine.ValberioObjects.Extensions;
+using Valberio.Engine.CAEX;
+using Valberio.Engine.Resources.Files;
+using Valberio.Engine.Services.Interfaces;
+using System.Net;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Xml.Serialization;
+
+namespace Valberio.Engine.Services.Model;
+
+public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJsonOnDeserialized
+{
+  public List<VALBERIOLibraryServerDataProfile> LibraryData { get; set; } = new List<VALBERIOLibraryServerDataProfile>();
+  public List<VALBERIOLibraryServerDataProfile> LibrayCollectionData { get; set; } = new List<VALBERIOLibraryServerDataProfile>();
+  public List<VALBERIOLibraryServerDataProfile> ExampleData { get; set; } = new List<VALBERIOLibraryServerDataProfile>();
+  public List<VALBERIOLibraryServerDataProfile> AdministrationData { get; set; } = new List<VALBERIOLibraryServerDataProfile>();
+
+  public string BaseAddress { get; set; }
+
+  public const string ANONYMOUS = "anonymous";
+
+  [XmlIgnore, JsonIgnore]
+  public bool IsAnonymous { get => UserName == ANONYMOUS; }
+
+  public string UserName { get; set; }
+
+  public NetworkCredential Credentials(VALBERIOLibraryServerDataProfile data)
+  {
+    var credentials = new NetworkCredential()
+    {
+      UserName = string.IsNullOrWhiteSpace(data.UserName) ? UserName : data.UserName,
+      Password = string.IsNullOrWhiteSpace(data.Password) ? Password : data.Password,
+    };
+    return credentials;
+  }
+
+  public void LoginFailed()
+  {
+    _invalidTries++;
+  }
+
+
+  private const int MaxTries = 3;
+  private int _invalidTries = 0;
+
+  [XmlIgnore, JsonIgnore]
+  public bool CanTryLogin { get => _invalidTries <= MaxTries; }
+
+  public const string LoginWarning = "The maximum number of unauthorized logins has been reached." +
+              "Check your login information.";
+
+  public void ResetFailedLogins()
+  {
+    _invalidTries = 0;
+  }
+
+  public AccessRightsEnum AccessRights { get; set; }
+
+  public NetworkProtocolEnum NetworkProtocol { get; set; }
+
+  public string ServerName { get; set; }
+
+  public string ServiceName { get; set; }
+
+  /// <summary>
+  /// Older profiles without ServiceName get the server name as their service name.
+  /// </summary>
+  void IJsonOnDeserialized.OnDeserialized()
+  {
+    if (string.IsNullOrEmpty(ServiceName))
+    {
+      ServiceName = ServerName;
+    }
+  }
+
+  [XmlIgnore, JsonIgnore]
+  public string ProtocolName
+  {
+    get
+    {
+      var result = NetworkProtocol switch
+      {
+        NetworkProtocolEnum.WebDAV => "https://",
+        NetworkProtocolEnum.WebDAVHttp => "http://",
+        NetworkProtocolEnum.File => "file://",
+        NetworkProtocolEnum.FTP => "ftp://",
+        _ => "",
+      };
+      return result;
+    }
+  }
+
+  [XmlIgnore, JsonIgnore]
+  public string ServerURL
+  {
+    get { return ProtocolName + ServerName; }
+  }
+
+  public int PortNumber { get; set; }
+
+  /// <summary>
+  /// "%UserName" is replaced by the data profile's user, or else the server's user. Throws if
+  /// BaseAddress is null.
+  /// </summary>
+  public string GetResolvedBaseAddress(VALBERIOLibraryServerDataProfile data)
+  {
+    if (!BaseAddress.Contains("%UserName"))
+    {
+      return BaseAddress;
+    }
+
+    return BaseAddress.Replace("%UserName", data is null || string.IsNullOrEmpty(data.UserName) ? this.UserName : data.UserName);
+  }
+
+  [XmlIgnore, JsonIgnore]
+  public VALBERIOLibraryServerDataProfile? LibraryCatalogData
+  {
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Documentation); }
+  }
+
+  public VALBERIOLibraryServerDataProfile BackupData { get; set; }
+
+  [XmlIgnore, JsonIgnore]
+  public VALBERIOLibraryServerDataProfile? ClassCatalogData
+  {
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Administration); }
+  }
+
+  [XmlIgnore, JsonIgnore]
+  public VALBERIOLibraryServerDataProfile? SignatureData
+  {
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Signature); }
+  }
+
+  public Uri GetUri(VALBERIOLibraryServerDataProfile dataProfile, string fileName = null)
+  {
+    var uriString = ServerURL.TrimEnd('/');
+    if (PortNumber > 0)
+    {
+      uriString = uriString + ":" + PortNumber.ToString();
+    }
+
+    if (!string.IsNullOrEmpty(BaseAddress))
+    {
+      uriString = uriString + "/" + GetResolvedBaseAddress(dataProfile).Trim('/');
+    }
+
+    if (!string.IsNullOrEmpty(dataProfile.Folder))
+    {
+      uriString = uriString + "/" + dataProfile.Folder.Trim('/');
+    }
+
+    if (!string.IsNullOrEmpty(fileName))
+    {
+      uriString = uriString + "/" + fileName.Trim('/');
+    }
+
+    if (ProtocolName.StartsWith("http"))
+    {
+      var theUserPassword = string.IsNullOrWhiteSpace(dataProfile.Password) ? this.Password : dataProfile.Password;
+      var theUserName = string.IsNullOrWhiteSpace(dataProfile.UserName)
+        ? this.UserName
+        : dataProfile.UserName;
+      if (!string.IsNullOrEmpty(theUserName))
+      {
+        var authentication = string.IsNullOrEmpty(theUserPassword) ? theUserName + "@" : theUserName + ":" + theUserPassword + "@";
+        // Inserted after the string is assembled, because the port and path are appended to
+        // ServerURL first.
+        uriString = uriString.Insert(ProtocolName.Length, authentication);
+      }
+    }
+
+    return Uri.TryCreate(uriString, UriKind.Absolute, out var uri) ? uri : null;
+  }
+
+  private static readonly JsonSerializerOptions _options = new() { WriteIndented = true };
+
+  public string Serialize()
+  {
+    return JsonSerializer.Serialize(this, _options);
+  }
+
+  public static VALBERIOLibraryServerProfile LoadFromString(string jsonString)
+  {
+    return JsonSerializer.Deserialize<VALBERIOLibraryServerProfile>(jsonString);
+  }
+
+  public static VALBERIOLibraryServerProfile LoadFromFile(string filePath)
+  {
+    return LoadFromString(File.ReadAllText(filePath));
+  }
+
+  public VALBERIOLibraryServerDataProfile LibraryDataForDocument(CAEXDocument valberioDocument)
+  {
+    var edition = valberioDocument.QuaviFenVersion().VALBERIOEditionFromVersion();
+    return LibraryData.FirstOrDefault(l => l.SupportsEdition(edition));
+  }
+
+  public VALBERIOLibraryServerDataProfile LibraryCollectionDataForDocument(CAEXDocument valberioDocument)
+  {
+    var edition = valberioDocument.QuaviFenVersion().VALBERIOEditionFromVersion();
+    return LibrayCollectionData.FirstOrDefault(l => l.SupportsEdition(edition));
+  }
+
+  public VALBERIOLibraryServerDataProfile ExampleDataForDocument(CAEXDocument valberioDocument)
+  {
+    var edition = valberioDocument.QuaviFenVersion().VALBERIOEditionFromVersion();
+    return ExampleData.FirstOrDefault(l => l.SupportsEdition(edition));
+  }
+
+  /// <summary>
+  /// An exact edition match wins over an AllEditions profile that merely supports the edition.
+  /// Backup and unknown types search an empty list and return null.
+  /// </summary>
+  public VALBERIOLibraryServerDataProfile GetData(VALBERIOLibraryServerDataProfile data)
+  {
+    var list = new List<VALBERIOLibraryServerDataProfile>();
+    switch (data.ContentType)
+    {
+      case VALBERIOFileContentType.Library:
+        list = LibraryData;
+        break;
+      case VALBERIOFileContentType.Collection:
+        list = LibrayCollectionData;
+        break;
+      case VALBERIOFileContentType.Example:
+        list = ExampleData;
+        break;
+      case VALBERIOFileContentType.Administration:
+      case VALBERIOFileContentType.Documentation:
+      case VALBERIOFileContentType.Signature:
+        list = AdministrationData;
+        break;
+      default:
+        break;
+    }
+
+    if (list is null)
+    {
+      return null;
+    }
+
+    foreach (var theData in list)
+    {
+      if (theData.ContentType == data.ContentType && theData.QuaviFenEdition == data.QuaviFenEdition)
+      {
+        return theData;
+      }
+    }
+
+    foreach (var theData in list)
+    {
+      if (theData.ContentType == data.ContentType && theData.SupportsEdition(data.QuaviFenEdition))
+      {
+        return theData;
+      }
+    }
+
+    return null;
+  }
+
+  /// <summary>
+  /// The edition is read from the text after the last underscore, as "VALBERIOEd2". When no edition text
+  /// is found, the first profile that supports AllEditions is used.
+  /// </summary>
+  public VALBERIOLibraryServerDataProfile RestorationData(string fileName, out string originalFileName)
+  {
+    VALBERIOFileContentType fileType = VALBERIOLibraryServerDataProfile.BackupFileType(fileName, out originalFileName);
+    var edition = fileName.Split('_').Last().VALBERIOEditionFromEditionString();
+
+    return fileType switch
+    {
+      VALBERIOFileContentType.Library => LibraryData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      VALBERIOFileContentType.Example => ExampleData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      VALBERIOFileContentType.Collection => LibrayCollectionData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      VALBERIOFileContentType.Administration => ClassCatalogData,
+      VALBERIOFileContentType.Documentation => LibraryCatalogData,
+      _ => null,
+    };
+  }
+
+  /// <summary>
+  /// Sets the count past the limit, so CanTryLogin stays false until ResetFailedLogins is called.
+  /// </summary>
+  public void Block()
+  {
+    _invalidTries = MaxTries + 1;
+  }
+}
