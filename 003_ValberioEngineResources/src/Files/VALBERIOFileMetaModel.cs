@@ -329,11 +329,11 @@ namespace Valberio.Engine.Resources.Files
                 switch (ContentType)
                 {
                     case VALBERIOFileContentType.LibraryFile:
-                        // The checks are case-sensitive, so e.g. ".VALBERIO" gives Undefined.
-                        FileType = _url.EndsWith(".amlx") ? VALBERIOFileType.AMLX
-                            : _url.EndsWith(".valberio") ? VALBERIOFileType.VALBERIO
-                            : _url.EndsWith(".zip") ? VALBERIOFileType.ZIP
-                            : VALBERIOFileType.Undefined;
+                        // The checks are case-sensitive, so e.g. ".VALBERIO" gives Unknown.
+                        FileType = _url.EndsWith(".amlx") ? VALBERIOFileType.QuaviFenContainer
+                            : _url.EndsWith(".valberio") ? VALBERIOFileType.QuaviFenXMLDocument
+                            : _url.EndsWith(".zip") ? VALBERIOFileType.ZipArchive
+                            : VALBERIOFileType.Unknown;
                         break;
                     case VALBERIOFileContentType.LibraryCollectionFile:
                     case VALBERIOFileContentType.ExampleFile:
@@ -436,13 +436,13 @@ namespace Valberio.Engine.Resources.Files
                 Domain = fileNameElements[0];
             }
 
-            // Takes six characters from the first "VALBERIOEd" found anywhere in the path,
+            // Takes the edition ("VALBERIOEd" and its number) from the first "VALBERIOEd" found anywhere in the path,
             // case-insensitive, e.g. ".../VALBERIOEd2/Base.valberio" gives "VALBERIOEd2". A match at index 0 is
             // ignored.
             int valberioEdindex = FilePath.IndexOf("VALBERIOEd", StringComparison.InvariantCultureIgnoreCase);
             if (valberioEdindex > 0)
             {
-                Edition = FilePath.Substring(valberioEdindex, 6);
+                Edition = FilePath.Substring(valberioEdindex, VALBERIOEdition1.Length);
             }
         }
 

@@ -282,11 +282,11 @@ public class VALBERIOFileModel
             // no automl file, get Aliasname only
             if (parts.Length != 0)
                 Domain = parts[0];
-            // Index 0 is treated as not found, and Substring throws if fewer than six characters
+            // Index 0 is treated as not found, and Substring throws if the edition number does not
             // follow the match.
             pos = Name.IndexOf("VALBERIOEd", StringComparison.InvariantCultureIgnoreCase);
             if (pos > 0)
-                Edition = Name.Substring(pos, 6);
+                Edition = Name.Substring(pos, VALBERIOEdition1.Length);
         }
     }
 }
