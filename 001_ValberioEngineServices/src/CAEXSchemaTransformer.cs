@@ -62,11 +62,11 @@ namespace Valberio.Engine.Services
 
             switch (targetSchema)
             {
-                case CAEXDocument.CAEXSchema.CAEX215:
+                case CAEXDocument.CAEXSchema.CAEX2_15:
                     {
-                        if (document.Schema == CAEXDocument.CAEXSchema.CAEX3)
+                        if (document.Schema == CAEXDocument.CAEXSchema.CAEX3_0)
                         {
-                            SchemaTransformationEventArgs e = new SchemaTransformationEventArgs(document, CAEXDocument.CAEXSchema.CAEX215);
+                            SchemaTransformationEventArgs e = new SchemaTransformationEventArgs(document, CAEXDocument.CAEXSchema.CAEX2_15);
                             TransformationStarted?.Invoke(this, e);
                             // If the start event leaves TargetDocument null, no downgrade runs, no
                             // end event is raised and null is returned.
@@ -92,11 +92,11 @@ namespace Valberio.Engine.Services
                         }
                     }
                     break;
-                case CAEXDocument.CAEXSchema.CAEX3:
+                case CAEXDocument.CAEXSchema.CAEX3_0:
                     {
-                        if (document.Schema == CAEXDocument.CAEXSchema.CAEX215)
+                        if (document.Schema == CAEXDocument.CAEXSchema.CAEX2_15)
                         {
-                            SchemaTransformationEventArgs e = new SchemaTransformationEventArgs(document, CAEXDocument.CAEXSchema.CAEX3);
+                            SchemaTransformationEventArgs e = new SchemaTransformationEventArgs(document, CAEXDocument.CAEXSchema.CAEX3_0);
                             TransformationStarted?.Invoke(this, e);
                             CAEXSchemaUpgrader upgrader = new CAEXSchemaUpgrader();
                             // Pausing here keeps the upgrade edits out of the undo history, as on

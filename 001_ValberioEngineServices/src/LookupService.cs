@@ -1,7 +1,6 @@
 using Valberio.Engine.CAEX;
 using Valberio.Engine.CAEX.Commands;
 using Valberio.Engine.CAEX.Extensions;
-using Valberio.Engine.Services.Files;
 using Valberio.Engine.Services.Generique;
 using Valberio.Engine.Services.Interfaces;
 using Valberio.Engine.Services.Lookup;

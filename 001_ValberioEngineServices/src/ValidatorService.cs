@@ -83,7 +83,7 @@ public class ValidatorService:IValidator<ValidationElement>
         }
         return (true, null);
     }
-    private static bool ElementNameShallBeUnique(XElement node) => node.CAEXSchema() == CAEXDocument.CAEXSchema.OldVALBERIOSchema || node.IsCAEXClass(allowSubElements: true) || node.IsFacet() || node.IsBasicAttribute();
+    private static bool ElementNameShallBeUnique(XElement node) => node.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15 || node.IsCAEXClass(allowSubElements: true) || node.IsFacet() || node.IsBasicAttribute();
 
     public bool Repair(ValidationElement validation)
     {
@@ -258,7 +258,7 @@ public class ValidatorService:IValidator<ValidationElement>
     {
         if(!string.IsNullOrEmpty(doc.CAEXFile.QuaviFenVersion())) yield break;
         var validationKey = new ValidationKey(NOAMLVERSIONKEY, ValidationTypeEnum.QuaviFenMetaDataValidation);
-        var longDescription = doc.Schema == CAEXDocument.CAEXSchema.OldVALBERIOSchema ? "The element 'AdditionalInformation' shall have an attribute 'QuaviFenVersion'. The value of this attribute shall be '2.0' to correspond to this standard." :
+        var longDescription = doc.Schema == CAEXDocument.CAEXSchema.CAEX2_15 ? "The element 'AdditionalInformation' shall have an attribute 'QuaviFenVersion'. The value of this attribute shall be '2.0' to correspond to this standard." :
                 "Each VALBERIO CAEX document shall store the VALBERIO version which this standard follows in the CAEX element 'SuperiorStandardVersion'. The value of this element shall be 'QuaviFen 2.1' in order to correspond to the present standard";
         var element = new ValidationElement(doc.CAEXFile.Node, validationKey)
         {
@@ -723,7 +723,7 @@ public class ValidatorService:IValidator<ValidationElement>
 
     private static ValidationElement? GetWriterHeaderValidationIssues(CAEXDocument doc)
     {
-        if (doc.Schema == CAEXDocument.CAEXSchema.OldVALBERIOSchema)
+        if (doc.Schema == CAEXDocument.CAEXSchema.CAEX2_15)
         {
             var validationKey = new ValidationKey("WriterHeader", ValidationTypeEnum.QuaviFenMetaDataValidation);
             return doc.CAEXFile.GetMetaInformation().FirstOrDefault() != null
@@ -1103,7 +1103,7 @@ public class ValidatorService:IValidator<ValidationElement>
                             }
                             break;
                         case InternalLinkType:
-                            if (identifiedObject.CAEXSchema() == CAEXDocument.CAEXSchema.OldVALBERIOSchema)
+                            if (identifiedObject.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
                             {
                                 if (identifiedObject is not SystemUnitClassType)
                                 {

@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using Valberio.Engine.CAEX;
 using Valberio.Engine.CAEX.Extensions;
 using Valberio.Engine.Xml.Extensions;
-using Valberio.Engine.Services.LookupService;
+using static Valberio.Engine.Services.LookupService;
 
 namespace Valberio.Engine.Services.Lookup
 {

@@ -109,7 +109,7 @@ namespace Valberio.Engine.Services.Lookup
         internal IEnumerable<AttributeType> AttributeMirrors(AttributeType master)
         {
             // CAEX 2.15 has no attribute mirrors, so there is never a master to look up.
-            if (master.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (master.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 return Array.Empty<AttributeType>();
             }
@@ -128,7 +128,7 @@ namespace Valberio.Engine.Services.Lookup
 
         internal void ChangeAttributeName(XElement xElement, string oldName, string newName)
         {
-            if (xElement.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (xElement.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 return;
             }
@@ -199,7 +199,7 @@ namespace Valberio.Engine.Services.Lookup
 
         internal void DeleteAttributeReference(XElement xElement)
         {
-            if (!xElement.IsAttribute() || xElement.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (!xElement.IsAttribute() || xElement.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 return;
             }
@@ -219,7 +219,7 @@ namespace Valberio.Engine.Services.Lookup
         {
             // Interface references are kept by name only in CAEX 2.15, so only external interfaces
             // in that schema are handled here.
-            if (!xElement.IsExternalInterface() || xElement.CAEXSchema() != CAEXDocument.CAEXSchema.V2_15)
+            if (!xElement.IsExternalInterface() || xElement.CAEXSchema() != CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 return;
             }
@@ -254,7 +254,7 @@ namespace Valberio.Engine.Services.Lookup
         internal IEnumerable<SystemUnitClassType> ElementsWithInternalLinkRelations(CAEXBasicObject caexObject)
         {
             var elements = caexObject.Descendants().Where(c => c is SystemUnitClassType).Cast<SystemUnitClassType>();
-            if (caexObject.CAEXSchema() != CAEXDocument.CAEXSchema.V2_15)
+            if (caexObject.CAEXSchema() != CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 // From CAEX 3.0 on links target interfaces by ID, so a class qualifies when any of
                 // its interfaces, nested ones included, has an indexed internal link.
@@ -307,7 +307,7 @@ namespace Valberio.Engine.Services.Lookup
         /// paths in attribute references instead.
         /// </summary>
         internal IEnumerable<CAEXNodeReference> NameReferences =>
-            Document?.Schema == CAEXDocument.CAEXSchema.V2_15
+            Document?.Schema == CAEXDocument.CAEXSchema.CAEX2_15
                 ? Values.SelectMany(c => c.InternalLinks)
                 : Values.SelectMany(c => c.AttributeReferences);
 
@@ -334,7 +334,7 @@ namespace Valberio.Engine.Services.Lookup
         internal IEnumerable<ExternalInterfaceType> InterfacesWithInternalLinkRelations(CAEXBasicObject caexObject)
         {
             var descendants = caexObject.Descendants<ExternalInterfaceType>();
-            if (caexObject.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (caexObject.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 // CAEX 2.15 links name the interface inside the owning class's reference, so the
                 // owner entry is searched for this interface's name.
@@ -346,7 +346,7 @@ namespace Valberio.Engine.Services.Lookup
 
         internal IEnumerable<InternalLinkType> InternalLinksToElement(SystemUnitClassType systemUnitClass)
         {
-            if (systemUnitClass.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (systemUnitClass.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 // In CAEX 2.15 links are indexed on the class ID itself rather than on each
                 // interface.
@@ -366,7 +366,7 @@ namespace Valberio.Engine.Services.Lookup
 
         internal IEnumerable<InternalLinkType> InternalLinksToInterface(ExternalInterfaceType externalInterface)
         {
-            if (externalInterface.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (externalInterface.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 var internalLinkTypes = new List<InternalLinkType>();
                 var byExternalInterface = GetFromInterface(externalInterface);
@@ -400,7 +400,7 @@ namespace Valberio.Engine.Services.Lookup
         /// </summary>
         internal bool IsAttributeMaster(AttributeType attribute)
         {
-            if (attribute.CAEXSchema() == CAEXDocument.CAEXSchema.V2_15)
+            if (attribute.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 return false;
             }

@@ -51,11 +51,11 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
             bool hadAttributeTypeLib = false;
             // Only V2_15 documents are transformed; any other schema is returned unchanged and
             // gets no catalogue work at all.
-            if (document.Schema == CAEXDocument.CAEXSchema.V2_15)
+            if (document.Schema == CAEXDocument.CAEXSchema.CAEX2_15)
             {
                 hadAttributeTypeLib = true;
                 ServiceLocator.BeginService(CAEXSchemaTransformer.Register, out ISchemaTransform service);
-                transformedDocument = service.TransformTo(document, CAEXDocument.CAEXSchema.V3_0);
+                transformedDocument = service.TransformTo(document, CAEXDocument.CAEXSchema.CAEX3_0);
                 ServiceLocator.EndService(CAEXSchemaTransformer.UnRegister, service);
             }
             // transformation to A3L3 or UnknowDocument: Nothing to do for document.

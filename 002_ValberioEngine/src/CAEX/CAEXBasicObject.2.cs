@@ -1,4 +1,3 @@
-using Valberio.Engine.CAEX.Events;
 using Valberio.Engine.Resources;
 using Valberio.Engine.XML;
 using System;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Valberio.Engine.CAEX.Extensions;
+using Valberio.Engine.Xml.Extensions;
 
 namespace Valberio.Engine.CAEX;
 
@@ -28,7 +29,7 @@ public class CAEXSequenceEnumerator<T> : IEnumerator<T> where T : CAEXWrapper
     }
 
     /// <inheritdoc />
-    public T Current => _sequence == null ? ((XElement)_iterator.Current).CreateCaexWrapper<T>() : _sequence.CreateCaexWrapper((XElement)_iterator.Current);
+    public T Current => _sequence == null ? ((XElement)_iterator.Current).CreateCAEXWrapper() as T : _sequence.CreateCaexWrapper((XElement)_iterator.Current);
 
     object IEnumerator.Current => Current;
 

@@ -1,4 +1,3 @@
-using Valberio.Engine.CAEX.Events;
 
 namespace Valberio.Engine.CAEX
 {

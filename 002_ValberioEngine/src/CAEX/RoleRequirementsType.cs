@@ -9,7 +9,7 @@ using Valberio.Engine.Services;
 
 namespace Valberio.Engine.CAEX
 {
-    public class RoleRequirementsType : CAEXBasicObject, IInstance<RoleFamilyType>, IObjectWithRoleReference
+    public class RoleRequirementsType : CAEXBasicObject, IInstance<RoleFamilyType>, IObjectWithRoleReference, IObjectWithAttributes, IObjectWithExternalInterface
     {
         private AttributeSequence _attribute;
         private ExternalInterfaceSequence _externalInterface;
@@ -207,7 +207,7 @@ namespace Valberio.Engine.CAEX
             // The reference path is resolved through the query service on every read, so the
             // result is null when the path cannot be found or points to something that is not a
             // RoleFamilyType.
-            get { return ServiceLocator.QueryService.FindByPath( CAEXDocument(), RoleReference) as RoleFamilyType; }
+            get { return ServiceLocator.QueryService.FindByPath( CAEXDocument, RoleReference) as RoleFamilyType; }
             // Assigning null stores a null path.
             set { RoleReference = value?.GetReferencePath(this); }
         }

@@ -1,4 +1,5 @@
 using Valberio.Engine.CAEX.Commands;
+using Valberio.Engine.Services.Interfaces;
 using System;
 using System.Xml.Linq;
 
@@ -9,7 +10,7 @@ namespace Valberio.Engine.CAEX
 	/// <SystemUnitClassLib> CAEX element.
 	/// </summary>
 	public class SystemUnitClassLibType :
-        CAEXLibrary<SystemUnitFamilyType>, ISystemUnitClassContainer
+        CAEXLibrary<SystemUnitFamilyType>, ISystemUnitClassContainer, ISplitPoint
     {
         internal static Func<XElement, SystemUnitClassLibType> Constructor;
 

@@ -72,6 +72,16 @@ namespace Valberio.Engine.CAEX
         public IEnumerable<TDataType> Values => Elements.Select(ValueConverter.GetElementValue);
 
         /// <summary>
+        /// Appends an empty element.
+        /// </summary>
+        public XElement Append() => Append(default(TDataType)!);
+
+        /// <summary>
+        /// Prepends an empty element.
+        /// </summary>
+        public XElement Prepend() => Prepend(default(TDataType)!);
+
+        /// <summary>
         /// Append new element to the sequence
         /// </summary>
         /// <param name="value">New element's content</param>

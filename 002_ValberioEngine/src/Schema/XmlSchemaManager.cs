@@ -299,8 +299,8 @@ public abstract class XmlSchemaManager
     }
     private static XAttribute? CreateAttribute(XContainer node, XmlSchemaAttribute attribute)
     {
-        // The schema default wins. Otherwise a type-based default value is used.
-        object value = attribute.DefaultValue ?? AttributeValueType(attribute).DefaultDecodedValue();
+        // The schema default or fixed value wins. Otherwise a type-based default value is used.
+        object value = attribute.DefaultValue ?? attribute.FixedValue ?? AttributeValueType(attribute).DefaultDecodedValue();
         if (attribute.Name == null) return null;
         XAttribute newAttribute = new(attribute.Name, value);
         node.Add(newAttribute);

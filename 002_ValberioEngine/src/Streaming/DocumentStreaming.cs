@@ -62,9 +62,10 @@ namespace Valberio.Engine.Streaming
                     CAEXTypeDictionary.Instance.TryGetCreator(elementName, out var create);
 
                     reader.MoveToContent();
+                    reader.Read();
 
                     var cancel = false;
-                    while (reader.Read() && !cancel)
+                    while (!reader.EOF && !cancel)
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
@@ -72,12 +73,15 @@ namespace Valberio.Engine.Streaming
                             {
                                 var caexWrapper = create?.Invoke(XNode.ReadFrom(reader) as XElement);
                                 resultElements.Add(caexWrapper);
+                                // ReadFrom has moved the reader to the next node: reading again would skip an adjacent match.
+                                continue;
                             }
                             else if (canClose != null && canClose(reader.Name))
                             {
                                 cancel = true;
                             }
                         }
+                        reader.Read();
                     }
 
                     reader.Close();
@@ -106,21 +110,25 @@ namespace Valberio.Engine.Streaming
                 CAEXTypeDictionary.Instance.TryGetCreator(elementName, out var create);
 
                 reader.MoveToContent();
+                reader.Read();
 
                 var cancel = false;
-                while (reader.Read() && !cancel)
+                while (!reader.EOF && !cancel)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
                         if (reader.Name == elementName)
                         {
                             yield return create?.Invoke(XNode.ReadFrom(reader) as XElement);
+                            // ReadFrom has moved the reader to the next node.
+                            continue;
                         }
                         else if (canClose?.Invoke(reader.Name) ?? false)
                         {
                             cancel = true;
                         }
                     }
+                    reader.Read();
                 }
 
                 reader.Close();
@@ -195,7 +203,7 @@ namespace Valberio.Engine.Streaming
         {
             SemanticVersion GetVersion(string url)
             {
-                var file = new VALBERIOFileMetaModel(url);
+                var file = new VALBERIOFileMetaModel(url, VALBERIOFileContentType.LibraryFile);
                 return string.IsNullOrEmpty(file.Version) ? null : file.SemanticVersion;
             }
 
@@ -223,8 +231,9 @@ namespace Valberio.Engine.Streaming
                 using (var reader = XmlReader.Create(inputUrl, settings))
                 {
                     reader.MoveToContent();
+                    reader.Read();
 
-                    while (reader.Read())
+                    while (!reader.EOF)
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
@@ -254,7 +263,8 @@ namespace Valberio.Engine.Streaming
                                         }
                                     }
 
-                                    break;
+                                    // ReadFrom has moved the reader to the next node.
+                                    continue;
                                 }
                                 case "SystemUnitClassLib":
                                 case "RoleClassLib":
@@ -265,7 +275,8 @@ namespace Valberio.Engine.Streaming
                                         break;
 
                                     var sub = reader.ReadSubtree();
-                                    while (sub.ReadToFollowing("Revision"))
+                                    // After ReadFrom the sub reader may already stand on the next Revision.
+                                    while ((sub.NodeType == XmlNodeType.Element && sub.Name == "Revision") || sub.ReadToFollowing("Revision"))
                                     {
                                         var element = XNode.ReadFrom(sub) as XElement;
 
@@ -292,6 +303,7 @@ namespace Valberio.Engine.Streaming
                                 }
                             }
                         }
+                        reader.Read();
                     }
 
                     reader.Close();

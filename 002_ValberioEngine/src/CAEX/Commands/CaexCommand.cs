@@ -28,7 +28,7 @@ namespace Valberio.Engine.CAEX.Commands
         /// </summary>
         internal static bool IsSilent { get; set; }
 
-        public string DisplayName { get; }
+        public string DisplayName { get; protected init; }
 
         public XDocument XDocument { get; }
 

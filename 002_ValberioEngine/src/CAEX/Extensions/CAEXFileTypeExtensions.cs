@@ -362,7 +362,8 @@ namespace  Valberio.Engine.CAEX.Extensions
 
       // new XElement(library.Node) makes a detached deep copy, so the source document is left
       // untouched.
-      var instanceHierarchyCopy = caexFile.Insert(new XElement(library.Node).CreateCAEXWrapper() as T, false);
+      var instanceHierarchyCopy = new XElement(library.Node).CreateCAEXWrapper() as T;
+      caexFile.Insert(instanceHierarchyCopy, false);
 
       service?.Resume();
 
@@ -412,7 +413,7 @@ namespace  Valberio.Engine.CAEX.Extensions
       // adds no duplicates.
       foreach (var externalRef in references.Where(externalRef => !ContainsReference(caexFile, externalRef)))
       {
-        caexFile.Insert(externalRef, false);
+        caexFile.Insert(externalRef.Copy(), false);
       }
 
       return instanceHierarchyCopy;

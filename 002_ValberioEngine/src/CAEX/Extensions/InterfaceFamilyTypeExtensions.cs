@@ -31,7 +31,7 @@ public static class InterfaceFamilyTypeExtensions
         var newInterface = interfaceClass.Copy(true, true, false);
 
         // based on the copied node, create a new xml node with the name of InterfaceFamilyType
-        var xmlIf = new XElement(interfaceClass.XName("InterfaceClass"), newInterface.Node.Elements());
+        var xmlIf = new XElement(interfaceClass.XName("InterfaceClass"), newInterface.Node.Attributes(), newInterface.Node.Elements());
 
         // revert all the enabled services
         CaexCommand.IsSilent = false;
@@ -43,7 +43,7 @@ public static class InterfaceFamilyTypeExtensions
 
         // create the InterfaceFamilyType node based on the confirmed xmlIf node
         var resultIf = new InterfaceFamilyType(xmlIf);
-        // The result wraps a detached XElement built from the copy's children. It is not inserted
+        // The result wraps a detached XElement built from the copy's attributes and children. It is not inserted
         // into any document, so the caller must insert it.
         return resultIf;
     }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Valberio.Engine.Services.Interfaces;
+using Files = Valberio.Engine.Resources.Files;
 
 namespace Valberio.Engine.Services.Model;
 
@@ -131,7 +132,7 @@ public class VALBERIOFileModel
         }
     }
 
-    public VALBERIOFileType FileType { get; set; }
+    public Files.VALBERIOFileType FileType { get; set; }
 
     public string LibType { get; set; }
 
@@ -157,16 +158,16 @@ public class VALBERIOFileModel
                     // ".amlx" is checked before ".valberio" to keep container files apart from plain
                     // documents; the checks are case-sensitive and culture-aware.
                     if (_url.EndsWith(".amlx"))
-                        FileType = VALBERIOFileType.QuaviFenContainer;
+                        FileType = Files.VALBERIOFileType.QuaviFenContainer;
                     else if (_url.EndsWith(".valberio"))
-                        FileType = VALBERIOFileType.QuaviFenXMLDocument;
+                        FileType = Files.VALBERIOFileType.QuaviFenXMLDocument;
                     else if (_url.EndsWith(".zip"))
-                        FileType = VALBERIOFileType.ZipArchive;
+                        FileType = Files.VALBERIOFileType.ZipArchive;
                     else
-                        FileType = VALBERIOFileType.Unknown;
+                        FileType = Files.VALBERIOFileType.Unknown;
                     break;
                 case VALBERIOFileContentType.LibraryCatalog:
-                    FileType = VALBERIOFileType.LibraryCatalog;
+                    FileType = Files.VALBERIOFileType.Catalog;
                     break;
             }
         }

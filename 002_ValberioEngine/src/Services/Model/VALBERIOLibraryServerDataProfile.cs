@@ -1,4 +1,4 @@
-using Valberio.Engine.Resources.Files;
+using Files = Valberio.Engine.Resources.Files;
 using Valberio.Engine.Services.Interfaces;
 using System.Text.Json.Serialization;
 using System.Xml.Serialization;
@@ -29,30 +29,30 @@ namespace Valberio.Engine.Services.Model
     }
 
     /// <summary>
-    /// The folder depends on the content type. Administration and Documentation share the Catalogue
+    /// The folder depends on the content type. ClassRepository and LibraryCatalog share the Catalogue
     /// folder. Unlisted types leave Folder null.
     /// </summary>
-    public VALBERIOLibraryServerDataProfile(VALBERIOFileContentType contentType) : this()
+    public VALBERIOLibraryServerDataProfile(Files.VALBERIOFileContentType contentType) : this()
     {
       switch (contentType)
       {
-        case VALBERIOFileContentType.Library:
+        case Files.VALBERIOFileContentType.LibraryFile:
           Folder = LIBFOLDER;
           break;
-        case VALBERIOFileContentType.Collection:
+        case Files.VALBERIOFileContentType.LibraryCollectionFile:
           Folder = COLLECTIONFOLDER;
           break;
-        case VALBERIOFileContentType.Example:
+        case Files.VALBERIOFileContentType.ExampleFile:
           Folder = EXAMPLEFOLDER;
           break;
-        case VALBERIOFileContentType.Administration:
-        case VALBERIOFileContentType.Documentation:
+        case Files.VALBERIOFileContentType.ClassRepository:
+        case Files.VALBERIOFileContentType.LibraryCatalog:
           Folder = CATALOGUEFOLDER;
           break;
-        case VALBERIOFileContentType.Signature:
+        case Files.VALBERIOFileContentType.SignatureData:
           Folder = SIGNFOLDER;
           break;
-        case VALBERIOFileContentType.Backup:
+        case Files.VALBERIOFileContentType.BackupData:
           Folder = BACKUPFOLDER;
           break;
         default:
@@ -64,7 +64,7 @@ namespace Valberio.Engine.Services.Model
 
     public VALBERIOEditionEnum QuaviFenEdition { get; set; }
 
-    public VALBERIOFileContentType ContentType { get; set; }
+    public Files.VALBERIOFileContentType ContentType { get; set; }
 
     public string Folder { get; set; }
 
@@ -74,12 +74,12 @@ namespace Valberio.Engine.Services.Model
     public string UserName { get; set; }
 
     /// <summary>
-    /// Prefix is the enum's ordinal position, so Library at index 2 with "a.valberio" gives "_2_a.valberio".
+    /// Prefix is the enum's ordinal position, so ExampleFile at index 2 with "a.valberio" gives "_2_a.valberio".
     /// Reordering the enum breaks older backup names.
     /// </summary>
-    public static string BackupFileName(string fileName, VALBERIOFileContentType contentType)
+    public static string BackupFileName(string fileName, Files.VALBERIOFileContentType contentType)
     {
-      var contentTypeValues = Array.IndexOf(Enum.GetValues(typeof(VALBERIOFileContentType)), contentType);
+      var contentTypeValues = Array.IndexOf(Enum.GetValues(typeof(Files.VALBERIOFileContentType)), contentType);
       return $"_{contentTypeValues}_{fileName}";
     }
 
@@ -87,24 +87,24 @@ namespace Valberio.Engine.Services.Model
     /// Reads only the single digit at index 1 and drops a three-character prefix, so this only
     /// works for ordinals 0 to 9. A name shorter than two characters throws.
     /// </summary>
-    public static VALBERIOFileContentType BackupFileType(string fileName, out string originalName)
+    public static Files.VALBERIOFileContentType BackupFileType(string fileName, out string originalName)
     {
       originalName = fileName;
       if (!int.TryParse(fileName[1].ToString(), out var index))
       {
         // no valid backup file
-        return VALBERIOFileContentType.Unknown;
+        return Files.VALBERIOFileContentType.None;
       }
 
       originalName = fileName.Substring(3);
-      var contentTypeValues = Enum.GetValues(typeof(VALBERIOFileContentType));
+      var contentTypeValues = Enum.GetValues(typeof(Files.VALBERIOFileContentType));
       // A digit beyond the enum's length throws from GetValue.
-      return (VALBERIOFileContentType)contentTypeValues.GetValue(index);
+      return (Files.VALBERIOFileContentType)contentTypeValues.GetValue(index);
     }
 
-    public VALBERIOFileContentType ContentTypeFromFile(string filePath)
+    public Files.VALBERIOFileContentType ContentTypeFromFile(string filePath)
     {
-      if (ContentType == VALBERIOFileContentType.Backup)
+      if (ContentType == Files.VALBERIOFileContentType.BackupData)
       {
         return BackupFileType(Path.GetFileName(filePath), out _);
       }

@@ -1,6 +1,6 @@
 using Valberio.Engine.ValberioObjects.Extensions;
 using Valberio.Engine.CAEX;
-using Valberio.Engine.Resources.Files;
+using Files = Valberio.Engine.Resources.Files;
 using Valberio.Engine.Services.Interfaces;
 using System.Net;
 using System.Text.Json;
@@ -116,7 +116,7 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
   [XmlIgnore, JsonIgnore]
   public VALBERIOLibraryServerDataProfile? LibraryCatalogData
   {
-    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Documentation); }
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == Files.VALBERIOFileContentType.LibraryCatalog); }
   }
 
   public VALBERIOLibraryServerDataProfile BackupData { get; set; }
@@ -124,13 +124,13 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
   [XmlIgnore, JsonIgnore]
   public VALBERIOLibraryServerDataProfile? ClassCatalogData
   {
-    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Administration); }
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == Files.VALBERIOFileContentType.ClassRepository); }
   }
 
   [XmlIgnore, JsonIgnore]
   public VALBERIOLibraryServerDataProfile? SignatureData
   {
-    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == VALBERIOFileContentType.Signature); }
+    get { return AdministrationData?.FirstOrDefault(l => l.ContentType == Files.VALBERIOFileContentType.SignatureData); }
   }
 
   public Uri GetUri(VALBERIOLibraryServerDataProfile dataProfile, string fileName = null)
@@ -218,18 +218,18 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
     var list = new List<VALBERIOLibraryServerDataProfile>();
     switch (data.ContentType)
     {
-      case VALBERIOFileContentType.Library:
+      case Files.VALBERIOFileContentType.LibraryFile:
         list = LibraryData;
         break;
-      case VALBERIOFileContentType.Collection:
+      case Files.VALBERIOFileContentType.LibraryCollectionFile:
         list = LibrayCollectionData;
         break;
-      case VALBERIOFileContentType.Example:
+      case Files.VALBERIOFileContentType.ExampleFile:
         list = ExampleData;
         break;
-      case VALBERIOFileContentType.Administration:
-      case VALBERIOFileContentType.Documentation:
-      case VALBERIOFileContentType.Signature:
+      case Files.VALBERIOFileContentType.ClassRepository:
+      case Files.VALBERIOFileContentType.LibraryCatalog:
+      case Files.VALBERIOFileContentType.SignatureData:
         list = AdministrationData;
         break;
       default:
@@ -266,16 +266,16 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
   /// </summary>
   public VALBERIOLibraryServerDataProfile RestorationData(string fileName, out string originalFileName)
   {
-    VALBERIOFileContentType fileType = VALBERIOLibraryServerDataProfile.BackupFileType(fileName, out originalFileName);
+    Files.VALBERIOFileContentType fileType = VALBERIOLibraryServerDataProfile.BackupFileType(fileName, out originalFileName);
     var edition = fileName.Split('_').Last().VALBERIOEditionFromEditionString();
 
     return fileType switch
     {
-      VALBERIOFileContentType.Library => LibraryData.FirstOrDefault(d => d.SupportsEdition(edition)),
-      VALBERIOFileContentType.Example => ExampleData.FirstOrDefault(d => d.SupportsEdition(edition)),
-      VALBERIOFileContentType.Collection => LibrayCollectionData.FirstOrDefault(d => d.SupportsEdition(edition)),
-      VALBERIOFileContentType.Administration => ClassCatalogData,
-      VALBERIOFileContentType.Documentation => LibraryCatalogData,
+      Files.VALBERIOFileContentType.LibraryFile => LibraryData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      Files.VALBERIOFileContentType.ExampleFile => ExampleData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      Files.VALBERIOFileContentType.LibraryCollectionFile => LibrayCollectionData.FirstOrDefault(d => d.SupportsEdition(edition)),
+      Files.VALBERIOFileContentType.ClassRepository => ClassCatalogData,
+      Files.VALBERIOFileContentType.LibraryCatalog => LibraryCatalogData,
       _ => null,
     };
   }

@@ -4,17 +4,17 @@ using System.Xml.Linq;
 namespace Valberio.Engine.CAEX.Commands
 {
     /// <summary>
-    ///     CAEXElementChangingEventArgs Event Arguments
+    ///     CAEXElementChangeEventArgs Event Arguments
     /// </summary>
-    public class CAEXElementChangingEventArgs : EventArgs
+    public class CAEXElementChangeEventArgs : EventArgs
     {
         /// <summary>
-        ///     The Constructor of the CAEXElementChangingEventArgs class.
+        ///     The Constructor of the CAEXElementChangeEventArgs class.
         /// </summary>
         /// <param name="caexElement">The relevant called CAEX Element.</param>
         /// <param name="document">The CAEX Document.</param>
         /// <param name="changeMode">The change mode.</param>
-        public CAEXElementChangingEventArgs(XElement caexElement, CAEXDocument document, CAEXElementChangeMode changeMode)
+        public CAEXElementChangeEventArgs(XElement caexElement, CAEXDocument document, CAEXElementChangeMode changeMode)
         {
             // No argument is checked for null; listeners receive exactly the references passed in.
             this.CAEXElement = caexElement;
@@ -26,7 +26,7 @@ namespace Valberio.Engine.CAEX.Commands
         }
 
         /// <summary>
-        ///     The Constructor of the CAEXElementChangingEventArgs class.
+        ///     The Constructor of the CAEXElementChangeEventArgs class.
         /// </summary>
         /// <param name="caexElement">The relevant called CAEX Element.</param>
         /// <param name="document">The CAEX Document.</param>
@@ -35,7 +35,7 @@ namespace Valberio.Engine.CAEX.Commands
         /// <param name="oldValue">The old value of the attribute.</param>
         /// <param name="newValue">The new value of the attribute.</param>
         /// <param name="changeMode">The change mode.</param>
-        public CAEXElementChangingEventArgs(
+        public CAEXElementChangeEventArgs(
             XElement caexElement,
             CAEXDocument document,
             XAttribute attribute,

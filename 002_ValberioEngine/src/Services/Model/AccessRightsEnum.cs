@@ -1,0 +1,9 @@
+namespace Valberio.Engine.Services.Model;
+
+/// <summary>
+/// The access rights on a library server, stored as a number in the profile JSON. No caller reads
+/// a member yet.
+/// </summary>
+public enum AccessRightsEnum
+{
+}
