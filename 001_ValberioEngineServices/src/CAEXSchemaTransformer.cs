@@ -2,7 +2,6 @@ using Valberio.Engine.CAEX;
 using Valberio.Engine.Services.Interfaces;
 using System;
 using Valberio.Engine.Services.TransformatorService;
-using Ext = Valberio.Engine.Extensions;
 namespace Valberio.Engine.Services
 {
     public class CAEXSchemaTransformer : ISchemaTransform, IAMLService
@@ -118,6 +117,11 @@ namespace Valberio.Engine.Services
             }
 
             // Reached when the source schema is not the one the target converts from.
+            if (autoUpdateEnabled)
+            {
+                ServiceLocator.AutoUpdateService.IsAutoUpdateEnabled = true;
+            }
+
             return null;
         }
     }

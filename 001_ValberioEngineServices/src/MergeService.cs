@@ -300,11 +300,11 @@ namespace Valberio.Engine.Services
             // Instance hierarchies go through the same name and version gate as libraries.
             var instanceHierarchies = ExternalLibrariesForImport(document.CAEXFile.InstanceHierarchy, source.CAEXFile.InstanceHierarchy, protocol).ToList();
 
-            // With nothing to import, the alias query on the source is skipped.
+            // With nothing to import, the alias query on the document is skipped.
             if (!instanceHierarchies.Any()) return true;
 
-            // Find alias references in external source for master IH identifier check (if SingleElement then Master else Mirror)
-            var aliasMirrors = QueryResult.ElementsWithAliasReference(source, alias)
+            // Find alias references in the document for master IH identifier check (if SingleElement then Master else Mirror)
+            var aliasMirrors = QueryResult.ElementsWithAliasReference(document, alias)
                 .Where(a => a.CaexObject is InternalElementType)
                 .ToList();
 
@@ -320,7 +320,7 @@ namespace Valberio.Engine.Services
                     if (masterMirrors.Count == 1)
                     {
                         var firstMirror = masterMirrors.First();
-                        protocol.Add("Mirror " + firstMirror.CaexObject.Name + " replaced with " + instanceHierarchy.InternalElement[0].Name);
+                        protocol.Add("Mirror " + firstMirror.CaexObject.Name() + " replaced with " + instanceHierarchy.InternalElement[0].Name);
                         ReplaceMirrorWithInstanceHierarchyContent(firstMirror, instanceHierarchy);
                         // A replaced master is not imported as a separate hierarchy.
                         continue;
@@ -448,8 +448,7 @@ namespace Valberio.Engine.Services
 
             // Only alias reference errors marked repairable are fixed. Any other errors stay
             // unreported.
-            validator.ValidateAliasReferences(document, false)
-                .Repairable()
+            ValidationResult.Repairable(validator.ValidateAliasReferences(document, false))
                 .ToList()
                 .ForEach(e => validator.Repair(e));
 

@@ -117,6 +117,11 @@ namespace Valberio.Engine.Services
         RemoveUnresolvedNameReference = 0x200000,
 
         /// <summary>
+        ///   The error of this type can be repaired by changing the root document, so that the path containing an alias can be resolved.
+        /// </summary>
+        ChangeRootDocument = 0x400000,
+
+        /// <summary>
         ///   The Errors of this type have no repairs.
         /// </summary>
         NotRepairable = 0x10000,

@@ -97,5 +97,35 @@ namespace Valberio.Engine.Services
         /// Cardinality constraint is violated.
         /// </summary>
         CardinalityValidation = 16,
+
+        /// <summary>
+        /// Alias of alias reference is defined by more than one external reference.
+        /// </summary>
+        DuplicateAliasReferenceValidation = 17,
+
+        /// <summary>
+        /// Alias of alias reference is not needed, the reference can be resolved without it.
+        /// </summary>
+        UselessAliasReferenceValidation = 18,
+
+        /// <summary>
+        /// Error e.g. the referenced external interface is missing.
+        /// </summary>
+        MissingExternalInterfaceReferenceValidation = 19,
+
+        /// <summary>
+        /// Error e.g. the referenced attribute is missing.
+        /// </summary>
+        MissingAttributeReferenceValidation = 20,
+
+        /// <summary>
+        /// Error e.g. the relation interface of a link is missing.
+        /// </summary>
+        MissingRelationInterfaceValidation = 21,
+
+        /// <summary>
+        /// Error e.g. the referenced supported role class is missing.
+        /// </summary>
+        MissingSupportedRoleClassReferenceValidation = 22,
     }
 }

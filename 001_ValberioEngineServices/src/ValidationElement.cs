@@ -27,6 +27,17 @@ namespace Valberio.Engine.Services
         public const string NOT_REPAIRED = "not repaired";
 
         /// <summary>
+        /// Creates a validation result for an element.
+        /// </summary>
+        /// <param name="element">the element that failed the validation</param>
+        /// <param name="validationKey">the key text and the kind of validation</param>
+        internal ValidationElement(XElement element, ValidationKey validationKey)
+        {
+            Element = element;
+            this.validationKey = validationKey;
+        }
+
+        /// <summary>
         /// Checks the element again.
         /// </summary>
         /// <returns>true if the name is unique now or the path reference is empty or can be resolved</returns>

@@ -51,11 +51,11 @@ public class ValidatorService:IValidator<ValidationElement>
     private static bool NameIsUsed(XElement caexNode, string name)
     {
         var originalNameUsed = false;
-        if (caexNode.Parent.IsCAEXClass(allowSubElements: true)) {
+        if (caexNode.Parent.IsCAEXClass(includeLibraryType: true)) {
             if (caexNode.IsAttributeOrType()) {
                 originalNameUsed = caexNode.Parent!.Elements(caexNode.Parent.Name).Any(n => n != caexNode && n.Attribute("Name")?.Value == name);
             }
-            else if (caexNode.IsCAEXClass(allowSubElements: true)) {
+            else if (caexNode.IsCAEXClass(includeLibraryType: true)) {
                 originalNameUsed = caexNode.Parent!.Elements(caexNode.XName("Attribute")).Any(n => n.Attribute("Name")?.Value == name);
             }
         }
@@ -83,7 +83,7 @@ public class ValidatorService:IValidator<ValidationElement>
         }
         return (true, null);
     }
-    private static bool ElementNameShallBeUnique(XElement node) => node.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15 || node.IsCAEXClass(allowSubElements: true) || node.IsFacet() || node.IsBasicAttribute();
+    private static bool ElementNameShallBeUnique(XElement node) => node.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15 || node.IsCAEXClass(includeLibraryType: true) || node.IsFacet() || node.IsBasicAttribute();
 
     public bool Repair(ValidationElement validation)
     {
@@ -98,7 +98,7 @@ public class ValidatorService:IValidator<ValidationElement>
 
         if ((availableOptions & (RepairTypeEnum.GenerateUniqueIDWhenEmpty | RepairTypeEnum.GenerateValidGUID | RepairTypeEnum.GenerateUniqueIDForDoubles)) != 0) { applied |= validationElement.RepairID(); }
 
-        if ((availableOptions & (RepairTypeEnum.GenerateUniqueName | RepairTypeEnum.GenerateNameWhenEmpty)) != 0) { applied |= validationElement.RenameElement(availableOptions); }
+        if ((availableOptions & (RepairTypeEnum.GenerateUniqueName | RepairTypeEnum.GenerateNameWhenEmpty | RepairTypeEnum.GenerateXmlName)) != 0) { applied |= validationElement.RenameElement(availableOptions); }
 
         if (availableOptions.HasFlag(RepairTypeEnum.RemoveAlias) == true) { applied |= validationElement.RemoveAlias(); }
 
@@ -493,7 +493,7 @@ public class ValidatorService:IValidator<ValidationElement>
         var elementsWithName = doc.CAEXFile.Node.Descendants();
         foreach (var node in elementsWithName)
         {
-            if(node.IsCAEXClass(allowSubElements:true)) continue;
+            if(node.IsCAEXClass(includeLibraryType:true)) continue;
             var name = node.Attribute("Name");
             if(name==null) continue;
             if (string.IsNullOrEmpty(name.Value))

@@ -70,8 +70,8 @@ namespace Valberio.Engine.Services.Lookup
             // Groups nodes by name, keeps only elements below the root of the given object, and
             // flattens them into a lookup from node name to its references.
             return this.NodeGroups(null, CAEXNode.Identifier.NAME)
-                .Select(n => (n.Key, n.Value.Where(v => IsDescendant(v.Element,root,true))
-                                            .Select(e => new ReferenceElement(e.Element,e.Element?.Name.LocalName))))
+                .Select(n => (n.Key, n.Value.Where(v => v.Element != null && IsDescendant(v.Element,root,true))
+                                            .Select(e => new ReferenceElement(e.Element,"Name"))))
                 .SelectMany(descendant => descendant.Item2, (descendant,element) => (descendant.Item1, element))
                 .ToLookup( p => p.Item1, p => p.element as ICAEXReference );
         }

@@ -63,7 +63,7 @@ namespace Valberio.Engine.Services.Lookup
         {
             get
             {
-                if (IsInternalLinkReference && Element.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX3_0)
+                if (IsInternalLinkReference && Element.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
                 {
                     return CAEXPathBuilder.InternalElementIDInInternalLinkReference(ReferenceAttributeValue, out var _);
                 }
@@ -77,7 +77,7 @@ namespace Valberio.Engine.Services.Lookup
         {
             get
             {
-                if (IsInternalLinkReference && Element.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX3_0)
+                if (IsInternalLinkReference && Element.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
                     return CAEXPathBuilder.ExternalInterfaceNameInInternalLinkReference(ReferenceAttributeValue, out _);
                 else if (IsAttribute)
                     return CAEXPathBuilder.AttributePathInAttributeReference(ReferenceAttributeValue, Element.CaexDocument(), out _).LastOrDefault();

@@ -93,14 +93,14 @@ namespace Valberio.Engine.Services.Lookup
                                             .Select(n => (v.Key, n.Element)))
                     .Where(node => IsDescendant(node.Element, root, true))
                     .Where(d => d.Element != null)
-                    .Select(n => (n.Key, new ReferenceElement(n.Element, n.Element?.Name.LocalName)));
+                    .Select(n => (n.Key, new ReferenceElement(n.Element, "ID")));
             }
 
             if (TryGetValue(iD, out var v))
             {
                 return v.AllNodes(CAEXNode.Identifier.ID)
-                        .Where(node => IsDescendant(node.Element, root, true))
-                        .Select(n => (iD, new ReferenceElement(n.Element, n.Element?.Name.LocalName)));
+                        .Where(node => node.Element != null && IsDescendant(node.Element, root, true))
+                        .Select(n => (iD, new ReferenceElement(n.Element, "ID")));
             }
 
             return Array.Empty<(string, ReferenceElement)>();
@@ -120,8 +120,8 @@ namespace Valberio.Engine.Services.Lookup
                 return Array.Empty<AttributeType>();
             }
 
-            var path = master.CAEXPath();
-            // A mirror is an attribute whose reference value equals the master's full CAEX path.
+            var path = AttributeReferencePath(master);
+            // A mirror is an attribute whose reference value equals the master's attribute reference.
             return v.AttributeReferences.Where(a => a.ReferenceAttributeValue.Equals(path))
                 .Select(r => (AttributeType)r.CaexObject);
         }
@@ -140,11 +140,11 @@ namespace Valberio.Engine.Services.Lookup
                 return;
             }
 
-            var path = attribute.CAEXPath();
+            var path = AttributeReferencePath(attribute);
 
             // Rebuilds the path the mirrors stored before the rename: keeps everything up to and
-            // including the last '/' and appends the old name, e.g. "SUC/Pipe/Length" renamed from
-            // "Len" gives "SUC/Pipe/Len", so references holding the old path are moved to the
+            // including the last '/' and appends the old name, e.g. "ID/Length" renamed from
+            // "Len" gives "ID/Len", so references holding the old path are moved to the
             // current one.
             var oldPath = path[..(path.LastIndexOf('/') + 1)] + oldName;
             v.UpdateAttributeReferences(oldPath, path);
@@ -211,7 +211,7 @@ namespace Valberio.Engine.Services.Lookup
                 return;
             }
 
-            var path = attribute.CAEXPath();
+            var path = AttributeReferencePath(attribute);
             v.UpdateAttributeReferences(path, null);
         }
 
@@ -411,7 +411,7 @@ namespace Valberio.Engine.Services.Lookup
                 return false;
             }
 
-            var path = attribute.CAEXPath();
+            var path = AttributeReferencePath(attribute);
             foreach (var iDReference in from.AttributeReferences)
             {
                 if (iDReference.ReferenceAttributeValue.Equals(path))
@@ -476,6 +476,16 @@ namespace Valberio.Engine.Services.Lookup
                 this.AddIDElement(newID, xElement, v);
                 v.UpdateIDReferences(oldID, newID);
             }
+        }
+
+        /// <summary>
+        /// The attribute as its mirrors refer to it: the owner's ID followed by the attribute path
+        /// below the owner, e.g. "ID/Len/Sub".
+        /// </summary>
+        private static string AttributeReferencePath(AttributeType attribute)
+        {
+            var owner = (SystemUnitClassType)attribute.AttributeTreeOwner;
+            return owner.ID + attribute.CAEXPath()[owner.CAEXPath().Length..];
         }
 
         private CAEXNode GetFromAttribute(AttributeType attribute)

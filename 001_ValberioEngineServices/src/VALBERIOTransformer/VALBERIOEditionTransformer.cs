@@ -8,6 +8,7 @@ using Valberio.Engine.Services.Interfaces;
 using Valberio.Engine.Services.Model;
 using System.Xml.Linq;
 using Valberio.Engine.Resources.Catalogue;
+using ClassRepositoryItem = Valberio.Engine.Resources.Catalogue.ClassRepositoryItem;
 
 namespace Valberio.Engine.Services.VALBERIOTransformer
 {
@@ -270,11 +271,11 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
 
         private void CreateAttributeTypeForReference(CAEXDocument transformedDocument, List<AttributeType> attributeTypes)
         {
-            AttributeTypeLibType attributeTypeLib = transformedDocument.AttributeTypeLib.FirstOrDefault();
+            AttributeTypeLibType attributeTypeLib = transformedDocument.CAEXFile.AttributeTypeLib.FirstOrDefault();
             if (attributeTypeLib == null)
             {
                 // A library is created only when the document has no attribute type library yet.
-                attributeTypeLib = transformedDocument.AttributeTypeLib.Append("Transformed_AttributeTypeLib");
+                attributeTypeLib = transformedDocument.CAEXFile.AttributeTypeLib.Append("Transformed_AttributeTypeLib");
             }
             AttributeFamilyType attributeTypeToMove = attributeTypes[0].CreateAttributeType();
             attributeTypeToMove = attributeTypeLib.AttributeType.Insert(attributeTypeToMove, false);
@@ -330,7 +331,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
                 ExternalReferenceType externalReference = transformedDocument.CAEXFile.ExternalReference.FirstOrDefault(e => e.Path == referencePath);
                 if (externalReference == null)
                 {
-                    Resources.Files.VALBERIOFileMetaModel fileMetaModel = new Resources.Files.VALBERIOFileMetaModel(referencePath, Resources.Files.VALBERIOFileContentType.VALBERIOFile);
+                    Resources.Files.VALBERIOFileMetaModel fileMetaModel = new Resources.Files.VALBERIOFileMetaModel(referencePath, Resources.Files.VALBERIOFileContentType.LibraryFile);
                     externalReference = transformedDocument.CAEXFile.ExternalReference.Append();
                     externalReference.Path = referencePath;
                     externalReference.Alias = fileMetaModel.AliasNameFromParts;

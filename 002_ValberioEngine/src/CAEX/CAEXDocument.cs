@@ -147,7 +147,7 @@ public class CAEXDocument : XDocumentWrapper, IAMLFile
             ? VALBERIOSchemaManager2_15.Instance
             : VALBERIOSchemaManager3_0.Instance;
         var root = new XElement(XDocument.Root);
-        foreach (var element in root.DescendantsAndSelf())
+        foreach (var element in root.DescendantsAndSelf().Where(e => e.Name.Namespace == XDocument.Root.Name.Namespace))
             element.Name = (manager.Namespace ?? XNamespace.None) + element.Name.LocalName;
         root.Attributes().Where(a => a.Name.Namespace == "http://www.w3.org/2001/XMLSchema-instance" || a.IsNamespaceDeclaration).Remove();
         manager.SetSchemaVersion(root);

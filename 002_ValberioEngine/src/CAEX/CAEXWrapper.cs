@@ -129,6 +129,7 @@ public class CAEXWrapper : ICAEXWrapper, INotifyPropertyChanged
     {
         if (Node?.Parent == null)
             return;
+        CAEXDocument grouped = null;
         if (removeRelations)
         {
             var links = this switch
@@ -137,10 +138,15 @@ public class CAEXWrapper : ICAEXWrapper, INotifyPropertyChanged
                 ExternalInterfaceType externalInterface => ServiceLocator.QueryService.InternalLinksToInterface(externalInterface),
                 _ => []
             };
+            // The links go in the same undo step as the element.
+            if (links.Any() && ServiceLocator.UndoRedoService?.BeginTransaction(CAEXDocument, "Remove " + TagName) == true)
+                grouped = CAEXDocument;
             foreach (var link in links.ToList())
                 link.Remove(false);
         }
         RemoveCmd.RemoveElement(Node);
+        if (grouped != null)
+            ServiceLocator.UndoRedoService.EndTransaction(grouped);
     }
 
     public override bool Equals(object obj) =>

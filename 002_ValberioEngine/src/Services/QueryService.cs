@@ -314,10 +314,7 @@ namespace Valberio.Engine.Services
         public IEnumerable<ExternalInterfaceType> AllExternalDataReferences(CAEXDocument document, CAEXBasicObject caexObject = null)
         {
             var obj = caexObject ?? document.CAEXFile;
-            // Descendants are taken from the whole CAEXFile, not from caexObject. The optional
-            // object only provides the XName namespace here, so the scope is always the entire
-            // document.
-            return new CAEXEnumerable<ExternalInterfaceType>(document.CAEXFile.Node.Descendants(obj.XName("ExternalInterface"))).Where(n => n.IsExternalDataConnector());
+            return new CAEXEnumerable<ExternalInterfaceType>(obj.Node.Descendants(obj.XName("ExternalInterface"))).Where(n => n.IsExternalDataConnector());
         }
 
         /// <summary>
@@ -332,8 +329,8 @@ namespace Valberio.Engine.Services
         public IEnumerable<ExternalInterfaceType> AllExternalInterfacesOfType(CAEXDocument document, string interfaceClassPath, CAEXBasicObject caexObject = null)
         {
             var obj = caexObject ?? document.CAEXFile;
-            // Unlike AllExternalDataReferences, here the search is limited to caexObject when one
-            // is given.
+            // As in AllExternalDataReferences, the search is limited to caexObject when one is
+            // given.
             return new CAEXEnumerable<ExternalInterfaceType>(obj.Node.Descendants(obj.XName("ExternalInterface"))).Where(n => n.IsDerivedFromInterfaceClass(interfaceClassPath));
         }
 
@@ -406,10 +403,8 @@ namespace Valberio.Engine.Services
                             continue;
                         refValue = element.Attribute(attribName)?.Value ?? "";
                     }
-                    // This is a prefix test against alias, so searching "$1" also matches
-                    // references that start with "$10".
                     if (!string.IsNullOrEmpty(refValue) && refValue.IsReferenceWithAlias(caexObject.CAEXSchema()) &&
-                        refValue.StartsWith(alias))
+                        refValue.AliasFromReference(caexObject.CAEXSchema()) == alias)
                         resultList.Add(new CAEXReference(element, attribName));
                 }
             }
@@ -578,10 +573,9 @@ namespace Valberio.Engine.Services
                                                                   out var lookup))
                 {
                     // The lookup is keyed by the ID without its alias, so the alias is stripped
-                    // before indexing. Indexing an ILookup with a missing key returns an empty
-                    // sequence, not null, so FirstOrDefault yields null for an unknown ID.
+                    // before indexing. An ID missing from the table is searched as without one.
                     var resolve = lookup[id.RemoveAlias()]; //e.g. $1/_1234
-                    return resolve?.FirstOrDefault()?.CaexObject as CAEXObject;
+                    return resolve?.FirstOrDefault()?.CaexObject as CAEXObject ?? FindByID(externalReferenceType.ExternalDocument, id.RemoveAlias(), resolveAlias);
                 }
                 else
                 {
@@ -592,12 +586,12 @@ namespace Valberio.Engine.Services
                                     resolveAlias);
                 }
             }
-            // If a table is loaded, it is used as the only source: an ID that is missing from a
-            // stale table returns null even when the element now exists in the XML.
-            if (_IDLookup?.Count > 0 && _IDLookup.TryGetValue(caexDocument, out var idLookup))
+            // A loaded table answers first. It holds only ExternalInterfaces, InternalElements and
+            // SystemUnitClasses, so an ID it lacks falls through to the scan below.
+            if (_IDLookup?.Count > 0 && _IDLookup.TryGetValue(caexDocument, out var idLookup)
+                && idLookup[id].FirstOrDefault()?.CaexObject is CAEXObject found)
             {
-                var referenceLookup = idLookup[id];
-                return referenceLookup?.FirstOrDefault()?.CaexObject as CAEXObject;
+                return found;
             }
             // Fallback full scan: every element in the whole XDocument whose ID attribute equals
             // the ID exactly (ordinal, case-sensitive). The first match in document order is
@@ -637,7 +631,7 @@ namespace Valberio.Engine.Services
                 else
                 {
                     var resolve = lookup[path.RemoveAlias()]; //e.g. $1/_1234
-                    return resolve?.FirstOrDefault()?.CaexObject as CAEXObject;
+                    return resolve?.FirstOrDefault()?.CaexObject as CAEXObject ?? FindByPath(externalReferenceType.ExternalDocument, path.RemoveAlias(), resolveAlias);
                 }
             }
             // An attribute reference is resolved in two steps. First the owner is found by its
@@ -650,12 +644,11 @@ namespace Valberio.Engine.Services
                 return obj.Attribute[path.AttributePathInAttributeReference(caexDocument, out _)];
             }
             // The path table holds only CAEX classes, keyed by CAEXPath. A path to anything else,
-            // such as an instance element, finds no entry here and returns null, without falling
-            // through to the walk below.
-            if (_PathLookup != null && _PathLookup.TryGetValue(caexDocument, out var pathLookup))
+            // such as an instance element, finds no entry here and falls through to the walk below.
+            if (_PathLookup != null && _PathLookup.TryGetValue(caexDocument, out var pathLookup)
+                && pathLookup[path].FirstOrDefault()?.CaexObject is CAEXObject found)
             {
-                var referenceLookup = pathLookup[path];
-                return referenceLookup?.FirstOrDefault()?.CaexObject as CAEXObject;
+                return found;
             }
             // Walk from the CAEXFile root, taking for each path segment the first direct child
             // whose Name matches. For example, "Lib/Robot/Arm" takes three steps, and a missing

@@ -26,8 +26,8 @@ public abstract class SignatureServiceBase : ISigning
     if (signatureNode is not null)
     {
       // Rebuilds the header without namespace declarations so its text matches the way it appears
-      // inside the serialized parent.
-      var stringToRemove = new XElement(signatureNode.Name.LocalName, signatureNode.Attributes(), signatureNode.Value).ToString(SaveOptions.DisableFormatting);
+      // inside the serialized parent; an empty header keeps its short form "<… />".
+      var stringToRemove = new XElement(signatureNode.Name.LocalName, signatureNode.Attributes(), signatureNode.IsEmpty ? null : signatureNode.Value).ToString(SaveOptions.DisableFormatting);
       if (!string.IsNullOrEmpty(stringToRemove))
       {
         var index = result.IndexOf(stringToRemove, StringComparison.Ordinal);

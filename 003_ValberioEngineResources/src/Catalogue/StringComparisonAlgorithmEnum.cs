@@ -7,5 +7,6 @@ public enum StringComparisonAlgorithmEnum
 {
     Levensthein,
     PhoneticFuzzy,
-    CharacterComparison
+    CharacterComparison,
+    EndsWithStringComparer
 }

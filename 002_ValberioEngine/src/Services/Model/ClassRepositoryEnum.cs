@@ -12,7 +12,12 @@ public enum ClassRepositoryEnum
 
     SystemUnitClassRepository,
 
-    Undefined
+    Undefined,
+
+    /// <summary>
+    /// The latest released version of each class of all repositories, merged into one.
+    /// </summary>
+    MergedLatestReleasedVersions
 }
 
 public static class ClassRepositoryEnumExtension

@@ -261,13 +261,13 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
   }
 
   /// <summary>
-  /// The edition is read from the text after the last underscore, as "VALBERIOEd2". When no edition text
+  /// The edition is read from the original file name, as "VALBERIOEd2". When no edition text
   /// is found, the first profile that supports AllEditions is used.
   /// </summary>
   public VALBERIOLibraryServerDataProfile RestorationData(string fileName, out string originalFileName)
   {
     Files.VALBERIOFileContentType fileType = VALBERIOLibraryServerDataProfile.BackupFileType(fileName, out originalFileName);
-    var edition = fileName.Split('_').Last().VALBERIOEditionFromEditionString();
+    var edition = new Files.VALBERIOFileMetaModel(originalFileName, fileType).Edition.VALBERIOEditionFromEditionString();
 
     return fileType switch
     {
