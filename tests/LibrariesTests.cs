@@ -1,6 +1,13 @@
 using Valberio.Engine.CAEX;
 using Valberio.Engine.CAEX.Extensions;
+using Valberio.Engine.Resources.Catalogue;
+using VALBERIOFileContentType = Valberio.Engine.Resources.Files.VALBERIOFileContentType;
 using Valberio.Engine.Resources.VALBERIOStandard;
+using Valberio.Engine.Services;
+using Valberio.Engine.Services.Interfaces;
+using Valberio.Engine.Services.Model;
+using Valberio.Engine.Services.VALBERIOTransformer;
+using ClassRepositoryItem = Valberio.Engine.Resources.Catalogue.ClassRepositoryItem;
 using Valberio.Engine.ValberioObjects;
 using Valberio.Engine.ValberioObjects.Extensions;
 using Valberio.Engine.Xml.Extensions;
@@ -158,5 +165,125 @@ public class LibrariesTests
         Assert.True(refUri.IsAbsoluteUri());
         Assert.False(refUri.IsFile());
         Assert.Equal("", refUri.FilePath);
+    }
+
+    private const string BaseEd1 = "https://lib/QuaviFen_Base_RoleClassLib_VALBERIOEd1_1.0.0.valberio";
+    private const string BaseEd2 = "https://lib/QuaviFen_Base_RoleClassLib_VALBERIOEd2_1.1.0.valberio";
+    private const string AttributesEd2 = "https://lib/QuaviFen_Base_AttributeTypeLib_VALBERIOEd2_1.2.0.valberio";
+
+    private static readonly string CatalogueJson = $$"""
+        { "Libraries": [
+            { "CAEXType": "RoleClassLib", "Libraries": [ { "Name": "QuaviFen_Base_RoleClassLib", "Versions": [
+              { "Version": "1.0.0", "CAEXVersion": "2.15", "DownloadLinks": [ "{{BaseEd1}}" ] },
+              { "Version": "1.0.0", "CAEXVersion": "3.0", "DownloadLinks": [ "https://lib/old.valberio" ] },
+              { "Version": "1.1.0", "CAEXVersion": "3.0", "DownloadLinks": [ "https://lib/doc.pdf", "{{BaseEd2}}" ] } ] } ] },
+            { "CAEXType": "AttributeTypeLib", "Libraries": [ { "Name": "QuaviFen_Base_AttributeTypeLib", "Versions": [
+              { "Version": "1.2.0", "CAEXVersion": "3.0", "DownloadLinks": [ "{{AttributesEd2}}" ] } ] } ] } ] }
+        """;
+
+    /// <summary>A library server over a local catalogue folder and an in-memory class repository.</summary>
+    private sealed class LocalLibraryService(string? catalogueFolder) : IAMLLibraryService, IClassRepository
+    {
+        public VALBERIOLibraryServerProfile ServerProfile { get; } = new()
+        {
+            AdministrationData = catalogueFolder == null ? [] :
+            [
+                new(VALBERIOFileContentType.LibraryCatalog) { Folder = catalogueFolder },
+                new(VALBERIOFileContentType.ClassRepository) { Folder = catalogueFolder },
+            ]
+        };
+
+        public StringComparisonAlgorithmEnum StringComparisonAlgorithm { get; set; }
+
+        public IEnumerable<ClassRepositoryItem> SearchSimilar(string name, int length) =>
+            new ClassRepositoryItem[]
+            {
+                new("length", "QuaviFen_Base_AttributeTypeLib/length", "", "QuaviFen_Base_AttributeTypeLib", "1.0.0", "VALBERIOEd2"),
+                new("length", "QuaviFen_Base_AttributeTypeLib/length", "", "QuaviFen_Base_AttributeTypeLib", "1.2.0", "VALBERIOEd2"),
+                new("length", "QuaviFen_Base_AttributeTypeLib/length", "", "QuaviFen_Base_AttributeTypeLib", "2.0.0", "VALBERIOEd1"),
+            }.Where(i => StringComparisonAlgorithm == StringComparisonAlgorithmEnum.EndsWithStringComparer &&
+                         i.CaexPath.EndsWith("/" + name[..length], StringComparison.OrdinalIgnoreCase));
+
+        public Task<IClassRepository> LoadClassRepositoryAsync(VALBERIOLibraryServerDataProfile dataProfile, ClassRepositoryEnum repository) =>
+            Task.FromResult<IClassRepository>(repository == ClassRepositoryEnum.MergedLatestReleasedVersions ? this : null!);
+
+        public Task<PublicLibraryCatalog> LoadLibraryCatalogAsync(VALBERIOLibraryServerDataProfile dataProfile) =>
+            Task.FromResult(VALBERIOLibraries.ReadQuaviFenLibraryInformation(Path.Combine(dataProfile.Folder, PublicLibraryCatalog.FileName))!);
+    }
+
+    private static CAEXDocument Document215()
+    {
+        var document = New_CAEXDocument(CAEXSchema.CAEX2_15);
+        var file = document.CAEXFile;
+        file.New_ExternalReference(BaseEd1, "Base");
+        file.New_ExternalReference("unknown.valberio", "Other");
+        var motor = file.New_RoleClassLibHierarchy("RCL").RoleClass.Append("Motor");
+        motor.New_Attribute("Length");
+        motor.New_Attribute("Speed");
+        file.New_InterfaceClassLibHierarchy("ICL").InterfaceClass.Append("Port").New_Attribute("length");
+        return document;
+    }
+
+    private static (CAEXDocument, List<string>) Transform(string? catalogueFolder)
+    {
+        var log = new List<string>();
+        var transformer = VALBERIOEditionTransformer.Register();
+        try
+        {
+            var result = ServiceLocator.GetService<IAMLEditionTransform>().TransformToEdition(new LocalLibraryService(catalogueFolder), Document215(),
+                VALBERIOEditionEnum.Edition2, (t, m) => { Assert.Same(transformer, t); log.Add(m); });
+            return (result, log);
+        }
+        finally
+        {
+            VALBERIOEditionTransformer.UnRegister();
+        }
+    }
+
+    [Fact]
+    public void EditionTransformer_MovesDocumentToEdition2WithCatalogueLinksAndAttributeTypes()
+    {
+        var dir = Directory.CreateTempSubdirectory("valberio-edition-").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(dir, PublicLibraryCatalog.FileName), CatalogueJson);
+            var (result, log) = Transform(dir);
+            var file = result.CAEXFile;
+
+            Assert.Equal(CAEXSchema.CAEX3_0, result.Schema);
+            Assert.Equal([BaseEd2, "unknown.valberio", AttributesEd2], file.ExternalReference.Select(e => e.Path));
+            Assert.Equal(["ERROR: No suitable edition found for external reference unknown.valberio."], log.Where(m => m.StartsWith("ERROR")));
+
+            var motor = (RoleFamilyType)result.FindByPath("RCL/Motor", false);
+            var port = (InterfaceFamilyType)result.FindByPath("ICL/Port", false);
+            Assert.All(new CAEXObject[] { motor, port }, c => Assert.True(!string.IsNullOrEmpty(c.ID) && c.Version == "1.0.0"));
+
+            // the latest edition-2 version from the repository, through an external reference added for it
+            var alias = file.ExternalReference.Last().Alias;
+            Assert.False(string.IsNullOrEmpty(alias));
+            Assert.Equal(alias + "@QuaviFen_Base_AttributeTypeLib/length", motor.Attribute["Length"].RefAttributeType);
+            Assert.Equal(alias + "@QuaviFen_Base_AttributeTypeLib/length", port.Attribute["length"].RefAttributeType);
+
+            // an attribute the repository does not know gets a type of its own
+            var speed = file.AttributeTypeLib["Transformed_AttributeTypeLib"].AttributeType["speed"];
+            Assert.Equal("1.0.0", speed.Version);
+            Assert.Equal(speed.Node, motor.Attribute["Speed"].AttributeTypeReference.Node);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void EditionTransformer_WithoutCatalogue_LogsErrorsAndStillTransforms()
+    {
+        var (result, log) = Transform(null);
+
+        Assert.Equal(CAEXSchema.CAEX3_0, result.Schema);
+        Assert.Equal(["ERROR: External references could not be replaced; no library catalog available.",
+                      "ERROR: AttributeType references are not assignable; No attribute type catalog available."], log.Where(m => m.StartsWith("ERROR")));
+        Assert.Equal(BaseEd1, result.CAEXFile.ExternalReference.First().Path);
+        Assert.Null(result.CAEXFile.AttributeTypeLib["Transformed_AttributeTypeLib"]);
     }
 }
