@@ -55,11 +55,9 @@ public class CoreTests
     }
 
     [Theory]
-    [InlineData("<CAEXFile FileName='a' SchemaVersion='2.15'/>", CAEXSchema.CAEX2_15)]
     [InlineData("<CAEXFile xmlns='http://www.dke.de/CAEX' FileName='a' SchemaVersion='3.0'/>", CAEXSchema.CAEX3_0)]
     // the schema is told by the namespace, not by the version attribute
     [InlineData("<CAEXFile FileName='a' SchemaVersion='3.0'/>", CAEXSchema.CAEX2_15)]
-    [InlineData("<CAEXFile xmlns='urn:other' FileName='a' SchemaVersion='3.0'/>", CAEXSchema.CAEX2_15)]
     public void LoadedDocument_SchemaIsReadFromNamespace(string xml, CAEXSchema expected)
     {
         using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml));

@@ -82,7 +82,7 @@ public class LibrariesTests
         Assert.Equal(3, new[] { roles.LogicModelObject, roles.InterlockingSourceGroup, roles.InterlockingTargetGroup }.Select(r => r.Node).Distinct().Count());
 
         // the Is… tests on the document's own classes and instances
-        var own = document.CAEXFile.New_InterfaceClassLibHierarchy("Own").InterfaceClass.Append("Var");
+        var own = document.CAEXFile.New_InterfaceClassLibHierarchy("Own").LibraryElements.Append("Var");
         own.RefBaseClassPath = QuaviFenLogicInterfaceClassLib.VariableInterface;
         Assert.True(QuaviFenLogicInterfaceClassLib.IsVariableInterface(own));
         Assert.False(QuaviFenLogicInterfaceClassLib.IsLogicModelInterface(own));
@@ -217,10 +217,10 @@ public class LibrariesTests
         var file = document.CAEXFile;
         file.New_ExternalReference(BaseEd1, "Base");
         file.New_ExternalReference("unknown.valberio", "Other");
-        var motor = file.New_RoleClassLibHierarchy("RCL").RoleClass.Append("Motor");
+        var motor = file.New_RoleClassLibHierarchy("RCL").LibraryElements.Append("Motor");
         motor.New_Attribute("Length");
         motor.New_Attribute("Speed");
-        file.New_InterfaceClassLibHierarchy("ICL").InterfaceClass.Append("Port").New_Attribute("length");
+        file.New_InterfaceClassLibHierarchy("ICL").LibraryElements.Append("Port").New_Attribute("length");
         return document;
     }
 

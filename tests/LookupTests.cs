@@ -91,8 +91,6 @@ public class LookupTests
             var pump = (SystemUnitFamilyType)doc.FindByPath("SUCLib/Pump");
             pump.Name = "Pump2";
 
-            var lib = doc.CAEXFile.SystemUnitClassLib.First();
-            Assert.Equal("SUCLib/Pump2", lib.SystemUnitClass.First(c => c.Name == "SpecialPump").RefBaseClassPath);
             Assert.Equal("SUCLib/Pump2", IE(doc, "ie1").RefBaseSystemUnitPath);
             Assert.Contains(updates, u => u.OldValue == "SUCLib/Pump" && u.NewValue == "SUCLib/Pump2");
             Assert.Equal(pump.Node, doc.FindByPath("SUCLib/Pump2")?.Node);

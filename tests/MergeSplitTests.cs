@@ -21,7 +21,7 @@ public class MergeSplitTests : IDisposable
     private CAEXDocument SplitSource(out InternalElementType unit)
     {
         var a = CAEXDocument.New_CAEXDocument();
-        a.CAEXFile.RoleClassLib.Append("RoleLib").RoleClass.Append("Pump");
+        a.CAEXFile.RoleClassLib.Append("RoleLib").LibraryElements.Append("Pump");
         var plant = a.CAEXFile.InstanceHierarchy.Append("Plant");
         plant.InternalElement.Append("Station").RoleRequirements.Append().RefBaseRoleClassPath = "RoleLib/Pump";
         unit = plant.InternalElement.Append("Unit");
@@ -63,12 +63,12 @@ public class MergeSplitTests : IDisposable
 
             Assert.True(merge.Merge(a, lib, out var protocol));
 
-            Assert.Equal("Motor", a.CAEXFile.SystemUnitClassLib["SUCLib"].SystemUnitClass.First.Name);
+            Assert.Equal("Motor", a.CAEXFile.SystemUnitClassLib["SUCLib"].SystemUnitClass.First().Name);
             Assert.NotNull(a.CAEXFile.RoleClassLib["RoleLib"]);
-            Assert.Equal("Pump", a.CAEXFile.InstanceHierarchy["BPlant"].InternalElement.First.Name);
+            Assert.Equal("Pump", a.CAEXFile.InstanceHierarchy["BPlant"].InternalElement.First().Name);
             var er = Assert.Single(a.CAEXFile.ExternalReference);
             Assert.Equal(("other", "other.valberio"), (er.Alias, er.Path));
-            Assert.Equal("SUCLib/Motor", a.CAEXFile.InstanceHierarchy["Plant"].InternalElement.First.RefBaseSystemUnitPath);
+            Assert.Equal("SUCLib/Motor", a.CAEXFile.InstanceHierarchy["Plant"].InternalElement.First().RefBaseSystemUnitPath);
             Assert.Empty(protocol); // nothing replaced or skipped; "other" came with BPlant's import
         }
         finally
@@ -129,9 +129,9 @@ public class MergeSplitTests : IDisposable
         try
         {
             var a = SplitSource(out var unit);
-            var roleLib = a.CAEXFile.RoleClassLib.First;
+            var roleLib = a.CAEXFile.RoleClassLib.First();
             var unitId = unit.ID;
-            var plantIH = a.CAEXFile.InstanceHierarchy.First;
+            var plantIH = a.CAEXFile.InstanceHierarchy.First();
             split.SetSplitPoint(roleLib);
             split.SetSplitPoint(unit);
             split.SetSplitPoint(plantIH); // takes the place of Unit, which it holds
@@ -143,13 +143,13 @@ public class MergeSplitTests : IDisposable
             var b = split.Split(a, "ext", PathOf("b.valberio"));
 
             Assert.True(File.Exists(PathOf("b.valberio")));
-            Assert.Equal("RoleLib", b.CAEXFile.RoleClassLib.First.Name);
-            Assert.Equal(unitId, b.CAEXFile.InstanceHierarchy["Unit"].InternalElement.First.ID);
+            Assert.Equal("RoleLib", b.CAEXFile.RoleClassLib.First().Name);
+            Assert.Equal(unitId, b.CAEXFile.InstanceHierarchy["Unit"].InternalElement.First().ID);
             Assert.Empty(a.CAEXFile.RoleClassLib);
             var er = Assert.Single(a.CAEXFile.ExternalReference);
             Assert.Equal(("ext", "./b.valberio"), (er.Alias, er.Path));
-            var plant = a.CAEXFile.InstanceHierarchy.First.InternalElement;
-            Assert.Equal("ext@RoleLib/Pump", plant["Station"].RoleRequirements.First.RefBaseRoleClassPath);
+            var plant = a.CAEXFile.InstanceHierarchy.First().InternalElement;
+            Assert.Equal("ext@RoleLib/Pump", plant["Station"].RoleRequirements.First().RefBaseRoleClassPath);
             Assert.Equal("ext@" + unitId, plant["Copy"].RefBaseSystemUnitPath);
             var mirror = plant.Single(ie => ie.Name == "Unit");
             Assert.Equal("ext@" + unitId, mirror.RefBaseSystemUnitPath);
@@ -169,7 +169,7 @@ public class MergeSplitTests : IDisposable
         try
         {
             var a = SplitSource(out _);
-            split.Split(a, a.CAEXFile.RoleClassLib.First, "ext", PathOf("b.valberio"));
+            split.Split(a, a.CAEXFile.RoleClassLib.First(), "ext", PathOf("b.valberio"));
             a.SaveToFile(PathOf("a.valberio"), true);
         }
         finally
@@ -202,11 +202,11 @@ public class MergeSplitTests : IDisposable
         {
             var a = SplitSource(out var unit);
             var unitId = unit.ID;
-            a.CAEXFile.InstanceHierarchy.First.InternalElement["Copy"].Remove(false); // one mirror only
+            a.CAEXFile.InstanceHierarchy.First().InternalElement["Copy"].Remove(false); // one mirror only
             split.SetSplitPoint(unit);
             split.Split(a, "ext", PathOf("b.valberio"));
 
-            Assert.True(merge.Merge(a, a.CAEXFile.ExternalReference.First, out var protocol));
+            Assert.True(merge.Merge(a, a.CAEXFile.ExternalReference.First(), out var protocol));
 
             Assert.Equal(["Mirror Unit replaced with Unit"], protocol);
             Assert.Empty(a.CAEXFile.ExternalReference);

@@ -29,8 +29,8 @@ public class ModelTests
             var document = New_CAEXDocument(schema);
             var file = document.CAEXFile;
             file.New_ExternalReference(oldPath, "Old");
-            var signal = file.New_InterfaceClassLibHierarchy("ICL").InterfaceClass.Append("Signal");
-            var motor = file.New_RoleClassLibHierarchy("RCL").RoleClass.Append("Motor");
+            var signal = file.New_InterfaceClassLibHierarchy("ICL").LibraryElements.Append("Signal");
+            var motor = file.New_RoleClassLibHierarchy("RCL").LibraryElements.Append("Motor");
             motor.New_Attribute("Speed");
             motor.ExternalInterface.Append("Power");
             var sucl = file.New_SystemUnitClassLibHierarchy("SUCL");
@@ -93,27 +93,27 @@ public class ModelTests
                 Assert.Equal(b.ID + ":In2", llink.RefPartnerSideB);
             }
 
-            var lsupported = la.SupportedRoleClass.First;
+            var lsupported = la.SupportedRoleClass.First();
             Assert.Equal("RCL/Motor", lsupported.RefRoleClassPath);
             Assert.Equal("Motor", lsupported.RoleClass?.Name);
-            Assert.Equal(("Rpm", "Speed"), (lsupported.MappingObject.AttributeNameMapping.First.SystemUnitAttributeName,
-                lsupported.MappingObject.AttributeNameMapping.First.RoleAttributeName));
-            var lrequirements = la.RoleRequirements.First;
+            Assert.Equal(("Rpm", "Speed"), (lsupported.MappingObject.AttributeNameMapping.First().SystemUnitAttributeName,
+                lsupported.MappingObject.AttributeNameMapping.First().RoleAttributeName));
+            var lrequirements = la.RoleRequirements.First();
             Assert.Equal("Motor", lrequirements.RoleClass?.Name);
             if (is3)
             {
                 Assert.Equal("ATL/Temperature", lplant.InternalElement["B"].Attribute["Temperature"].RefAttributeType);
                 Assert.Equal("Temperature", lplant.InternalElement["B"].Attribute["Temperature"].AttributeTypeReference?.Name);
-                Assert.Equal("Out", lrequirements.MappingObject.InterfaceIDMapping.First.SystemUnitInterface?.Name);
+                Assert.Equal("Out", lrequirements.MappingObject.InterfaceIDMapping.First().SystemUnitInterface?.Name);
             }
             else
             {
-                Assert.Equal("Power", lsupported.MappingObject.InterfaceNameMapping.First.RoleInterfaceName);
+                Assert.Equal("Power", lsupported.MappingObject.InterfaceNameMapping.First().RoleInterfaceName);
             }
 
             var ldrive = (SystemUnitFamilyType)loaded.FindByPath("SUCL/Drive");
             Assert.Equal(new Version(1, 2, 0), ldrive.SemanticVersion()!.Version);
-            var lrevision = ldrive.Revision.First;
+            var lrevision = ldrive.Revision.First();
             Assert.Equal(("me", new DateTime(2024, 5, 6, 7, 8, 9)), (lrevision.AuthorName, lrevision.RevisionDate));
             Assert.Equal(oldPath, loaded.ExternalReferenceFromAlias("Old").Path);
             var former = Assert.Single(ldrive.OldVersions());
@@ -134,18 +134,18 @@ public class ModelTests
         var document = New_CAEXDocument(CAEXSchema.CAEX3_0);
         var file = document.CAEXFile;
         var icl = file.New_InterfaceClassLibHierarchy("ICL");
-        var signal = icl.InterfaceClass.Append("Signal");
+        var signal = icl.LibraryElements.Append("Signal");
         signal.New_Attribute("Range");
         var analog = signal.InterfaceClass.Append("Analog");
         Assert.True(analog.AddReference(signal));
 
         var rcl = file.New_RoleClassLibHierarchy("RCL");
-        var baseRole = rcl.RoleClass.Append("Base");
+        var baseRole = rcl.LibraryElements.Append("Base");
         baseRole.New_Attribute("Speed");
         baseRole.ExternalInterface.Append("Power");
-        var motor = rcl.RoleClass.Append("Motor");
+        var motor = rcl.LibraryElements.Append("Motor");
         motor.BaseClass = baseRole;
-        var servoMotor = rcl.RoleClass.Append("ServoMotor");
+        var servoMotor = rcl.LibraryElements.Append("ServoMotor");
         servoMotor.BaseClass = motor;
         servoMotor.New_Attribute("Torque");
 
@@ -207,7 +207,7 @@ public class ModelTests
         Assert.False(string.IsNullOrEmpty(instance.ID));
 
         var role = (RoleRequirementsType)servoMotor.CreateClassInstance();
-        Assert.True(instance.Insert(role));
+        Assert.NotNull(instance.RoleRequirements.Insert(role));
         Assert.Equal(servoMotor, role.RoleClass);
         Assert.Equal(["Torque", "Speed"], role.Attribute.Select(x => x.Name));
         Assert.Equal("Power", role.ExternalInterface.Single().Name);
@@ -249,17 +249,17 @@ public class ModelTests
         library.SystemUnitClass.Append("M2").RefBaseClassPath = "Other@Lib/X";
 
         var target = New_CAEXDocument(CAEXSchema.CAEX3_0);
-        var motor = target.CAEXFile.New_RoleClassLibHierarchy("RCL").RoleClass.Append("Motor");
+        var motor = target.CAEXFile.New_RoleClassLibHierarchy("RCL").LibraryElements.Append("Motor");
         var imported = target.CAEXFile.ImportSystemUnitClassLib(library);
 
         Assert.Same(target.XDocument, imported.Node.Document);
         Assert.Equal(imported, target.CAEXFile.SystemUnitClassLib["Machines"]);
-        var supported = imported.SystemUnitClass["M"].SupportedRoleClass.First;
+        var supported = imported.SystemUnitClass["M"].SupportedRoleClass.First();
         Assert.Equal("RCL/Motor", supported.RefRoleClassPath);
         Assert.Equal(motor, supported.RoleClass);
         Assert.Equal("Other@Lib/X", imported.SystemUnitClass["M2"].RefBaseClassPath);
         Assert.Equal(["Other"], target.CAEXFile.ExternalReference.Select(e => e.Alias));
-        Assert.Equal("Roles@RCL/Motor", machine.SupportedRoleClass.First.RefRoleClassPath);
+        Assert.Equal("Roles@RCL/Motor", machine.SupportedRoleClass.First().RefRoleClassPath);
 
         Assert.Throws<NotSupportedException>(() => New_CAEXDocument(CAEXSchema.CAEX2_15).CAEXFile.ImportSystemUnitClassLib(library));
     }

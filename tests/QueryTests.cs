@@ -42,7 +42,7 @@ public sealed class QueryTests : IDisposable
         var doc = CAEXDocument.New_CAEXDocument();
         var file = doc.CAEXFile;
         file.ExternalReference.Append(("Alias", "lib"), ("Path", libPath));
-        file.InterfaceClassLib.Append("ICLib").InterfaceClass.Append("Port").ID = "port-id";
+        file.InterfaceClassLib.Append("ICLib").LibraryElements.Append("Port").ID = "port-id";
         var sucLib = file.SystemUnitClassLib.Append("SUCLib");
         sucLib.SystemUnitClass.Append("Base").ExternalInterface.Append("pa");
         sucLib.SystemUnitClass.Append("Derived").RefBaseClassPath = "SUCLib/Base";
@@ -148,12 +148,12 @@ public sealed class QueryTests : IDisposable
         var doc = SaveAndLoad();
         // A second user in another folder reaches the same file by another relative path.
         var other = SaveAndLoad("other/deeper/main2.valberio", "../../libs/lib.valberio");
-        var reference = doc.CAEXFile.ExternalReference.First;
+        var reference = doc.CAEXFile.ExternalReference.First();
 
         var external = reference.ExternalDocument;
         Assert.Equal(Path.Combine(_folder, "libs", "lib.valberio"), external.FilePath);
         Assert.Same(external, reference.ExternalDocument);
-        Assert.Same(external, other.CAEXFile.ExternalReference.First.ExternalDocument);
+        Assert.Same(external, other.CAEXFile.ExternalReference.First().ExternalDocument);
         Assert.Same(external.XDocument, doc.FindByPath("lib@RemoteLib/Remote").Node.Document);
 
         resolver.UnloadExternalDocument(reference);
@@ -176,7 +176,7 @@ public sealed class QueryTests : IDisposable
         ExternalReferenceResolver.Register();
         var remote = r.Reference;
         Assert.Equal("Remote", remote.Name);
-        Assert.Same(doc.CAEXFile.ExternalReference.First.ExternalDocument, remote.CAEXDocument);
+        Assert.Same(doc.CAEXFile.ExternalReference.First().ExternalDocument, remote.CAEXDocument);
         Assert.Equal(remote, doc.FindByID("lib@" + remote.ID));
 
         // An alias that only begins with "lib" is another alias.
@@ -189,7 +189,7 @@ public sealed class QueryTests : IDisposable
     {
         ExternalReferenceResolver.Register();
         var doc = SaveAndLoad();
-        var external = doc.CAEXFile.ExternalReference.First.ExternalDocument;
+        var external = doc.CAEXFile.ExternalReference.First().ExternalDocument;
         var query = ServiceLocator.QueryService;
         var a = (CAEXObject)doc.FindByPath("Plant/Cell/A");
         var remoteID = doc.FindByPath("lib@RemoteLib/Remote").ID;

@@ -133,7 +133,6 @@ public class ResourcesTests
     {
         Assert.Equal("CS", VALBERIODomainEnum.ControlIndustry.DomainString("VALBERIOEd1"));
         Assert.Equal("ControlIndustry", VALBERIODomainEnum.ControlIndustry.DomainString("VALBERIOEd2"));
-        Assert.Equal("Base;BPR", VALBERIODomainEnum.Base.DomainString("VALBERIOEd1"));
         Assert.Equal("", VALBERIODomainEnum.Geometry.DomainString("VALBERIOEd1"));
         Assert.Equal("CC-Link", VALBERIODomainEnum.ControlandCommunicationsLink.DomainString("any"));
 

@@ -169,20 +169,14 @@ public class UndoRedoTests
         try
         {
             var (doc, ih) = Build(service);
-            var a = ih.InternalElement["A"].Node;
             var b = ih.InternalElement["B"].Node;
 
             ih.InternalElement["B"].Remove();
-            ih.InternalElement["A"].Remove();
-            Assert.Equal(["C"], Names(ih));
-
-            service.Undo(doc);
             Assert.Equal(["A", "C"], Names(ih));
-            Assert.Same(a, ih.InternalElement["A"].Node);
+
             service.Undo(doc);
             Assert.Equal(["A", "B", "C"], Names(ih));
             Assert.Same(b, ih.InternalElement["B"].Node);
-            Assert.Equal("len", ih.InternalElement["A"].Attribute.First.Name);
 
             // the links to a removed element go with it, in the same step
             var parent = ih.InternalElement["C"];

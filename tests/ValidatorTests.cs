@@ -43,7 +43,7 @@ public class ValidatorTests : IDisposable
         doc.CAEXFile.SystemUnitClassLib.Append("Lib").SystemUnitClass.Append("Pump").RefBaseClassPath = "Lib/Missing";
         doc.CAEXFile.New_ExternalReference("missing.valberio", "ext");
         doc.CAEXFile.Node.SetAttributeValue("SchemaVersion", null);
-        doc.CAEXFile.SourceDocumentInformation.First.Remove(false);
+        doc.CAEXFile.SourceDocumentInformation.First().Remove(false);
         return doc;
     }
 
@@ -78,8 +78,8 @@ public class ValidatorTests : IDisposable
 
             Assert.All(findings.Where(f => f.AvailableRepairOptions != none), f => Assert.True(validator.Repair(f)));
 
-            Assert.Empty(doc.CAEXFile.InstanceHierarchy.First.InternalElement.First.InternalLink);
-            Assert.Null(doc.CAEXFile.SystemUnitClassLib.First.SystemUnitClass.First.RefBaseClassPath);
+            Assert.Empty(doc.CAEXFile.InstanceHierarchy.First().InternalElement.First().InternalLink);
+            Assert.Null(doc.CAEXFile.SystemUnitClassLib.First().SystemUnitClass.First().RefBaseClassPath);
             Assert.Equal("3.0", doc.CAEXFile.SchemaVersion);
             var left = Assert.Single(validator.ValidateAll(doc).Cast<ValidationElement>());
             Assert.Equal(ValidationTypeEnum.FileReferenceValidation, left.ValidationType);

@@ -44,12 +44,8 @@ namespace Valberio.Engine.Services
             return (_registry.Load(usingDocument, externalReference.Path, CAEXDocument.LoadFromFile(filePath)).CAEXDocument, null);
         }
 
-        public void UnloadExternalDocument(ExternalReferenceType externalReference)
-        {
-            var externalDocument = _registry.GetFromURL(externalReference?.Path);
-            if (externalDocument != null)
-                _registry.Unload(externalDocument.DocumentName);
-        }
+        public void UnloadExternalDocument(ExternalReferenceType externalReference) =>
+            _registry.Unload(_registry.GetFromURL(externalReference?.Path)?.DocumentName);
 
         public static Task<HttpResponseMessage> GetResponseFromWebServerAsync(Uri uri) => WebClient.GetAsync(uri);
 

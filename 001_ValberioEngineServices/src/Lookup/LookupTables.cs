@@ -238,10 +238,18 @@ namespace Valberio.Engine.Services.Lookup
         /// </summary>
         private CAEXNode ClassNodeOf(XElement element)
         {
-            var level = element.Parent is { } parent && parent.IsCAEXClass()
+            var level = LevelOf(element);
+            return level != null && level.TryGetValue(element.CAEXNameOfElement() ?? "", out var node) ? node : null;
+        }
+
+        /// <summary>
+        /// The table that holds the class: the children of its parent class's node, or the top table.
+        /// </summary>
+        private ClassTable LevelOf(XElement element)
+        {
+            return element.Parent is { } parent && parent.IsCAEXClass()
                 ? ClassNodeOf(parent)?.Children
                 : ClassTable;
-            return level != null && level.TryGetValue(element.CAEXNameOfElement() ?? "", out var node) ? node : null;
         }
 
         private static string[] ClassPathParts(XElement element)
@@ -271,9 +279,7 @@ namespace Valberio.Engine.Services.Lookup
         /// </summary>
         private void RenameClass(XElement element, string oldName, string newName)
         {
-            var level = element.Parent is { } parent && parent.IsCAEXClass()
-                ? ClassNodeOf(parent)?.Children
-                : ClassTable;
+            var level = LevelOf(element);
             if (level == null)
                 return;
 

@@ -24,8 +24,6 @@ namespace Valberio.Engine.Services.TransformatorService
     /// </remarks>
     public class CAEXSchemaDowngrader
     {
-        private static readonly string[] PartnerAttributes = { "RefPartnerSideA", "RefPartnerSideB" };
-
         public void DowngradeToSchema215(CAEXDocument document)
         {
             var root = document?.XDocument.Root;
@@ -53,11 +51,12 @@ namespace Valberio.Engine.Services.TransformatorService
                 }
             }
 
+            Func<string, string> interfaceName = id => interfaces.TryGetValue(id, out var i) ? i.CAEXNameOfElement() : null;
             foreach (var mapping in content.Where(e => e.IsInterfaceIDMapping()))
             {
                 mapping.Name = root.XName("InterfaceNameMapping");
-                RenameReference(mapping, "SystemUnitInterfaceID", "SystemUnitInterfaceName", id => interfaces.TryGetValue(id, out var i) ? i.CAEXNameOfElement() : null);
-                RenameReference(mapping, "RoleInterfaceID", "RoleInterfaceName", id => interfaces.TryGetValue(id, out var i) ? i.CAEXNameOfElement() : null);
+                RenameReference(mapping, "SystemUnitInterfaceID", "SystemUnitInterfaceName", interfaceName);
+                RenameReference(mapping, "RoleInterfaceID", "RoleInterfaceName", interfaceName);
             }
 
             foreach (var internalElement in content.Where(e => e.IsInternalElement()))

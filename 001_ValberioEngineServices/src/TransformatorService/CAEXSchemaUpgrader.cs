@@ -43,7 +43,7 @@ namespace Valberio.Engine.Services.TransformatorService
         internal static readonly string[] FileContentNames =
             { "ExternalReference", "InstanceHierarchy", "InterfaceClassLib", "RoleClassLib", "SystemUnitClassLib", "AttributeTypeLib" };
 
-        private static readonly string[] PartnerAttributes = { "RefPartnerSideA", "RefPartnerSideB" };
+        internal static readonly string[] PartnerAttributes = { "RefPartnerSideA", "RefPartnerSideB" };
 
         public void UpgradeToSchema30(CAEXDocument document)
         {
@@ -88,7 +88,7 @@ namespace Valberio.Engine.Services.TransformatorService
             }
 
             var classes = ClassesByPath(content);
-            foreach (var mapping in Content(root).Where(e => e.IsInterfaceNameMapping()))
+            foreach (var mapping in content.Where(e => e.IsInterfaceNameMapping()))
             {
                 var roleOwner = mapping.Parent?.Parent;
                 mapping.Name = root.XName("InterfaceIDMapping");

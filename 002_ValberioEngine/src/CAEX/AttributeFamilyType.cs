@@ -15,9 +15,6 @@ public class AttributeFamilyType : AttributeTypeType, IClassWithBaseClassReferen
     {
     }
 
-    public CAEXSequenceOfCAEXObjectsWithReference<AttributeFamilyType> AttributeType =>
-        new(Node, "AttributeType", Constructor, () => this);
-
     public string RefBaseClassPath
     {
         get => GetXAttributeValue(ReferenceAttributeName);
@@ -64,9 +61,4 @@ public class AttributeFamilyType : AttributeTypeType, IClassWithBaseClassReferen
         new(this.InstanceNode("Attribute", "RefAttributeType", document));
 
     CAEXWrapper IInstantiable.CreateClassInstance(CAEXDocument document) => CreateClassInstance(document);
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is AttributeFamilyType attributeType
-            ? AttributeType.Insert(attributeType, asFirst) != null
-            : base.Insert(caexObject, asFirst);
 }

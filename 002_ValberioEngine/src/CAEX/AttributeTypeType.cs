@@ -12,9 +12,4 @@ public abstract class AttributeTypeType : CaexObjectWithReference<AttributeTypeT
     }
 
     public AttributeSequence Attribute => new(Node, AttributeType.Constructor, () => this);
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is AttributeType attribute
-            ? Attribute.Insert(attribute, asFirst) != null
-            : base.Insert(caexObject, asFirst);
 }

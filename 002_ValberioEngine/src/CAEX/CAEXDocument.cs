@@ -72,9 +72,7 @@ public class CAEXDocument : XDocumentWrapper, IAMLFile
     /// </summary>
     public static CAEXDocument New_CAEXDocument(CAEXSchema schema = CAEXSchema.CAEX3_0)
     {
-        VALBERIOSchemaManager manager = schema == CAEXSchema.CAEX2_15
-            ? VALBERIOSchemaManager2_15.Instance
-            : VALBERIOSchemaManager3_0.Instance;
+        var manager = SchemaManagerOf(schema);
         var root = manager.CreateElement(null, (manager.Namespace ?? XNamespace.None) + "CAEXFile");
         manager.SetSchemaLocation(root, "");
         return new CAEXDocument(new XDocument(root));
@@ -143,9 +141,7 @@ public class CAEXDocument : XDocumentWrapper, IAMLFile
     /// </summary>
     public CAEXDocument TransformToSchema(CAEXSchema targetSchema)
     {
-        VALBERIOSchemaManager manager = targetSchema == CAEXSchema.CAEX2_15
-            ? VALBERIOSchemaManager2_15.Instance
-            : VALBERIOSchemaManager3_0.Instance;
+        var manager = SchemaManagerOf(targetSchema);
         var root = new XElement(XDocument.Root);
         foreach (var element in root.DescendantsAndSelf().Where(e => e.Name.Namespace == XDocument.Root.Name.Namespace))
             element.Name = (manager.Namespace ?? XNamespace.None) + element.Name.LocalName;
@@ -155,6 +151,9 @@ public class CAEXDocument : XDocumentWrapper, IAMLFile
         IsTransformationActive = true;
         return new CAEXDocument(new XDocument(root)) { FilePath = FilePath };
     }
+
+    private static VALBERIOSchemaManager SchemaManagerOf(CAEXSchema schema) =>
+        schema == CAEXSchema.CAEX2_15 ? VALBERIOSchemaManager2_15.Instance : VALBERIOSchemaManager3_0.Instance;
 
     /// <summary>
     /// Ends the schema transformation begun by <see cref="TransformToSchema"/>.

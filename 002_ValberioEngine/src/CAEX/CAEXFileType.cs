@@ -51,26 +51,6 @@ public class CAEXFileType : CAEXBasicObject, IEnumerable<CAEXObject>
         new(Node, "AttributeTypeLib", AttributeTypeLibType.Constructor, () => this);
 
     /// <summary>
-    /// The sequence that holds the child, null if it is not a child of this file.
-    /// </summary>
-    public override ICAEXSequence CAEXSequence(ICAEXWrapper caexObject)
-    {
-        if (caexObject.CAEXParent != this)
-            return null;
-        return caexObject switch
-        {
-            ExternalReferenceType => ExternalReference,
-            SourceDocumentInformationType => SourceDocumentInformation,
-            InstanceHierarchyType => InstanceHierarchy,
-            InterfaceClassLibType => InterfaceClassLib,
-            RoleClassLibType => RoleClassLib,
-            SystemUnitClassLibType => SystemUnitClassLib,
-            AttributeTypeLibType => AttributeTypeLib,
-            _ => base.CAEXSequence(caexObject)
-        };
-    }
-
-    /// <summary>
     /// Inserts the object as the first or last of its kind; true if it was inserted.
     /// </summary>
     public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) => caexObject switch
@@ -83,36 +63,6 @@ public class CAEXFileType : CAEXBasicObject, IEnumerable<CAEXObject>
         SystemUnitClassLibType o => SystemUnitClassLib.Insert(o, asFirst) != null,
         AttributeTypeLibType o => AttributeTypeLib.Insert(o, asFirst) != null,
         _ => base.Insert(caexObject, asFirst)
-    };
-
-    /// <summary>
-    /// Inserts a copy of the object, with new IDs, under the name; the copy, or null.
-    /// </summary>
-    public override CAEXWrapper Import(CAEXWrapper caexObject, string name, bool withSubclasses = false) => caexObject switch
-    {
-        ExternalReferenceType o => ExternalReference.Import(o, name, withSubclasses),
-        SourceDocumentInformationType o => SourceDocumentInformation.Import(o, name, withSubclasses),
-        InstanceHierarchyType o => InstanceHierarchy.Import(o, name, withSubclasses),
-        InterfaceClassLibType o => InterfaceClassLib.Import(o, name, withSubclasses),
-        RoleClassLibType o => RoleClassLib.Import(o, name, withSubclasses),
-        SystemUnitClassLibType o => SystemUnitClassLib.Import(o, name, withSubclasses),
-        AttributeTypeLibType o => AttributeTypeLib.Import(o, name, withSubclasses),
-        _ => base.Import(caexObject, name, withSubclasses)
-    };
-
-    /// <summary>
-    /// Inserts the object before the one of its kind at the position; true if it was inserted.
-    /// </summary>
-    public override bool Insert(int pos, CAEXWrapper caexObject) => caexObject switch
-    {
-        ExternalReferenceType o => ExternalReference.InsertAt(pos, o) != null,
-        SourceDocumentInformationType o => SourceDocumentInformation.InsertAt(pos, o) != null,
-        InstanceHierarchyType o => InstanceHierarchy.InsertAt(pos, o) != null,
-        InterfaceClassLibType o => InterfaceClassLib.InsertAt(pos, o) != null,
-        RoleClassLibType o => RoleClassLib.InsertAt(pos, o) != null,
-        SystemUnitClassLibType o => SystemUnitClassLib.InsertAt(pos, o) != null,
-        AttributeTypeLibType o => AttributeTypeLib.InsertAt(pos, o) != null,
-        _ => base.Insert(pos, caexObject)
     };
 
     /// <summary>

@@ -61,6 +61,4 @@ public class CAEXObject : CAEXBasicObject, ICAEXObject
         var externalReference = fromDocument.CAEXFile.ExternalReference.FirstOrDefault(e => e.ExternalDocument == document);
         return externalReference == null ? path : $"{externalReference.Alias}@{path}";
     }
-
-    public override string ToString() => Name;
 }

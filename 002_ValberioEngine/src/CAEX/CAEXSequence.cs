@@ -48,12 +48,6 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
             ? _create(element)
             : null;
 
-    public T First => this[0] ?? throw new InvalidOperationException($"The sequence holds no {ElementName.LocalName}");
-
-    public T Last => LastElement is XElement element ? _create(element) : null;
-
-    public T At(int index) => this[index];
-
     public T CreateCaexWrapper(XElement element) => _create(element);
 
     public bool Contains(T caexObject) => caexObject?.Node != null && Elements.Contains(caexObject.Node);
@@ -69,10 +63,6 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
     public T Append(params (string, object)[] attributeValueTuples) => AddNew(false, attributeValueTuples);
 
     public T Prepend() => AddNew(true, []);
-
-    public T Prepend(string name) => AddNew(true, [("Name", name)]);
-
-    public T Prepend(params (string, object)[] attributeValueTuples) => AddNew(true, attributeValueTuples);
 
     /// <summary>
     /// Inserts the object as the first or the last of the sequence; an object that has a parent is moved.
@@ -172,9 +162,9 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
 
     #region ICAEXSequence
 
-    ICAEXWrapper ICAEXSequence.First => First;
+    ICAEXWrapper ICAEXSequence.First => this[0] ?? throw new InvalidOperationException($"The sequence holds no {ElementName.LocalName}");
 
-    ICAEXWrapper ICAEXSequence.Last => Last;
+    ICAEXWrapper ICAEXSequence.Last => LastElement is XElement element ? _create(element) : null;
 
     ICAEXWrapper ICAEXSequence.this[(string, string) attributeValuePair] => this[attributeValuePair];
 
@@ -188,7 +178,7 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
 
     ICAEXWrapper ICAEXSequence.Append(params (string, object)[] attributeValueTuples) => Append(attributeValueTuples);
 
-    ICAEXWrapper ICAEXSequence.At(int index) => At(index);
+    ICAEXWrapper ICAEXSequence.At(int index) => this[index];
 
     IEnumerator<ICAEXWrapper> ICAEXSequence.GetEnumerator() => GetEnumerator();
 
@@ -198,7 +188,7 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
 
     ICAEXWrapper ICAEXSequence.Prepend() => Prepend();
 
-    ICAEXWrapper ICAEXSequence.Prepend(params (string, object)[] attributeValueTuples) => Prepend(attributeValueTuples);
+    ICAEXWrapper ICAEXSequence.Prepend(params (string, object)[] attributeValueTuples) => AddNew(true, attributeValueTuples);
 
     #endregion
 }

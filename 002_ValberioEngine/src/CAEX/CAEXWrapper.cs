@@ -167,14 +167,4 @@ public class CAEXWrapper<TDataType> : CAEXWrapper
     public CAEXWrapper(XElement node) : base(node)
     {
     }
-
-    public TDataType Value
-    {
-        get => Node == null || string.IsNullOrEmpty(Node.Value) ? default : (TDataType)Convert.ChangeType(Node.Value, typeof(TDataType), System.Globalization.CultureInfo.InvariantCulture);
-        set
-        {
-            if (Node != null)
-                SetElementValueCmd.SetValue(Node, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
-        }
-    }
 }

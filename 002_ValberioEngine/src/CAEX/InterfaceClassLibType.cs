@@ -14,32 +14,4 @@ public class InterfaceClassLibType : CAEXLibrary<InterfaceFamilyType>, IInterfac
     }
 
     internal static Func<XElement, InterfaceClassLibType> Constructor => n => new InterfaceClassLibType(n);
-
-    public CAEXSequenceOfCAEXObjectsWithReference<InterfaceFamilyType> InterfaceClass => LibraryElements;
-
-    /// <summary>
-    /// The sequence that holds the child, null if it is not a child of this object.
-    /// </summary>
-    public override ICAEXSequence CAEXSequence(ICAEXWrapper caexObject) =>
-        caexObject.CAEXParent != this
-            ? null
-            : caexObject is InterfaceFamilyType ? InterfaceClass : base.CAEXSequence(caexObject);
-
-    /// <summary>
-    /// Inserts the object as the first or last of its kind; true if it was inserted.
-    /// </summary>
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is InterfaceFamilyType item ? InterfaceClass.Insert(item, asFirst) != null : base.Insert(caexObject, asFirst);
-
-    /// <summary>
-    /// Inserts a copy of the object, with new IDs, under the name; the copy, or null.
-    /// </summary>
-    public override CAEXWrapper Import(CAEXWrapper caexObject, string name, bool withSubclasses = false) =>
-        caexObject is InterfaceFamilyType item ? InterfaceClass.Import(item, name, withSubclasses) : base.Import(caexObject, name, withSubclasses);
-
-    /// <summary>
-    /// Inserts the object before the one of its kind at the position; true if it was inserted.
-    /// </summary>
-    public override bool Insert(int pos, CAEXWrapper caexObject) =>
-        caexObject is InterfaceFamilyType item ? InterfaceClass.InsertAt(pos, item) != null : base.Insert(pos, caexObject);
 }

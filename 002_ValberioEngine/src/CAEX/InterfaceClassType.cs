@@ -28,11 +28,4 @@ public abstract class InterfaceClassType : CaexObjectWithReference<InterfaceClas
             RaisePropertyChanged(nameof(RefBaseClassPath));
         }
     }
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) => caexObject switch
-    {
-        AttributeType attribute => Attribute.Insert(attribute, asFirst) != null,
-        ExternalInterfaceType externalInterface => ExternalInterface.Insert(externalInterface, asFirst) != null,
-        _ => base.Insert(caexObject, asFirst)
-    };
 }

@@ -49,9 +49,4 @@ public class InternalElementType : SystemUnitClassType, ISplitPoint
             new XAttribute("Name", Name ?? ""),
             new XAttribute("ID", NewGUID),
             new XAttribute("RefBaseSystemUnitPath", ID ?? "")));
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is RoleRequirementsType roleRequirements
-            ? RoleRequirements.Insert(roleRequirements, asFirst) != null
-            : base.Insert(caexObject, asFirst);
 }

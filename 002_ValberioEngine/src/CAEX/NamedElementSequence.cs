@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Xml.Linq;
-using Valberio.Engine.CAEX.Commands;
 using Valberio.Engine.Xml.Extensions;
 
 #nullable enable
@@ -14,13 +13,11 @@ public abstract class NamedElementSequence<T> : IEnumerable<T>
     private readonly Func<XElement?> _getOwner;
     private readonly string _elementName;
     private readonly Predicate<XElement>? _condition;
-    private readonly Func<CAEXWrapper>? _getCAEXOwner;
 
     protected NamedElementSequence(XElement owner, string elementName, Func<CAEXWrapper>? getCAEXOwner = null)
     {
         _getOwner = () => owner;
         _elementName = elementName;
-        _getCAEXOwner = getCAEXOwner;
     }
 
     protected NamedElementSequence(XElement owner, string elementName, Predicate<XElement> condition)
@@ -43,13 +40,6 @@ public abstract class NamedElementSequence<T> : IEnumerable<T>
     public XElement? Owner => _getOwner();
 
     /// <summary>
-    /// The wrapper of the owner.
-    /// </summary>
-    public CAEXWrapper? CAEXOwner => _getCAEXOwner?.Invoke() ?? Owner?.CreateCAEXWrapper();
-
-    public bool IsOwnerDefined => Owner != null;
-
-    /// <summary>
     /// The tag of the elements, in the owner's namespace.
     /// </summary>
     public XName ElementName => XmlCAEXSchema.XName(Owner!, _elementName);
@@ -69,22 +59,6 @@ public abstract class NamedElementSequence<T> : IEnumerable<T>
     public XElement? LastElement => Elements.LastOrDefault();
 
     public int IndexOf(XElement element) => Elements.ToList().IndexOf(element);
-
-    /// <summary>
-    /// Removes every element of the sequence.
-    /// </summary>
-    public void Remove()
-    {
-        foreach (var element in Elements.ToList())
-            RemoveCmd.RemoveElement(element);
-    }
-
-    public void RemoveAt(int index)
-    {
-        var element = Elements.ElementAtOrDefault(index);
-        if (element != null)
-            RemoveCmd.RemoveElement(element);
-    }
 
     public virtual IEnumerator<T> GetEnumerator() => Enumerable.Empty<T>().GetEnumerator();
 

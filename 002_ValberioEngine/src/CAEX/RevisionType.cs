@@ -68,7 +68,7 @@ public class RevisionType : CAEXBasicObject
             ? null
             : ServiceLocator.QueryService.FindByPath(CAEXDocument, path, true);
 
-    private string ChildValue(string tagName) => Node.GetStringValue(XmlCAEXSchema.XName(Node, tagName));
+    private string ChildValue(string tagName) => Node.GetStringValue(XName(tagName));
 
-    private void SetChildValue(string tagName, string value) => Node.SetStringValue(XmlCAEXSchema.XName(Node, tagName), value);
+    private void SetChildValue(string tagName, string value) => Node.SetStringValue(XName(tagName), value);
 }

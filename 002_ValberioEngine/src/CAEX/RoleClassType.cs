@@ -26,11 +26,4 @@ public abstract class RoleClassType : CaexObjectWithReference<RoleClassType>, IO
             RaisePropertyChanged(nameof(RefBaseClassPath));
         }
     }
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) => caexObject switch
-    {
-        AttributeType attribute => Attribute.Insert(attribute, asFirst) != null,
-        ExternalInterfaceType externalInterface => ExternalInterface.Insert(externalInterface, asFirst) != null,
-        _ => base.Insert(caexObject, asFirst)
-    };
 }

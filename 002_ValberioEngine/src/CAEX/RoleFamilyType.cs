@@ -54,9 +54,4 @@ public class RoleFamilyType : RoleClassType, IClassWithBaseClassReference<RoleFa
         instance.SetAttributeValue("Name", null);
         return new RoleRequirementsType(instance);
     }
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is RoleFamilyType roleClass
-            ? RoleClass.Insert(roleClass, asFirst) != null
-            : base.Insert(caexObject, asFirst);
 }

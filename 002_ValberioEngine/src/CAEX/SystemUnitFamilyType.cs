@@ -66,9 +66,4 @@ public class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassRefe
         instance.SetAttributeValue("ID", NewGUID);
         return new InternalElementType(instance);
     }
-
-    public override bool Insert(CAEXWrapper caexObject, bool asFirst = true) =>
-        caexObject is SystemUnitFamilyType systemUnitClass
-            ? SystemUnitClass.Insert(systemUnitClass, asFirst) != null
-            : base.Insert(caexObject, asFirst);
 }

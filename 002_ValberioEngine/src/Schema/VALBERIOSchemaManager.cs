@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Xml.Linq;
 
 namespace Valberio.Engine.Schema;
@@ -20,33 +19,20 @@ public abstract class VALBERIOSchemaManager : XmlSchemaManager
     public abstract void SetSchemaVersion(XElement caexFileNode);
 
     /// <summary>
-    /// Opens the embedded XSD whose manifest name ends with the file name, e.g.
-    /// "Valberio.Engine.src.Schema.CAEX_ClassModel_V3.0.xsd".
+    /// Opens the embedded XSD, e.g. "Valberio.Engine.src.Schema.CAEX_ClassModel_V3.0.xsd".
     /// </summary>
-    protected static Stream SchemaResource(string schemaFileName)
-    {
-        Assembly assembly = typeof(VALBERIOSchemaManager).Assembly;
-        string name = assembly.GetManifestResourceNames()
-            .FirstOrDefault(n => n.EndsWith("." + schemaFileName, StringComparison.Ordinal));
-        return (name is null ? null : assembly.GetManifestResourceStream(name))
-               ?? throw new InvalidOperationException(
-                   $"The schema '{schemaFileName}' is not embedded in {assembly.GetName().Name}.");
-    }
+    protected static Stream SchemaResource(string schemaFileName) =>
+        typeof(VALBERIOSchemaManager).Assembly.GetManifestResourceStream("Valberio.Engine.src.Schema." + schemaFileName);
 
     /// <summary>
     /// Writes <see cref="XmlSchemaManager.SchemaLocation"/> on the root with the schema file name,
-    /// prefixed by folderPath when one is given (joined with '/', or with a backslash for a path
-    /// written with backslashes only). The other xsi location form is removed and xmlns:xsi is
-    /// declared when missing.
+    /// prefixed by folderPath and '/' when one is given. The other xsi location form is removed
+    /// and xmlns:xsi is declared when missing.
     /// </summary>
     protected void WriteSchemaLocation(XElement root, string folderPath, string schemaFileName, string namespacePrefix,
         XName otherLocation)
     {
-        ArgumentNullException.ThrowIfNull(root);
-        char separator = folderPath?.Contains('\\') == true && !folderPath.Contains('/') ? '\\' : '/';
-        string file = string.IsNullOrEmpty(folderPath)
-            ? schemaFileName
-            : folderPath.TrimEnd('/', '\\') + separator + schemaFileName;
+        string file = string.IsNullOrEmpty(folderPath) ? schemaFileName : folderPath.TrimEnd('/') + "/" + schemaFileName;
         if (root.GetPrefixOfNamespace(Xsi) is null) root.SetAttributeValue(XNamespace.Xmlns + "xsi", NsXsi);
         root.Attribute(otherLocation)?.Remove();
         root.SetAttributeValue(SchemaLocation, namespacePrefix + file);

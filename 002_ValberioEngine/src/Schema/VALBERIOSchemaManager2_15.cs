@@ -10,15 +10,9 @@ public sealed class VALBERIOSchemaManager2_15 : VALBERIOSchemaManager
     public const string SchemaFileName = "CAEX_ClassModel_V2.15.xsd";
     public const string SchemaVersion = "2.15";
 
-    /// <summary>
-    /// CAEX 2.15 elements have no namespace.
-    /// </summary>
-    public static readonly XNamespace CAEXNamespace = XNamespace.None;
-
-    // Declared after CAEXNamespace: static initializers run in text order.
     public static VALBERIOSchemaManager2_15 Instance { get; } = new();
 
-    private VALBERIOSchemaManager2_15() : base(SchemaResource(SchemaFileName), CAEXNamespace)
+    private VALBERIOSchemaManager2_15() : base(SchemaResource(SchemaFileName), XNamespace.None)
     {
     }
 

@@ -29,7 +29,7 @@ namespace Valberio.Engine.ValberioObjects
                 "rz" => frame.Rz,
                 _ => null
             };
-            if (value == null || !Exists)
+            if (value == null)
                 return;
 
             var coordinate = Attribute[name] ?? Attribute.Append(name);

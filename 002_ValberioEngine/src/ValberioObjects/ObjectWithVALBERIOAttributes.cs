@@ -8,8 +8,8 @@ namespace Valberio.Engine.ValberioObjects
     /// </summary>
     public class ObjectWithVALBERIOAttributes : CAEXWrapper
     {
-        /// <param name="objectWithAttributes">The object whose element is wrapped; null gives a wrapper without element.</param>
-        public ObjectWithVALBERIOAttributes(IObjectWithAttributes objectWithAttributes) : base(objectWithAttributes?.Node)
+        /// <param name="objectWithAttributes">The object whose element is wrapped.</param>
+        public ObjectWithVALBERIOAttributes(IObjectWithAttributes objectWithAttributes) : base(objectWithAttributes.Node)
         {
         }
     }

@@ -29,10 +29,9 @@ namespace Valberio.Engine.ValberioObjects
         /// </summary>
         public PackagePart GetPart(Uri relativeUri)
         {
-            if (relativeUri == null || relativeUri.IsAbsoluteUri)
-                return null;
             try
             {
+                // A null or absolute reference, or one that cannot name a part, throws an ArgumentException.
                 var partUri = PackUriHelper.CreatePartUri(relativeUri);
                 return _package.PartExists(partUri) ? _package.GetPart(partUri) : null;
             }

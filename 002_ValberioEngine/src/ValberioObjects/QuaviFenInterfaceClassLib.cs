@@ -24,7 +24,6 @@ namespace Valberio.Engine.ValberioObjects
         /// its path, the library not being loaded) or derives from it.
         /// </summary>
         public static bool IsExternalDataConnector(this ExternalInterfaceType externalInterface) =>
-            externalInterface != null &&
-            (externalInterface.RefBaseClassPath == ExternalDataConnector || externalInterface.IsDerivedFromInterfaceClass(ExternalDataConnector));
+            externalInterface.RefBaseClassPath == ExternalDataConnector || externalInterface.IsDerivedFromInterfaceClass(ExternalDataConnector);
     }
 }

@@ -23,6 +23,6 @@ namespace Valberio.Engine.ValberioObjects
         /// True when the attribute's type (RefAttributeType) is the refURI attribute type or derives from it.
         /// </summary>
         public static bool IsRefUri(AttributeType attribute) =>
-            attribute != null && (attribute.RefAttributeType == RefURI || attribute.AttributeTypeReference?.ClassIsDerivedFrom(RefURI) == true);
+            attribute.RefAttributeType == RefURI || attribute.AttributeTypeReference?.ClassIsDerivedFrom(RefURI) == true;
     }
 }

@@ -72,8 +72,6 @@ namespace Valberio.Engine.ValberioObjects
         /// </summary>
         public void SetMetaInformation(MetaInformation metaInformation)
         {
-            if (Node == null || metaInformation == null)
-                return;
             var dateTime = XmlDateTime(metaInformation.LastWritingDateTime);
             if (CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
             {
@@ -112,8 +110,6 @@ namespace Valberio.Engine.ValberioObjects
         /// </summary>
         internal IEnumerable<MetaInformation> GetMetaInformation()
         {
-            if (Node == null)
-                return [];
             if (CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15)
                 return WriterHeaders().Select(h => new MetaInformation
                 {

@@ -13,11 +13,6 @@ namespace Valberio.Engine.XML
         XElement Node { get; }
 
         /// <summary>
-        /// The XML document that holds the element.
-        /// </summary>
-        XDocument Document { get; }
-
-        /// <summary>
         /// The local name of the element's tag.
         /// </summary>
         string TagName { get; }

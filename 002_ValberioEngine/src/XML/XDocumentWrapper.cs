@@ -15,6 +15,6 @@ namespace Valberio.Engine.XML
         /// <summary>
         /// The wrapped XML document.
         /// </summary>
-        public XDocument XDocument { get; protected set; }
+        public XDocument XDocument { get; }
     }
 }

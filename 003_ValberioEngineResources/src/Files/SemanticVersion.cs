@@ -4,7 +4,7 @@ namespace Valberio.Engine.Resources.Files
     /// A version of the form Major.Minor.Patch[-PreRelease][+Metadata], ordered by its numbers and then
     /// by its pre-release label (a version without a label ranks above the same numbers with one).
     /// </summary>
-    public class SemanticVersion : IComparable<SemanticVersion>, IComparable
+    public class SemanticVersion : IComparable<SemanticVersion>
     {
         public SemanticVersion(int major, int minor, int patch)
         {
@@ -116,8 +116,6 @@ namespace Valberio.Engine.Resources.Files
             }
             return string.CompareOrdinal(PreRelease, other.PreRelease);
         }
-
-        int IComparable.CompareTo(object obj) => CompareTo(obj as SemanticVersion);
 
         public static bool operator >(SemanticVersion left, SemanticVersion right) =>
             left is not null && left.CompareTo(right) > 0;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Valberio.Engine.Services;
 
 namespace Valberio.Engine.CAEX.Commands
 {
@@ -49,9 +48,7 @@ namespace Valberio.Engine.CAEX.Commands
             if (existing == newNode || existing.Ancestors().Contains(newNode))
                 throw new InvalidOperationException("An element cannot be placed inside or beside itself.");
 
-            var cmd = new AddCmd(existing, newNode, after) { CAEXDocument = CAEXDocument.Document(existing) };
-            cmd.Execute();
-            ServiceLocator.UndoRedoService?.PushCommand(cmd);
+            InsertCmd.Run(new AddCmd(existing, newNode, after), existing);
         }
 
         /// <inheritdoc />

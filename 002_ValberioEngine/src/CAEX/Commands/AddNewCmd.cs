@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using Valberio.Engine.Services;
 
 namespace Valberio.Engine.CAEX.Commands
 {
@@ -99,9 +98,7 @@ namespace Valberio.Engine.CAEX.Commands
 
         private static XElement Run(AddNewCmd cmd)
         {
-            cmd.CAEXDocument = CAEXDocument.Document(cmd._owner);
-            cmd.Execute();
-            ServiceLocator.UndoRedoService?.PushCommand(cmd);
+            InsertCmd.Run(cmd, cmd._owner);
             return cmd._element;
         }
     }

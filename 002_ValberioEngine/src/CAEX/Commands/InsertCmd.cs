@@ -47,10 +47,18 @@ namespace Valberio.Engine.CAEX.Commands
             if (child == null) throw new ArgumentNullException(nameof(child));
             CheckNotInside(parent, child);
 
-            var cmd = new InsertCmd(parent, child) { CAEXDocument = CAEXDocument.Document(parent) };
+            Run(new InsertCmd(parent, child), parent);
+            return child;
+        }
+
+        /// <summary>
+        ///     Executes a new command on the document of <paramref name="node"/> and records it for undo.
+        /// </summary>
+        internal static void Run(CaexCommand cmd, XNode node)
+        {
+            cmd.CAEXDocument = CAEXDocument.Document(node);
             cmd.Execute();
             ServiceLocator.UndoRedoService?.PushCommand(cmd);
-            return child;
         }
 
         /// <inheritdoc />

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using Valberio.Engine.Services;
 
 namespace Valberio.Engine.CAEX.Commands
 {
@@ -32,9 +31,7 @@ namespace Valberio.Engine.CAEX.Commands
             if (InsertCmd.LocationOf(element) == null)
                 return;
 
-            var cmd = new RemoveCmd(element) { CAEXDocument = CAEXDocument.Document(element) };
-            cmd.Execute();
-            ServiceLocator.UndoRedoService?.PushCommand(cmd);
+            InsertCmd.Run(new RemoveCmd(element), element);
         }
 
         /// <inheritdoc />

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Valberio.Engine.Services;
 using Valberio.Engine.Xml.Extensions;
 
 namespace Valberio.Engine.CAEX.Commands
@@ -49,12 +48,7 @@ namespace Valberio.Engine.CAEX.Commands
             if (oldValue == value)
                 return;
 
-            var cmd = new SetAttributeValueCmd(element, attributeName, oldValue, value)
-            {
-                CAEXDocument = CAEXDocument.Document(element)
-            };
-            cmd.Execute();
-            ServiceLocator.UndoRedoService?.PushCommand(cmd);
+            InsertCmd.Run(new SetAttributeValueCmd(element, attributeName, oldValue, value), element);
         }
 
         /// <inheritdoc />

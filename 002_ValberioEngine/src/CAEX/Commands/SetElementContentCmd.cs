@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Valberio.Engine.Services;
 using Valberio.Engine.Xml.Extensions;
 
 namespace Valberio.Engine.CAEX.Commands
@@ -50,7 +49,7 @@ namespace Valberio.Engine.CAEX.Commands
             var isEmpty = scratch.IsEmpty;
             scratch.RemoveNodes();
 
-            Run(new SetElementContentCmd(element, nodes, isEmpty));
+            InsertCmd.Run(new SetElementContentCmd(element, nodes, isEmpty), element);
         }
 
         /// <inheritdoc />
@@ -70,13 +69,6 @@ namespace Valberio.Engine.CAEX.Commands
         public override void UnExecute()
         {
             Apply(_newText, _oldText, _oldNodes, _oldIsEmpty);
-        }
-
-        private protected static void Run(SetElementContentCmd cmd)
-        {
-            cmd.CAEXDocument = CAEXDocument.Document(cmd._element);
-            cmd.Execute();
-            ServiceLocator.UndoRedoService?.PushCommand(cmd);
         }
 
         private void Apply(string oldText, string newText, List<XNode> nodes, bool isEmpty)

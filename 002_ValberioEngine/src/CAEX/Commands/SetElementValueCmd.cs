@@ -33,7 +33,7 @@ namespace Valberio.Engine.CAEX.Commands
                 return;
 
             var nodes = string.IsNullOrEmpty(value) ? new List<XNode>() : new List<XNode> { new XText(value) };
-            Run(new SetElementValueCmd(element, nodes, value == null));
+            InsertCmd.Run(new SetElementValueCmd(element, nodes, value == null), element);
         }
     }
 }

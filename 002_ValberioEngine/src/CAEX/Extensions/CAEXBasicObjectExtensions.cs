@@ -18,18 +18,10 @@ public static class CAEXBasicObjectExtensions
             : CAEX.CAEXDocument.Document(caexObject?.Node);
 
     /// <summary>
-    /// The CAEX schema of the object.
-    /// </summary>
-    public static CAEXDocument.CAEXSchema CAEXSchema(this ICAEXWrapper caexObject) =>
-        caexObject is CAEXWrapper wrapper
-            ? wrapper.CAEXSchema()
-            : ElementOrOwner(caexObject).CAEXSchema();
-
-    /// <summary>
     /// The schema manager of the object's schema.
     /// </summary>
     public static VALBERIOSchemaManager VALBERIOSchemaManager(this ICAEXWrapper caexObject) =>
-        ElementOrOwner(caexObject).SchemaManager();
+        (caexObject?.Node ?? (caexObject as CAEXWrapper)?.Owner ?? new XElement("CAEXFile")).SchemaManager();
 
     /// <summary>
     /// The name of the object (its Name attribute), or its tag name when it has no name.
@@ -74,7 +66,4 @@ public static class CAEXBasicObjectExtensions
     /// </summary>
     public static bool IsVALBERIOObject(this ICAEXWrapper caexObject) =>
         caexObject?.Node?.IsElementWithMandatoryID() == true;
-
-    private static XElement ElementOrOwner(ICAEXWrapper caexObject) =>
-        caexObject?.Node ?? (caexObject as CAEXWrapper)?.Owner ?? new XElement("CAEXFile");
 }

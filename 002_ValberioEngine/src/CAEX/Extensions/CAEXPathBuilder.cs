@@ -298,9 +298,7 @@ namespace Valberio.Engine.CAEX.Extensions
         /// <returns>The interface ID, or an empty string.</returns>
         public static string ExternalInterfaceIDInAttributeReference(this string reference, CAEXDocument document, out bool isValidPath)
         {
-            isValidPath = TrySplitAttributeReference(reference, SchemaOf(document), RootOf(document),
-                out var id, out _);
-            return id;
+            return InstanceIDInAttributeReference(reference, document, out isValidPath);
         }
 
         /// <summary>
@@ -328,7 +326,7 @@ namespace Valberio.Engine.CAEX.Extensions
         /// <remarks>Only the form is checked; the ID need not exist in the document.</remarks>
         public static bool IsValidAttributeReferenceID(string id, CAEXDocument document)
         {
-            return IsValidReferenceID(id, SchemaOf(document), RootOf(document));
+            return IsValidID(id, document);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Valberio.Engine.ValberioObjects.Extensions
         /// gives a whole number as MinOccur or MaxOccur, so that its internal links can be counted against it.
         /// </summary>
         public static bool HasVerifiableCardinality(this ExternalInterfaceType externalInterface) =>
-            externalInterface.Node?.Ancestors(externalInterface.XName("InstanceHierarchy")).Any() == true &&
+            externalInterface.Node.Ancestors(externalInterface.XName("InstanceHierarchy")).Any() &&
             (externalInterface.MinCardinality() != null || externalInterface.MaxCardinality() != null);
 
         /// <summary>
@@ -82,9 +82,8 @@ namespace Valberio.Engine.ValberioObjects.Extensions
         /// class at <paramref name="roleClassPath"/> or one derived from it.
         /// </summary>
         internal static bool HasRoleDerivedFrom(this InternalElementType internalElement, string roleClassPath) =>
-            internalElement?.Node != null &&
-            (internalElement.RoleRequirements.Any(r => r.IsDerivedFromRoleClass(roleClassPath)) ||
-             internalElement.SupportedRoleClass.Any(s => s.IsDerivedFromRoleClass(roleClassPath)));
+            internalElement.RoleRequirements.Any(r => r.IsDerivedFromRoleClass(roleClassPath)) ||
+            internalElement.SupportedRoleClass.Any(s => s.IsDerivedFromRoleClass(roleClassPath));
 
         private static int? Occurrence(ExternalInterfaceType externalInterface, string occurrence) =>
             int.TryParse(externalInterface.Attribute[CardinalityAttribute]?.Attribute[occurrence]?.Value?.Trim(), out var value) ? value : null;

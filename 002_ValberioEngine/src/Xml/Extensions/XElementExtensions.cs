@@ -39,9 +39,6 @@ namespace Valberio.Engine.Xml.Extensions
         /// <param name="value">The new text.</param>
         public static void SetStringValue(this XElement element, XName childName, string value)
         {
-            if (element == null) throw new ArgumentNullException(nameof(element));
-            if (childName == null) throw new ArgumentNullException(nameof(childName));
-
             var child = element.Element(childName);
             if (string.IsNullOrEmpty(value))
             {
@@ -283,19 +280,11 @@ namespace Valberio.Engine.Xml.Extensions
                 return Enumerable.Empty<XElement>();
             }
 
-            var result = new List<XElement>();
-            foreach (var inheritedOwner in InheritedOwners(element.Parent, new Dictionary<XElement, List<XElement>>()))
-            {
-                foreach (var child in inheritedOwner.Elements(element.Name))
-                {
-                    if (!ReferenceEquals(child, element) && child.CAEXNameOfElement() == name && !result.Contains(child))
-                    {
-                        result.Add(child);
-                    }
-                }
-            }
-
-            return result;
+            // The owners are distinct and never the element's own parent, so each child is found once.
+            return InheritedOwners(element.Parent)
+                   .SelectMany(inheritedOwner => inheritedOwner.Elements(element.Name))
+                   .Where(child => child.CAEXNameOfElement() == name)
+                   .ToList();
         }
 
         /// <summary>
@@ -366,7 +355,7 @@ namespace Valberio.Engine.Xml.Extensions
         /// from the CAEXFile of the element's own tree; a path with alias is resolved through the
         /// query service in the external document.
         /// </summary>
-        internal static XElement ElementFromPath(XElement context, string path)
+        private static XElement ElementFromPath(XElement context, string path)
         {
             if (context == null || string.IsNullOrEmpty(path))
             {
@@ -402,17 +391,10 @@ namespace Valberio.Engine.Xml.Extensions
         /// <summary>
         /// The elements whose children the owner inherits: its base classes (transitively) and, if
         /// the owner overrides inherited elements itself, those elements and their base classes.
-        /// The memo keeps each owner's result and stops cycles.
         /// </summary>
-        private static List<XElement> InheritedOwners(XElement owner, Dictionary<XElement, List<XElement>> memo)
+        private static List<XElement> InheritedOwners(XElement owner)
         {
-            if (memo.TryGetValue(owner, out var known))
-            {
-                return known;
-            }
-
             var result = new List<XElement>();
-            memo[owner] = result;
             var seen = new HashSet<XElement> { owner };
 
             AddBaseClasses(owner, seen, result);
@@ -423,7 +405,7 @@ namespace Valberio.Engine.Xml.Extensions
             if (owner.Parent != null && !string.IsNullOrEmpty(ownerName) &&
                 (owner.IsInternalElement() || owner.IsExternalInterface() || owner.IsBasicAttribute()))
             {
-                foreach (var parentOwner in InheritedOwners(owner.Parent, memo).ToList())
+                foreach (var parentOwner in InheritedOwners(owner.Parent))
                 {
                     foreach (var overridden in parentOwner.Elements(owner.Name))
                     {

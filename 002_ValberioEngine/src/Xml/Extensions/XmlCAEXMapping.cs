@@ -37,11 +37,9 @@ namespace Valberio.Engine.Xml.Extensions
         /// <returns>The referenced element, or null if it cannot be found.</returns>
         internal static XElement ReferencedElementFromMapping(XAttribute reference, string nameReference = null)
         {
-            if (reference == null) throw new ArgumentNullException(nameof(reference));
-
             var mapping = reference.Parent;
             var value = string.IsNullOrEmpty(nameReference) ? reference.Value : nameReference;
-            if (mapping == null || string.IsNullOrEmpty(value))
+            if (string.IsNullOrEmpty(value))
             {
                 return null;
             }
@@ -106,7 +104,7 @@ namespace Valberio.Engine.Xml.Extensions
             }
 
             var roleClass = roleOwner.BaseClassElement();
-            if (roleClass != null && !scopes.Contains(roleClass))
+            if (roleClass != null)
             {
                 scopes.Add(roleClass);
                 AddBaseClasses(roleClass, scopes);

@@ -9,41 +9,15 @@ namespace Valberio.Engine.Xml.Extensions
     public static class XmlTypeCodeExtensions
     {
         /// <summary>
-        /// A default CLR value of the type: "" for strings and other text types, 0 for numbers
-        /// (1 / -1 for positive / negative integers), false for boolean, DateTime for dateTime and
-        /// TimeSpan for duration. Date and time parts (date, time, gYear, …) give their XML text,
-        /// because an XAttribute would write a DateTime as a full dateTime.
+        /// The default value of the type as its XML text; an attribute writes it exactly as it
+        /// would write the typed value (false, 0, 0001-01-01T00:00:00, PT0S, ...).
         /// </summary>
-        public static object DefaultDecodedValue(this XmlTypeCode typeCode)
-        {
-            switch (typeCode)
-            {
-                case XmlTypeCode.Boolean: return false;
-                case XmlTypeCode.Decimal:
-                case XmlTypeCode.Integer:
-                case XmlTypeCode.NonNegativeInteger:
-                case XmlTypeCode.NonPositiveInteger: return 0m;
-                case XmlTypeCode.PositiveInteger: return 1m;
-                case XmlTypeCode.NegativeInteger: return -1m;
-                case XmlTypeCode.Long: return 0L;
-                case XmlTypeCode.Int: return 0;
-                case XmlTypeCode.Short: return (short)0;
-                case XmlTypeCode.Byte: return (sbyte)0;
-                case XmlTypeCode.UnsignedLong: return 0UL;
-                case XmlTypeCode.UnsignedInt: return 0U;
-                case XmlTypeCode.UnsignedShort: return (ushort)0;
-                case XmlTypeCode.UnsignedByte: return (byte)0;
-                case XmlTypeCode.Double: return 0d;
-                case XmlTypeCode.Float: return 0f;
-                case XmlTypeCode.DateTime: return default(DateTime);
-                case XmlTypeCode.Duration:
-                case XmlTypeCode.DayTimeDuration: return TimeSpan.Zero;
-                default: return typeCode.DefaultEncodedValue();
-            }
-        }
+        public static object DefaultDecodedValue(this XmlTypeCode typeCode) => typeCode.DefaultEncodedValue();
 
         /// <summary>
-        /// The XML text of <see cref="DefaultDecodedValue"/>, valid for the type.
+        /// A default value valid for the type: "" for strings and other text types, 0 for numbers
+        /// (1 / -1 for positive / negative integers), false for boolean, the minimal date and time
+        /// for the date and time types and a zero duration.
         /// </summary>
         public static string DefaultEncodedValue(this XmlTypeCode typeCode)
         {
