@@ -30,7 +30,7 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
             var old = Elements.ElementAtOrDefault(i);
             if (old == null || value?.Node == null)
                 return;
-            AddCmd.AddSibling(old, Detach(value.Node), true);
+            AddCmd.AddSibling(old, value.Node, true);
             RemoveCmd.RemoveElement(old);
         }
     }
@@ -65,7 +65,8 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
     public T Prepend() => AddNew(true, []);
 
     /// <summary>
-    /// Inserts the object as the first or the last of the sequence; an object that has a parent is moved.
+    /// Inserts the object as the first or the last of the sequence; an object that has a parent is
+    /// moved (the commands move it as one step).
     /// </summary>
     /// <returns>The inserted object, null if the sequence has no owner.</returns>
     public T Insert(T caexObject, bool asFirst = true)
@@ -73,10 +74,11 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
         CheckInsertable(caexObject);
         if (Owner == null)
             return null;
-        var node = Detach(caexObject.Node);
-        if (asFirst && FirstElement is XElement first)
+        var node = caexObject.Node;
+        var others = Others(node);
+        if (asFirst && others.FirstOrDefault() is XElement first)
             AddCmd.AddSibling(first, node, false);
-        else if (!asFirst && LastElement is XElement last)
+        else if (!asFirst && others.LastOrDefault() is XElement last)
             AddCmd.AddSibling(last, node, true);
         else
             InsertCmd.InsertElement(Owner, node);
@@ -84,16 +86,16 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
     }
 
     /// <summary>
-    /// Inserts the object before the object at the index, or last when the index is past the end.
+    /// Inserts the object before the object at the index (counted without the object itself), or
+    /// last when the index is past the end.
     /// </summary>
     public T InsertAt(int index, T caexObject)
     {
         CheckInsertable(caexObject);
-        if (Elements.ElementAtOrDefault(index) is not XElement at)
+        if (Others(caexObject.Node).ElementAtOrDefault(index) is not XElement at)
             return Insert(caexObject, false);
-        var node = Detach(caexObject.Node);
-        AddCmd.AddSibling(at, node, false);
-        return _create(node);
+        AddCmd.AddSibling(at, caexObject.Node, false);
+        return _create(caexObject.Node);
     }
 
     /// <summary>
@@ -120,8 +122,7 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
     {
         if (this[oldIndex] is not T moved || oldIndex == newIndex)
             return;
-        RemoveCmd.RemoveElement(moved.Node);
-        InsertAt(newIndex, _create(moved.Node));
+        InsertAt(newIndex, moved);
     }
 
     private void CheckInsertable(T caexObject)
@@ -132,12 +133,10 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
             throw new InvalidCastException($"A {caexObject.Node.Name.LocalName} cannot be inserted into a sequence of {ElementName.LocalName}");
     }
 
-    private static XElement Detach(XElement node)
-    {
-        if (node.Parent != null)
-            RemoveCmd.RemoveElement(node);
-        return node;
-    }
+    /// <summary>
+    /// The elements of the sequence other than the one being placed.
+    /// </summary>
+    private IEnumerable<XElement> Others(XElement node) => Elements.Where(e => e != node);
 
     /// <summary>
     /// Adds a new element with the schema's required attributes and an ID where one is mandatory.

@@ -132,16 +132,16 @@ public class CAEXWrapper : ICAEXWrapper, INotifyPropertyChanged
         CAEXDocument grouped = null;
         if (removeRelations)
         {
-            var links = this switch
+            var links = (this switch
             {
                 SystemUnitClassType element => ServiceLocator.QueryService.InternalLinksToElement(element),
                 ExternalInterfaceType externalInterface => ServiceLocator.QueryService.InternalLinksToInterface(externalInterface),
                 _ => []
-            };
+            }).ToList();
             // The links go in the same undo step as the element.
-            if (links.Any() && ServiceLocator.UndoRedoService?.BeginTransaction(CAEXDocument, "Remove " + TagName) == true)
+            if (links.Count > 0 && ServiceLocator.UndoRedoService?.BeginTransaction(CAEXDocument, "Remove " + TagName) == true)
                 grouped = CAEXDocument;
-            foreach (var link in links.ToList())
+            foreach (var link in links)
                 link.Remove(false);
         }
         RemoveCmd.RemoveElement(Node);
