@@ -220,4 +220,28 @@ public class MergeSplitTests : IDisposable
             SplitService.UnRegister();
         }
     }
+
+    [Fact]
+    public void Split_KeepsReferencesIntoALibraryWhoseNameStartsWithTheSplitOne()
+    {
+        var split = SplitService.Register();
+        try
+        {
+            var a = CAEXDocument.New_CAEXDocument(CAEXDocument.CAEXSchema.CAEX3_0);
+            var roles = a.CAEXFile.RoleClassLib.Append("Roles");
+            roles.LibraryElements.Append("DriveRole");
+            a.CAEXFile.RoleClassLib.Append("RolesExtra").LibraryElements.Append("AuxRole");
+            var aux = a.CAEXFile.InstanceHierarchy.Append("Plant").InternalElement.Append("Aux");
+            aux.RoleRequirements.Append().RefBaseRoleClassPath = "RolesExtra/AuxRole";
+
+            split.SetSplitPoint(roles);
+            split.Split(a, "ext", PathOf("b.valberio"));
+
+            Assert.Equal("RolesExtra/AuxRole", aux.RoleRequirements.First().RefBaseRoleClassPath);
+        }
+        finally
+        {
+            SplitService.UnRegister();
+        }
+    }
 }

@@ -263,4 +263,49 @@ public class ModelTests
 
         Assert.Throws<NotSupportedException>(() => New_CAEXDocument(CAEXSchema.CAEX2_15).CAEXFile.ImportSystemUnitClassLib(library));
     }
+    [Fact]
+    public void ClassInstance215_LinkSidesPointAtTheInstance()
+    {
+        var document = New_CAEXDocument(CAEXSchema.CAEX2_15);
+        var pump = document.CAEXFile.New_SystemUnitClassLibHierarchy("SUCL").SystemUnitClass.Append("Pump");
+        var input = pump.ExternalInterface.Append("In");
+        var power = pump.InternalElement.Append("Motor").ExternalInterface.Append("Power");
+        var link = pump.InternalLink.Append("L1");
+        link.AInterface = input;
+        link.BInterface = power;
+
+        var instance = (InternalElementType)pump.CreateClassInstance();
+        Assert.True(document.CAEXFile.New_InstanceHierarchy("IH").Insert(instance));
+        Assert.Equal(instance.ID + ":In", instance.InternalLink["L1"].RefPartnerSideA);
+        Assert.Equal(instance.ExternalInterface["In"], instance.InternalLink["L1"].AInterface);
+    }
+
+    [Fact]
+    public void AttributeFromType_WithUniqueNameService_IsNamedAfterTheType()
+    {
+        var document = New_CAEXDocument(CAEXSchema.CAEX3_0);
+        var temperature = document.CAEXFile.AttributeTypeLib.Append("ATL").AttributeType.Append("Temperature");
+        var element = document.CAEXFile.New_InstanceHierarchy("IH").InternalElement.Append("E");
+        UniqueNameService.Register();
+        try
+        {
+            Assert.Equal("Temperature", element.AddAttributeTypeReference(temperature)!.Name);
+            Assert.Equal("Temperature_1", element.AddAttributeTypeReference(temperature, false)!.Name);
+            Assert.Equal("Temperature_2", element.AddAttributeTypeReference("ATL/Temperature", false)!.Name);
+        }
+        finally
+        {
+            UniqueNameService.UnRegister();
+        }
+    }
+
+    [Fact]
+    public void SequenceInsert_OfAnotherKind_GivesTheSequenceMessage()
+    {
+        var plant = New_CAEXDocument(CAEXSchema.CAEX3_0).CAEXFile.New_InstanceHierarchy("IH").InternalElement.Append("Plant");
+        ICAEXSequence sequence = plant.InternalElement;
+        var wrongKind = plant.ExternalInterface.Append("Out");
+        Assert.Contains("cannot be inserted", Assert.Throws<InvalidCastException>(() => sequence.Insert(wrongKind, false)).Message);
+        Assert.Contains("cannot be inserted", Assert.Throws<InvalidCastException>(() => sequence.InsertAt(0, wrongKind)).Message);
+    }
 }

@@ -191,4 +191,17 @@ public class StreamingProfilesTests : IDisposable
         Assert.Same(profile.LibraryCatalogData, profile.RestorationData(catalogBackup, out _));
         Assert.Equal(ContentType.None, VALBERIOLibraryServerDataProfile.BackupFileType("plain.valberio", out _));
     }
+
+    [Fact]
+    public void Streaming_ATagWithoutWrapperClass_Ends()
+    {
+        var document = CAEXDocument.New_CAEXDocument();
+        var element = document.CAEXFile.New_InstanceHierarchy("Plant").InternalElement.Append("IE");
+        element.SetAttributeValue("Rpm", "1500");
+        element.SetAttributeValue("Load", "3");
+        var path = Save(document, "values.valberio");
+
+        using var stream = File.OpenRead(path);
+        Assert.Equal([null, null], DocumentStreaming.StreamElementWithName(stream, "Value", null).Take(10));
+    }
 }

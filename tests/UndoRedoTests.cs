@@ -198,4 +198,35 @@ public class UndoRedoTests
             UndoRedoService.UnRegister();
         }
     }
+
+    [Fact]
+    public void TransactionWithRelatedDocument_IsOneStepInBoth()
+    {
+        var service = UndoRedoService.Register();
+        try
+        {
+            var (doc1, ih1) = Build(service);
+            var (doc2, ih2) = Build(service);
+            var before = (doc1.XDocument.ToString(), doc2.XDocument.ToString());
+
+            Assert.True(service.BeginTransaction(doc1, "Multi", doc2));
+            ih1.InternalElement["A"].Name = "A1";
+            ih2.InternalElement["B"].Name = "B2";
+            Assert.True(service.EndTransaction(doc1));
+            var after = (doc1.XDocument.ToString(), doc2.XDocument.ToString());
+
+            service.Undo(doc1);
+            Assert.Equal(before, (doc1.XDocument.ToString(), doc2.XDocument.ToString()));
+            service.Redo(doc1);
+            Assert.Equal(after, (doc1.XDocument.ToString(), doc2.XDocument.ToString()));
+
+            // the related transaction is closed: a later edit in doc2 is a step of doc2
+            ih2.InternalElement["C"].Name = "C2";
+            Assert.Equal(["Set Name"], service.UndoActions(doc2));
+        }
+        finally
+        {
+            UndoRedoService.UnRegister();
+        }
+    }
 }

@@ -546,12 +546,11 @@ namespace Valberio.Engine.Services
             CAEXObject library,
             string alias)
         {
-            // Path references are matched by a leading library name, so a library whose name is a
-            // prefix of another's also catches the other's references. References from inside the
-            // library itself are excluded because they stay local.
+            // Path references are matched by the library name as their first path segment.
+            // References from inside the library itself are excluded because they stay local.
             var refs = sourceDocument.AllElementsWithCAEXPathReference().SelectMany(x => x)
                 .Where(el => el.CaexObject != null && el.ReferenceAttributeValue != null &&
-                             el.ReferenceAttributeValue.StartsWith(library.Name) &&
+                             el.ReferenceAttributeValue.StartsWith(library.Name + "/") &&
                              el.CaexObject.Library() != library)
                 .Concat(CrossLibraryIDReferences(sourceDocument, library));
 

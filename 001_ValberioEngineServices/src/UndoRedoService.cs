@@ -176,6 +176,9 @@ namespace Valberio.Engine.Services
 				throw new InvalidOperationException("No matching Transaction Begin");
 
 			var transaction = documentStacks[TransactionStackNr].Pop().Item1 as Transaction;
+			// The transaction begun in a related document ends with this one and is undone with it.
+			if (transaction is MultiDocumentTransaction { RelatedTransaction: Transaction related })
+				GetOrLoadStacks(related.CAEXDocument.XDocument)?[TransactionStackNr].TryPop(out _);
 			// The transaction has already been popped, so an empty one is discarded and leaves no
 			// undo entry. The redo stack is also left as it was.
 			if (transaction == null || transaction.Count == 0)

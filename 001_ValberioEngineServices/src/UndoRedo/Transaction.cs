@@ -36,7 +36,8 @@ namespace Valberio.Engine.Services.UndoRedo
     }
 
     /// <summary>
-    /// A transaction with the transaction begun at the same time in a related document.
+    /// A transaction with the transaction begun at the same time in a related document; both are
+    /// undone and redone as one step.
     /// </summary>
     public class MultiDocumentTransaction : Transaction
     {
@@ -45,5 +46,17 @@ namespace Valberio.Engine.Services.UndoRedo
         }
 
         public Transaction RelatedTransaction { get; set; }
+
+        public override void Execute()
+        {
+            base.Execute();
+            RelatedTransaction?.Execute();
+        }
+
+        public override void UnExecute()
+        {
+            RelatedTransaction?.UnExecute();
+            base.UnExecute();
+        }
     }
 }

@@ -125,7 +125,7 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
         InsertAt(newIndex, moved);
     }
 
-    private void CheckInsertable(T caexObject)
+    private void CheckInsertable(ICAEXWrapper caexObject)
     {
         if (caexObject?.Node == null)
             throw new ArgumentNullException(nameof(caexObject));
@@ -181,9 +181,17 @@ public class CAEXSequence<T> : NamedElementSequence<T>, ICAEXSequence where T : 
 
     IEnumerator<ICAEXWrapper> ICAEXSequence.GetEnumerator() => GetEnumerator();
 
-    void ICAEXSequence.Insert(ICAEXWrapper caexObject, bool asFirst) => Insert((T)caexObject, asFirst);
+    void ICAEXSequence.Insert(ICAEXWrapper caexObject, bool asFirst)
+    {
+        CheckInsertable(caexObject);
+        Insert((T)caexObject, asFirst);
+    }
 
-    void ICAEXSequence.InsertAt(int index, ICAEXWrapper caexObject) => InsertAt(index, (T)caexObject);
+    void ICAEXSequence.InsertAt(int index, ICAEXWrapper caexObject)
+    {
+        CheckInsertable(caexObject);
+        InsertAt(index, (T)caexObject);
+    }
 
     ICAEXWrapper ICAEXSequence.Prepend() => Prepend();
 

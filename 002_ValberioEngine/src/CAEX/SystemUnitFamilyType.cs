@@ -63,7 +63,6 @@ public class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassRefe
     public CAEXWrapper CreateClassInstance(CAEXDocument document = null)
     {
         var instance = this.InstanceNode("InternalElement", "RefBaseSystemUnitPath", document);
-        instance.SetAttributeValue("ID", NewGUID);
         return new InternalElementType(instance);
     }
 }

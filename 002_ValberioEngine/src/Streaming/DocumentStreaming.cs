@@ -71,7 +71,8 @@ namespace Valberio.Engine.Streaming
                         {
                             if (reader.Name == elementName)
                             {
-                                var caexWrapper = create?.Invoke(XNode.ReadFrom(reader) as XElement);
+                                var element = XNode.ReadFrom(reader) as XElement;
+                                var caexWrapper = create?.Invoke(element);
                                 resultElements.Add(caexWrapper);
                                 // ReadFrom has moved the reader to the next node: reading again would skip an adjacent match.
                                 continue;
@@ -119,7 +120,8 @@ namespace Valberio.Engine.Streaming
                     {
                         if (reader.Name == elementName)
                         {
-                            yield return create?.Invoke(XNode.ReadFrom(reader) as XElement);
+                            var element = XNode.ReadFrom(reader) as XElement;
+                            yield return create?.Invoke(element);
                             // ReadFrom has moved the reader to the next node.
                             continue;
                         }

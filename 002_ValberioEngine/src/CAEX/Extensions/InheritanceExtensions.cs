@@ -133,9 +133,12 @@ public static class InheritanceExtensions
         where T : CAEXObject, IClassWithBaseClassReference
     {
         var copy = caexClass.Copy(true, true, false).Node;
-        foreach (var name in new[] { "ID", "RefBaseClassPath", "RefAttributeType" })
+        foreach (var name in new[] { "RefBaseClassPath", "RefAttributeType" })
             copy.SetAttributeValue(name, null);
         var instance = new XElement(caexClass.XName(tagName), copy.Attributes(), copy.Nodes());
+        // An instance with an ID keeps the copy's new one, to which the 2.15 link sides were rewritten.
+        if (!instance.IsElementWithMandatoryID())
+            instance.SetAttributeValue("ID", null);
         instance.SetAttributeValue(referenceAttributeName, caexClass.GetReferencePath((CAEXWrapper)document?.CAEXFile ?? caexClass));
 
         var inherited = Merged(ClassChain(caexClass, false).SelectMany(c => c.Attribute), a => a.Name).Select(a => a.Node)

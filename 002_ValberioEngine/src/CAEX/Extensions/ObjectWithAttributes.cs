@@ -39,6 +39,13 @@ public static class ObjectWithAttributes
             return null;
         }
 
+        // An empty name is replaced by the class name, made unique among the owner's attributes by
+        // the unique-name service; without the service it may repeat an existing attribute name.
+        if (string.IsNullOrEmpty(name))
+        {
+            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, "Attribute", attributeClass.Name) ?? attributeClass.Name;
+        }
+
         AttributeType newAttribute;
         if (addInstance)
         {
@@ -53,13 +60,6 @@ public static class ObjectWithAttributes
             newAttribute.AttributeTypeReference = attributeClass;
         }
 
-        // An empty name is replaced after insertion. Without a unique-name service, the class name
-        // is used, which may repeat an existing attribute name.
-        if (string.IsNullOrEmpty(name))
-        {
-            // The unique name is based on the owner node's local name, not on the attribute class.
-            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, ObjectWithAttribute.Node.Name.LocalName) ?? attributeClass.Name;
-        }
         newAttribute.Name = name;
 
         return newAttribute;
@@ -91,6 +91,13 @@ public static class ObjectWithAttributes
             return null;
         }
 
+        if (string.IsNullOrEmpty(name))
+        {
+            // The last path segment becomes the name, made unique among the owner's attributes by
+            // the service. For example, "Lib/Class/Length" gives "Length".
+            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, "Attribute", Path.GetFileName(attributeClassReference)) ?? Path.GetFileName(attributeClassReference);
+        }
+
         AttributeType newAttribute = null;
         if (addInstance)
         {
@@ -110,12 +117,6 @@ public static class ObjectWithAttributes
             newAttribute.RefAttributeType = attributeClassReference;
         }
 
-        if (string.IsNullOrEmpty(name))
-        {
-            // Without the service, the last path segment becomes the name. For example,
-            // "Lib/Class/Length" gives "Length".
-            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, ObjectWithAttribute.Node.Name.LocalName) ?? Path.GetFileName(attributeClassReference);
-        }
         newAttribute.Name = name;
         return newAttribute;
     }
