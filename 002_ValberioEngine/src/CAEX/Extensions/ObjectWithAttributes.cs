@@ -95,7 +95,8 @@ public static class ObjectWithAttributes
         {
             // The last path segment becomes the name, made unique among the owner's attributes by
             // the service. For example, "Lib/Class/Length" gives "Length".
-            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, "Attribute", Path.GetFileName(attributeClassReference)) ?? Path.GetFileName(attributeClassReference);
+            var defaultName = Path.GetFileName(attributeClassReference);
+            name = ServiceLocator.UniqueNameService?.UniqueCAEXName(ObjectWithAttribute.Node, "Attribute", defaultName) ?? defaultName;
         }
 
         AttributeType newAttribute = null;
