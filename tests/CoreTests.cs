@@ -2,6 +2,7 @@ using System.Xml.Linq;
 using Valberio.Engine.CAEX;
 using Valberio.Engine.CAEX.Commands;
 using Valberio.Engine.CAEX.Extensions;
+using Valberio.Engine.Schema;
 using Valberio.Engine.Xml.Extensions;
 using Xunit;
 using static Valberio.Engine.CAEX.CAEXDocument;
@@ -135,6 +136,12 @@ public class CoreTests
         var link = manager.InsertNew(ie.Node, ie.XName("InternalLink"))!;
         Assert.Equal(["Name", "RefPartnerSideA", "RefPartnerSideB"], link.Attributes().Select(a => a.Name.LocalName).Order());
         link.Remove();
+        // optional attributes on request; a choice for one element takes its element once
+        Assert.Contains("RefBaseClassPath", manager.CreateElement(ie.Node.Name, ie.XName("ExternalInterface"), true)!.Attributes().Select(a => a.Name.LocalName));
+        var constraint = manager.InsertNew(ie.Attribute["A"].Node, ie.XName("Constraint"))!;
+        Assert.NotNull(manager.InsertNew(constraint, ie.XName("UnknownType")));
+        Assert.Null(manager.InsertNew(constraint, ie.XName("UnknownType")));
+        constraint.Remove();
 
         Assert.True(manager.Validate(document.XDocument, out var messages), string.Join("\n", messages));
 
@@ -146,5 +153,29 @@ public class CoreTests
         wrongOrder.Descendants(ie.XName("Description")).Single().AddBeforeSelf(new XElement(ie.XName("Attribute"), new XAttribute("Name", "late")));
         Assert.False(manager.Validate(wrongOrder, out messages));
         Assert.NotEmpty(messages);
+    }
+
+    private sealed class SmallSchema() : XmlSchemaManager(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+        """
+        <xs:schema xmlns:xs="http://www.w3.org/2001/XMLSchema">
+          <xs:element name="AB"><xs:complexType><xs:sequence><xs:element name="X"/></xs:sequence></xs:complexType></xs:element>
+          <xs:element name="A"><xs:complexType><xs:sequence><xs:element name="B"><xs:complexType><xs:sequence>
+            <xs:element name="Y" minOccurs="2" maxOccurs="2"/></xs:sequence></xs:complexType></xs:element></xs:sequence></xs:complexType></xs:element>
+        </xs:schema>
+        """)), XNamespace.None)
+    {
+        public override XName SchemaLocation => "noNamespaceSchemaLocation";
+        internal override void SetSchemaLocation(XElement root, string folderPath) { }
+    }
+
+    [Fact]
+    public void SchemaManager_KeepsJoinedNamesApart_AndRequiresRepeatedChildren()
+    {
+        var manager = new SmallSchema();
+        // "A" + "B" must not be taken for the top-level "AB"
+        Assert.Equal(["X"], manager.ChildElementNames(null, "AB", false));
+        Assert.Equal(["Y"], manager.ChildElementNames("A", "B", false));
+        // a child that must occur twice is required
+        Assert.Equal(["Y"], manager.CreateElement("A", "B")!.Elements().Select(e => e.Name.LocalName));
     }
 }

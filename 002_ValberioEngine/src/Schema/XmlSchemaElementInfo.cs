@@ -54,9 +54,8 @@ namespace Valberio.Engine.Schema
             // Only elements whose direct parent is a choice count, so an element in a sequence
             // nested inside a choice is not listed.
             Choices = includeChoice.Where(c => c.Parent is XmlSchemaChoice).Select(n => QualifiedName(n.Name)).ToList();
-            // Only elements outside a choice with MinOccurs exactly 1 count as required; MinOccurs
-            // 2 or more is left out.
-            Required = withoutChoice.Where(c => c.MinOccurs == 1).Select(n => QualifiedName(n.Name)).ToList();
+            // Only elements outside a choice with MinOccurs 1 or more count as required.
+            Required = withoutChoice.Where(c => c.MinOccurs >= 1).Select(n => QualifiedName(n.Name)).ToList();
             RequiredAttributes = Attributes(true).ToList();
             AllAttributes = Attributes().ToList();
         }

@@ -120,12 +120,15 @@ public abstract class XmlSchemaManager
     }
     public string GetAnnotation(XmlSchemaElement schemaElement)
     {
+        // The declaration's own documentation comes before its type's.
+        if (schemaElement?.Annotation is not null) return GetAnnotation((XmlSchemaAnnotated)schemaElement);
         return schemaElement?.ElementSchemaType?.Annotation is null
             ? ""
             : GetAnnotation(schemaElement.ElementSchemaType);
     }
     public string GetAnnotation(XmlSchemaAttribute? schemaAttribute)
     {
+        if (schemaAttribute?.Annotation is not null) return GetAnnotation((XmlSchemaAnnotated)schemaAttribute);
         return schemaAttribute?.AttributeSchemaType?.Annotation is null
             ? ""
             : GetAnnotation(schemaAttribute.AttributeSchemaType);
@@ -194,9 +197,9 @@ public abstract class XmlSchemaManager
     }
     public bool IsParent(XElement parent, XName childName)
     {
-        // Keys are the parent's local name followed directly by the child's local name, with no
-        // separator, as built in ParseElement.
-        return Elements.ContainsKey(parent.Name.LocalName + childName.LocalName);
+        // Keys are the parent's local name, a '/' and the child's local name, as built in
+        // ParseElement.
+        return Elements.ContainsKey(parent.Name.LocalName + "/" + childName.LocalName);
     }
     public bool IsRequiredAttribute(XName parentName, XName childName, string attributeName)
     {
@@ -287,7 +290,7 @@ public abstract class XmlSchemaManager
     {
         // A null parent contributes nothing to the key. The lookup then finds the entry registered
         // under the child's name alone.
-        return Elements.TryGetValue(p?.LocalName + c?.LocalName, out info);
+        return Elements.TryGetValue((p is null ? "" : p.LocalName + "/") + c?.LocalName, out info);
     }
 
     private static bool CanAddNew(XmlSchemaParticle? schemaElement, XElement parent, XName child)
@@ -321,7 +324,7 @@ public abstract class XmlSchemaManager
                 ? info.SchemaElement.DefaultValue
                 : simpleType.TypeCode.DefaultEncodedValue();
         }
-        foreach (var attr in info.RequiredAttributes)
+        foreach (var attr in allAttributes ? info.AllAttributes : info.RequiredAttributes)
         {
             CreateAttribute(newElement, attr);
         }
@@ -345,7 +348,7 @@ public abstract class XmlSchemaManager
     }
     private XElement? InsertNew(XmlSchemaElementInfo info, XElement parent, XName child, bool allAttributes = false)
     {
-        if (!CanAddNew(info.SchemaElement, parent, child)) return null;
+        if (!CanAddNew(info.SchemaElement.Parent as XmlSchemaParticle, parent, child)) return null;
         // Builds through the public overload, so the new element gets its required attributes and
         // children.
         XElement newElement = CreateElement(parent.Name, child, allAttributes);
@@ -359,7 +362,9 @@ public abstract class XmlSchemaManager
     }
     private void ParseElement(string parentElement, XmlSchemaElement element)
     {
-        string key = parentElement + element.Name;
+        // A '/', which no XML name holds, keeps the parent's and the child's name apart; a
+        // top-level element is keyed by its name alone.
+        string key = (string.IsNullOrEmpty(parentElement) ? "" : parentElement + "/") + element.Name;
         // The first declaration registered for a key wins. This also stops recursion when types
         // refer back to themselves.
         if (Elements.TryGetValue(key, out _)) return;
