@@ -231,10 +231,21 @@ public class ModelTests
 
         var requirements = instance.RoleRequirements.Append();
         Assert.False(requirements.UpdateInstance());
+        Assert.False(requirements.HasRoleClassReference(motor, true));
         requirements.RoleClass = motor;
+        Assert.True(requirements.HasRoleClassReference(baseRole, true));
         Assert.True(requirements.UpdateInstance());
         Assert.Equal(["Speed"], requirements.Attribute.Select(x => x.Name));
         Assert.Equal(["Power"], requirements.ExternalInterface.Select(x => x.Name));
+    }
+
+    [Fact]
+    public void SourceDocumentInformation_WithoutWritingTime_TakesOne()
+    {
+        var source = new SourceDocumentInformationType(new System.Xml.Linq.XElement("SourceDocumentInformation"));
+        var time = new DateTime(2024, 1, 2, 3, 4, 5);
+        source.LastWritingDateTime = time;
+        Assert.Equal(time, source.LastWritingDateTime);
     }
 
     [Fact]

@@ -162,10 +162,10 @@ namespace Valberio.Engine.CAEX
 
                     if (roleClass != null)
                     {
-                        // Only the second path part is compared, so nesting below the first
-                        // interface level is not matched, and the interface is null when nothing
-                        // matches.
-                        yield return (roleClass, roleClass.GetInheritedInterfaces(true).FirstOrDefault(a => a.Name == pathParts[1]));
+                        // The second path part names the interface, nested ones included, as
+                        // assigned by AssignQualifiedRoleClassInterface; the interface is null
+                        // when nothing matches.
+                        yield return (roleClass, roleClass.GetInheritedInterfacesAndDescendants(true).FirstOrDefault(a => a.Name == pathParts[1]));
                     }
                 }
             }
@@ -407,13 +407,12 @@ namespace Valberio.Engine.CAEX
         internal static bool HasRoleClassReference(RoleFamilyType roleClass, IObjectWithRoleReference roleReference,
             bool regardInheritance = false)
         {
-            // A requirement without a resolvable role class throws instead of returning false; the
-            // exception names the parameter "roleClass" even though the check is on the reference.
-            if (roleReference.RoleClass == null)
+            if (roleClass == null)
                 throw new ArgumentNullException("roleClass");
             
-            // With inheritance, a null result from the derivation check counts as false; without
-            // inheritance the classes must be equal.
+            // A requirement without a resolvable role class gives false. With inheritance, a null
+            // result from the derivation check counts as false; without inheritance the classes
+            // must be equal.
             return regardInheritance ?
                 roleReference.RoleClass!.ClassIsDerivedFrom(roleClass) ?? false :
                 roleReference.RoleClass?.Equals(roleClass) ?? false;

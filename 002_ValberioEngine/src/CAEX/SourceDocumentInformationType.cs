@@ -47,13 +47,13 @@ namespace Valberio.Engine.CAEX
                             "LastWritingDateTime"),
                         XmlDateTimeSerializationMode.Local);
             }
-            // Comparing against the parsed current value means a missing attribute also throws
-            // here, before anything is written.
+            // A missing attribute is not parsed for the comparison, so the first value can be
+            // written.
             set
             {
                 // Equal values return early so no change notification is raised and the element is
                 // left untouched.
-                if (LastWritingDateTime == value)
+                if (!string.IsNullOrEmpty(GetXAttributeValue("LastWritingDateTime")) && LastWritingDateTime == value)
                     return;
                 // Written in local-time serialization mode so that reading it back through the
                 // getter yields the same DateTime value.
