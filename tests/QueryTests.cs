@@ -92,6 +92,11 @@ public sealed class QueryTests : IDisposable
         Assert.Equal(["R"], Names(query.AllElementsWithAliasReference(file)["lib"]));
         Assert.Equal(["R"], Names(query.ElementsWithAliasReference(file, "lib")));
         Assert.Equal(["pa"], Names(query.AllElementsWithNameReference(file)["pa"]));
+        // an empty attribute name stands for the element value, when read and when set
+        b.Description = "old";
+        var valueReference = new CAEXReference(b.Node.Element(b.XName("Description"))!, "");
+        valueReference.SetValue("new");
+        Assert.Equal(("new", "new"), (valueReference.ReferenceAttributeValue, b.Description));
 
         Assert.Equal(["Derived"], query.AllClassReferences(baseClass).Select(c => c.Name));
         Assert.Equal(["Derived", "Derived2"], query.AllClassReferencesDeep(baseClass).Select(c => c.Name));

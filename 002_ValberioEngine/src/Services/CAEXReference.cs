@@ -39,9 +39,10 @@ namespace Valberio.Engine.Services
 			}
 
 
-			if (Element.Attribute(ReferenceAttributeName) == null)
+			// An empty name stands for the element value, as in the getter.
+			if (string.IsNullOrEmpty(ReferenceAttributeName) || Element.Attribute(ReferenceAttributeName) == null)
 			{
-				if (ReferenceAttributeName == "Value")
+				if (string.IsNullOrEmpty(ReferenceAttributeName) || ReferenceAttributeName == "Value")
 				{
 					Element.Parent.SetStringValue(Element.Name, value ?? "");
 				}

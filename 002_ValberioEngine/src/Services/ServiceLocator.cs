@@ -58,11 +58,14 @@ namespace Valberio.Engine.Services
         /// </summary>
         public static void BeginService<T>(Func<T> register, out T service) where T : IAMLService
         {
-            service = GetService<T>();
-            if (service == null)
+            lock (_lock)
             {
-                service = register();
-                _ = _startedServices.Add(service);
+                service = GetService<T>();
+                if (service == null)
+                {
+                    service = register();
+                    _ = _startedServices.Add(service);
+                }
             }
             if (service is ISuspendable startService)
             {
@@ -76,9 +79,12 @@ namespace Valberio.Engine.Services
         /// </summary>
         public static void EndService(Action unregister, IAMLService service)
         {
-            if (_startedServices.Remove(service))
+            lock (_lock)
             {
-                unregister();
+                if (_startedServices.Remove(service))
+                {
+                    unregister();
+                }
             }
         }
 
@@ -120,6 +126,9 @@ namespace Valberio.Engine.Services
 
             if (service is ISchemaTransform transform)
             {
+                // Removed first, so that registering the same service again does not subscribe twice.
+                transform.TransformationStarted -= Transform_TransformationStarted;
+                transform.TransformationEnded -= Transform_TransformationEnded;
                 transform.TransformationStarted += Transform_TransformationStarted;
                 transform.TransformationEnded += Transform_TransformationEnded;
             }
@@ -127,7 +136,8 @@ namespace Valberio.Engine.Services
 
         /// <summary>
         /// The default query service is never removed; asking to unregister it returns null.
-        /// Removing any other IQuery puts the default back, so QueryService never becomes null.
+        /// Removing any other IQuery puts the default back under the interface name, unless another
+        /// IQuery is registered there, so QueryService never becomes null.
         /// </summary>
         public static IAMLService UnRegister<T>() where T : IAMLService
         {
@@ -144,7 +154,7 @@ namespace Valberio.Engine.Services
                     else
                     {
                         _ = ServicesDictionary.Remove(typeof(T).Name);
-                        if (service is IQuery)
+                        if (service is IQuery && !ServicesDictionary.ContainsKey(nameof(IQuery)))
                         {
                             Register(_defaultQueryService);
                         }

@@ -45,8 +45,8 @@ namespace Valberio.Engine.Xml.Extensions
             attributes.Insert(index + (isAfter ? 1 : 0), value);
 
             // All attributes are removed first so that re-adding the list does not hit duplicates.
-            // If value's name already exists on the element, Add throws after the removal and the
-            // element is left without attributes.
+            // A name already on the element is refused before the removal, so no attribute is lost.
+            if (parent.Attribute(value.Name) != null) throw new InvalidOperationException("Duplicate attribute.");
             parent.RemoveAttributes();
             parent.Add(attributes);
         }

@@ -207,7 +207,7 @@ namespace Valberio.Engine.Xml.Extensions
 	    /// <returns>XElement.</returns>
 	    internal static XElement MasterAttribute(this XAttribute refAttribute, string nameReference = null)
 	    {
-		    var nameOfReference = refAttribute.Value;
+		    var nameOfReference = refAttribute?.Value;
 		    if (!string.IsNullOrEmpty(nameReference))
 		    {
 			    nameOfReference = nameReference;
