@@ -164,6 +164,10 @@ public class StreamingProfilesTests : IDisposable
         var credentials = profile.Credentials(bob);
         Assert.Equal(("bob", "secret"), (credentials.UserName, credentials.Password));
         Assert.Same(bob, profile.GetData(new VALBERIOLibraryServerDataProfile(ContentType.LibraryFile) { QuaviFenEdition = VALBERIOEditionEnum.Edition2 }));
+        // reserved characters in the password stay inside the user information
+        profile.Password = "p@ss/w:rd";
+        var escaped = profile.GetUri(profile.LibraryData[0]);
+        Assert.Equal(("localhost", "anna:p%40ss%2Fw%3Ard"), (escaped?.Host, escaped?.UserInfo));
 
         for (var i = 0; i < 4; i++)
             profile.LoginFailed();

@@ -151,8 +151,9 @@ namespace Valberio.Engine.Streaming
                 if (!string.IsNullOrEmpty(userInfo))
                 {
                     var parts = userInfo.Split(':', StringSplitOptions.None);
-                    var userName = parts[0];
-                    var password = parts.Length == 2 ? parts[1] : "";
+                    // The parts are split while still escaped, then unescaped, as GetUri escapes them.
+                    var userName = Uri.UnescapeDataString(parts[0]);
+                    var password = parts.Length == 2 ? Uri.UnescapeDataString(parts[1]) : "";
                     var credentials = new NetworkCredential(userName, password);
                     settings.XmlResolver = new XmlUrlResolver { Credentials = credentials };
                 }

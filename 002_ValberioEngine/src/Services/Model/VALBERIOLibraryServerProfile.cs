@@ -45,7 +45,7 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
   private int _invalidTries = 0;
 
   [XmlIgnore, JsonIgnore]
-  public bool CanTryLogin { get => _invalidTries <= MaxTries; }
+  public bool CanTryLogin { get => _invalidTries < MaxTries; }
 
   public const string LoginWarning = "The maximum number of unauthorized logins has been reached." +
               "Check your login information.";
@@ -164,7 +164,11 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
         : dataProfile.UserName;
       if (!string.IsNullOrEmpty(theUserName))
       {
-        var authentication = string.IsNullOrEmpty(theUserPassword) ? theUserName + "@" : theUserName + ":" + theUserPassword + "@";
+        // Escaped, so that a reserved character in the name or password does not end the user
+        // information.
+        var authentication = string.IsNullOrEmpty(theUserPassword)
+          ? Uri.EscapeDataString(theUserName) + "@"
+          : Uri.EscapeDataString(theUserName) + ":" + Uri.EscapeDataString(theUserPassword) + "@";
         // Inserted after the string is assembled, because the port and path are appended to
         // ServerURL first.
         uriString = uriString.Insert(ProtocolName.Length, authentication);
