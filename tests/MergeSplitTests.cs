@@ -78,6 +78,26 @@ public class MergeSplitTests : IDisposable
     }
 
     [Fact]
+    public void Merge_RenamesAClashingAliasInTheImportedReferences()
+    {
+        var merge = MergeService.Register();
+        try
+        {
+            var a = MergeTarget(out var lib);
+            a.CAEXFile.New_ExternalReference("x.valberio", "other");
+
+            Assert.True(merge.Merge(a, lib, out _));
+
+            Assert.Equal([("other", "x.valberio"), ("other_2", "other.valberio")], a.CAEXFile.ExternalReference.Select(e => (e.Alias, e.Path)));
+            Assert.Equal("other_2@OtherLib/Valve", a.CAEXFile.InstanceHierarchy["BPlant"].InternalElement.First().RefBaseSystemUnitPath);
+        }
+        finally
+        {
+            MergeService.UnRegister();
+        }
+    }
+
+    [Fact]
     public void Merge_KeepsNewerLibraryAndReplacesOlder()
     {
         var merge = MergeService.Register();

@@ -46,7 +46,9 @@ namespace Valberio.Engine.Services
         /// <returns></returns>
         public bool Merge(CAEXDocument document, ExternalReferenceType externalReference, System.IO.Stream externalSource, out string[] mergeProtocol, bool autoTransform = false)
         {
-            var source = CAEXDocument.LoadFromStream(externalSource, false);
+            // The usings dispose the loaded and the transformed source once the merge is done.
+            using var loaded = CAEXDocument.LoadFromStream(externalSource, false);
+            var source = loaded;
 
             // Equal schemas merge directly without a transformer. Both sides null also compare
             // equal here.
@@ -81,7 +83,10 @@ namespace Valberio.Engine.Services
                 CAEXSchemaTransformer.UnRegister();
             }
 
-            return Merge(document, source, externalReference, out mergeProtocol);
+            using (source)
+            {
+                return Merge(document, source, externalReference, out mergeProtocol);
+            }
         }
 
         /// <summary>
@@ -129,6 +134,16 @@ namespace Valberio.Engine.Services
             mergeProtocol = Array.Empty<string>();
 
             List<string> protocol = [];
+            // A source alias that the target uses for another path gets the suffix "_2", together
+            // with the source references that use it, before anything is copied, so the copies and
+            // the external references carried with them keep pointing at the source's library.
+            foreach (var clashing in source.CAEXFile.ExternalReference.Where(s => document.CAEXFile.ExternalReference.Any(e => e.Alias == s.Alias && e.Path != s.Path)).ToList())
+            {
+                foreach (var reference in ServiceLocator.QueryService.ElementsWithAliasReference(source.CAEXFile, clashing.Alias, string.Empty).ToList())
+                    reference.SetValue(clashing.Alias + "_2" + reference.ReferenceAttributeValue[clashing.Alias.Length..]);
+                clashing.Alias += "_2";
+            }
+
             // Libraries are imported before instance hierarchies, and externals come last, because
             // ImportExternals searches the target for alias references that only exist once the
             // hierarchies have been imported.
