@@ -188,6 +188,12 @@ public class MergeSplitTests : IDisposable
         var split = SplitService.Register();
         try
         {
+            // A split into a folder that is missing throws and adds no reference.
+            var failed = SplitSource(out _);
+            split.SetSplitPoint(failed.CAEXFile.RoleClassLib.First());
+            Assert.ThrowsAny<IOException>(() => split.Split(failed, "ext", PathOf("missing/b.valberio")));
+            Assert.Empty(failed.CAEXFile.ExternalReference);
+
             var a = SplitSource(out _);
             split.Split(a, a.CAEXFile.RoleClassLib.First(), "ext", PathOf("b.valberio"));
             a.SaveToFile(PathOf("a.valberio"), true);

@@ -148,7 +148,7 @@ namespace Valberio.Engine.Services
 
             // Returns false only when a relative path could not be saved as given, which asks the
             // caller to retry with the full path. Non-file URIs count as done without saving. On
-            // the second try, failures also return true, so no further retry is made.
+            // the second try, a failure to save is thrown to the caller.
             bool SaveSplitDocument(CAEXDocument splitDocument, string path, bool getFullPath)
             {
                 if (getFullPath)
@@ -178,9 +178,9 @@ namespace Valberio.Engine.Services
                         }
                     }
                 }
-                catch
+                catch when (!getFullPath)
                 {
-                    return getFullPath;
+                    return false;
                 }
 
                 return getFullPath;
@@ -225,7 +225,7 @@ namespace Valberio.Engine.Services
             ServiceLocator.BeginService<IUniqueName>(UniqueNameService.Register, out var c);
             var splitDocument = CAEXDocument.New_CAEXDocument(sourceDocument.Schema);
             // Undo recording for the new document is paused while content is moved into it, and
-            // resumed only at the end. An exception in between leaves it paused.
+            // resumed once it is saved. An exception before the save leaves it paused.
             ServiceLocator.UndoRedoService?.Pause(splitDocument);
 
             // Libraries are processed by kind in a fixed order: attribute types, interfaces,
@@ -258,11 +258,18 @@ namespace Valberio.Engine.Services
 
             UpdateExternals(sourceDocument, splitDocument, alias);
 
-            if (!SaveSplitDocument(splitDocument, filePath, false))
+            try
             {
-                SaveSplitDocument(splitDocument, filePath, true);
+                if (!SaveSplitDocument(splitDocument, filePath, false))
+                {
+                    SaveSplitDocument(splitDocument, filePath, true);
+                }
             }
-            ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+            finally
+            {
+                ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+                ServiceLocator.UndoRedoService?.Resume(splitDocument);
+            }
 
             // Split points are consumed by a split. The table entry is dropped so a later call
             // starts empty.
@@ -271,7 +278,6 @@ namespace Valberio.Engine.Services
 
             AddExternalReferenceIfNeeded(sourceDocument, alias, filePath);
 
-            ServiceLocator.UndoRedoService?.Resume(splitDocument);
             return splitDocument;
         }
 
@@ -326,15 +332,20 @@ namespace Valberio.Engine.Services
 
             UpdateExternals(sourceDocument, splitDocument, alias);
 
-            splitDocument.SaveToFile(filePath, true);
-            ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+            try
+            {
+                splitDocument.SaveToFile(filePath, true);
+            }
+            finally
+            {
+                ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+                ServiceLocator.UndoRedoService?.Resume(splitDocument);
+            }
 
             splitPointList.Clear();
             SplitPointTable.Remove(sourceDocument.XDocument);
 
             AddExternalReferenceIfNeeded(sourceDocument, alias, filePath);
-
-            ServiceLocator.UndoRedoService?.Resume(splitDocument);
 
             return splitDocument;
         }
@@ -416,12 +427,12 @@ namespace Valberio.Engine.Services
                 var posFilePath = Path.GetDirectoryName(sourceDocument.FilePath);
 
                 // A target in the source folder or below it is stored relative, e.g. source
-                // "C:\m\a.valberio" and target "C:\m\sub\b.valberio" give ".\sub\b.valberio". Replace acts on
-                // every occurrence of the folder text, not just the prefix.
+                // "C:\m\a.valberio" and target "C:\m\sub\b.valberio" give ".\sub\b.valberio". Only the
+                // folder prefix is replaced, and only when a separator follows it.
                 if (!string.IsNullOrEmpty(posFilePath) && !string.IsNullOrEmpty(sourceDocument.FilePath) &&
-                    filePath.StartsWith(posFilePath))
+                    filePath.StartsWith(posFilePath + Path.DirectorySeparatorChar))
                 {
-                    filePath = filePath.Replace(posFilePath, ".");
+                    filePath = "." + filePath.Substring(posFilePath.Length);
                 }
             }
 
