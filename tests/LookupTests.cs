@@ -95,9 +95,14 @@ public class LookupTests
             Assert.Contains(updates, u => u.OldValue == "SUCLib/Pump" && u.NewValue == "SUCLib/Pump2");
             Assert.Equal(pump.Node, doc.FindByPath("SUCLib/Pump2")?.Node);
 
-            // A renamed master attribute: its mirror follows.
+            // A renamed master attribute: its mirror follows, and the mirror of a sibling whose
+            // name begins with the same characters stays.
+            IE(doc, "ie1").Attribute.Append("LenMax");
+            var lenMaxMirror = IE(doc, "ie2").Attribute.Append("LenMaxMirror");
+            lenMaxMirror.RefAttributeType = IdIe1 + "/LenMax";
             IE(doc, "ie1").Attribute.First().Name = "Length";
             Assert.Equal(IdIe1 + "/Length", IE(doc, "ie2").Attribute.First().RefAttributeType);
+            Assert.Equal(IdIe1 + "/LenMax", lenMaxMirror.RefAttributeType);
         });
         Assert.IsType<QueryService>(ServiceLocator.QueryService);
     }

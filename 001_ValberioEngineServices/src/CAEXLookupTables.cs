@@ -319,7 +319,7 @@ namespace Valberio.Engine.Services
 
     /// <summary>
     /// Returns null for a null or empty id. An id carrying an alias is looked up in the alias table
-    /// under the id as given. Otherwise it is looked up under the normalized GUID.
+    /// under its trimmed alias. Otherwise it is looked up under the normalized GUID.
     /// </summary>
     internal NodeCollection FindNodeListWithID(string id, out bool isAlias)
     {
@@ -331,7 +331,7 @@ namespace Valberio.Engine.Services
         return IDTable[id.NormalizedGUID()];
 
       isAlias = true;
-      return AliasTable[id];
+      return AliasTable[AliasReferenceKey(id, out _)];
     }
 
     /// <summary>

@@ -349,7 +349,7 @@ namespace Valberio.Engine.Services
             CAEXBasicObject caexObject = null)
         {
             if (string.IsNullOrEmpty(interfaceClassPath))
-                throw new ArgumentNullException(nameof(caexObject));
+                throw new ArgumentNullException(nameof(interfaceClassPath));
             var xDoc = document.XDocument;
             var table = _caexElementDictionary.GetOrLoadValue(xDoc);
             // Matches interfaces whose class is the given path or derives from it; caexObject,

@@ -77,11 +77,14 @@ namespace Valberio.Engine.Services.Generique
         }
 
         /// <summary>
-        /// Reads without taking the lock, and writes nothing.
+        /// Reads under the lock, and writes nothing.
         /// </summary>
         public bool IsLoaded(XDocument document)
         {
-            return TryGetValue(document, out _);
+            lock (_semaphore)
+            {
+                return TryGetValue(document, out _);
+            }
         }
 
         /// <summary>
@@ -98,15 +101,14 @@ namespace Valberio.Engine.Services.Generique
             {
                 return false;
             }
-            // The lookup happens before the lock is taken, so the entry can already be gone when
-            // Remove runs; Remove then returns false.
-            if (!TryGetValue(document, out T temp))
-            {
-                return false;
-            }
-
             lock (_semaphore)
             {
+                // The lookup happens under the lock, so no other thread adds or removes in between.
+                if (!TryGetValue(document, out T temp))
+                {
+                    return false;
+                }
+
                 // The action sees the value while it is still in the dictionary.
                 action?.Invoke(temp);
                 return Remove(document);

@@ -213,10 +213,10 @@ namespace Valberio.Engine.Services.Lookup
         internal void UpdateAttributeReferences(string oldPath, string newPath)
         {
             var attributesWrapper = Element.CreateCAEXWrapper() as IObjectWithAttributes;
-            var newPathElement = Element;
 
             foreach (var idReference in AttributeReferences.ToList())
             {
+                var newPathElement = Element;
                 // Only a real rename can change the referenced attribute element; otherwise the
                 // node element is passed on.
                 if (!string.IsNullOrEmpty(newPath) && oldPath != null)

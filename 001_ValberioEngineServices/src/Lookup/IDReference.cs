@@ -92,9 +92,10 @@ namespace Valberio.Engine.Services.Lookup
 
             if(oldPath != null)
             {
-                // Matches by prefix, so references to attributes nested below the renamed path are
-                // rewritten too.
-                if (ReferenceAttributeValue.StartsWith(oldPath))
+                // Matches the path itself or a path below it, so references to attributes nested
+                // below the renamed path are rewritten too, and a sibling whose name only begins
+                // with the same characters is not.
+                if (ReferenceAttributeValue == oldPath || ReferenceAttributeValue.StartsWith(oldPath + "/"))
                 {
                     if (string.IsNullOrWhiteSpace(newPath))
                     {
@@ -122,9 +123,11 @@ namespace Valberio.Engine.Services.Lookup
                     SetValue(xElement, null);
                     return false;
                 }
-                if (oldName != null)
+                // Only the interface name after the ID part is replaced; the ID part may hold the
+                // same text.
+                if (!string.IsNullOrEmpty(oldName))
                 {
-                    SetValue(xElement, ReferenceAttributeValue.Replace(oldName, newName));
+                    SetValue(xElement, ReferenceAttributeValue[..^oldName.Length] + newName);
                 }
             }
             return true;
