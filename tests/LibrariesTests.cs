@@ -170,6 +170,7 @@ public class LibrariesTests
     private const string BaseEd1 = "https://lib/QuaviFen_Base_RoleClassLib_VALBERIOEd1_1.0.0.valberio";
     private const string BaseEd2 = "https://lib/QuaviFen_Base_RoleClassLib_VALBERIOEd2_1.1.0.valberio";
     private const string AttributesEd2 = "https://lib/QuaviFen_Base_AttributeTypeLib_VALBERIOEd2_1.2.0.valberio";
+    private const string AttributesEd1 = "https://lib/QuaviFen_Base_AttributeTypeLib_VALBERIOEd1_2.0.0.valberio";
 
     private static readonly string CatalogueJson = $$"""
         { "Libraries": [
@@ -178,7 +179,8 @@ public class LibrariesTests
               { "Version": "1.0.0", "CAEXVersion": "3.0", "DownloadLinks": [ "https://lib/old.valberio" ] },
               { "Version": "1.1.0", "CAEXVersion": "3.0", "DownloadLinks": [ "https://lib/doc.pdf", "{{BaseEd2}}" ] } ] } ] },
             { "CAEXType": "AttributeTypeLib", "Libraries": [ { "Name": "QuaviFen_Base_AttributeTypeLib", "Versions": [
-              { "Version": "1.2.0", "CAEXVersion": "3.0", "DownloadLinks": [ "{{AttributesEd2}}" ] } ] } ] } ] }
+              { "Version": "1.2.0", "CAEXVersion": "3.0", "DownloadLinks": [ "{{AttributesEd2}}" ] },
+              { "Version": "2.0.0", "CAEXVersion": "3.0", "DownloadLinks": [ "{{AttributesEd1}}" ] } ] } ] } ] }
         """;
 
     /// <summary>A library server over a local catalogue folder and an in-memory class repository.</summary>
@@ -224,14 +226,14 @@ public class LibrariesTests
         return document;
     }
 
-    private static (CAEXDocument, List<string>) Transform(string? catalogueFolder)
+    private static (CAEXDocument, List<string>) Transform(string? catalogueFolder, VALBERIOEditionEnum edition = VALBERIOEditionEnum.Edition2)
     {
         var log = new List<string>();
         var transformer = VALBERIOEditionTransformer.Register();
         try
         {
             var result = ServiceLocator.GetService<IAMLEditionTransform>().TransformToEdition(new LocalLibraryService(catalogueFolder), Document215(),
-                VALBERIOEditionEnum.Edition2, (t, m) => { Assert.Same(transformer, t); log.Add(m); });
+                edition, (t, m) => { Assert.Same(transformer, t); log.Add(m); });
             return (result, log);
         }
         finally
@@ -241,7 +243,7 @@ public class LibrariesTests
     }
 
     [Fact]
-    public void EditionTransformer_MovesDocumentToEdition2WithCatalogueLinksAndAttributeTypes()
+    public void EditionTransformer_MovesDocumentToAskedEditionWithCatalogueLinksAndAttributeTypes()
     {
         var dir = Directory.CreateTempSubdirectory("valberio-edition-").FullName;
         try
@@ -268,6 +270,10 @@ public class LibrariesTests
             var speed = file.AttributeTypeLib["Transformed_AttributeTypeLib"].AttributeType["speed"];
             Assert.Equal("1.0.0", speed.Version);
             Assert.Equal(speed.Node, motor.Attribute["Speed"].AttributeTypeReference.Node);
+
+            // edition 1 asked for: the attribute types come from the repository's edition-1 version
+            (result, _) = Transform(dir, VALBERIOEditionEnum.Edition1);
+            Assert.Equal(AttributesEd1, result.CAEXFile.ExternalReference.Last().Path);
         }
         finally
         {

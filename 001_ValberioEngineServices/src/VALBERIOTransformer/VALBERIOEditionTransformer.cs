@@ -255,7 +255,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
                 AttributeType attributeType = attributeReferences.Value[0];
                 ClassRepositoryItem latestVersion = classRepository
                     .SearchSimilar(attributeType.Name, attributeType.Name.Length)
-                    .Where(e => e.VALBERIOEdition == "VALBERIOEd2")
+                    .Where(e => e.VALBERIOEdition == edition.VALBERIOEditionString())
                     .OrderByDescending(v => Resources.Files.SemanticVersion.Parse(v.LibraryVersion)).FirstOrDefault();
 
                 if (latestVersion != null)
