@@ -135,6 +135,26 @@ public class ValidatorTests : IDisposable
     }
 
     [Fact]
+    public void ValidateAll_FtpReferenceThatCannotBeReached_IsAFinding()
+    {
+        var validator = ValidatorService.Register();
+        try
+        {
+            var doc = CAEXDocument.New_CAEXDocument();
+            const string path = "ftp://127.0.0.1:1/missing.valberio"; // nothing listens on this port
+            doc.CAEXFile.New_ExternalReference(path, "ftp");
+
+            var finding = Assert.Single(validator.ValidateAll(doc).Cast<ValidationElement>(), f => f.ValidationType == ValidationTypeEnum.FileReferenceValidation);
+
+            Assert.Equal("can't resolve path reference " + path + "  to an existing file", finding.ValidationInformation);
+        }
+        finally
+        {
+            ValidatorService.UnRegister();
+        }
+    }
+
+    [Fact]
     public void IDAndNameValidation_AnswerForProposedValues()
     {
         var validator = ValidatorService.Register();
@@ -205,6 +225,7 @@ public class ValidatorTests : IDisposable
             Assert.Equal((RepairTypeEnum.RemoveAlias, "removable alias"), (alias.AvailableRepairOptions, alias.ValidationInformation));
             Assert.Equal(RepairTypeEnum.PathReferenceOption, Finding(aliasFindings, unresolved, ValidationTypeEnum.MissingAliasReferenceValidation).AvailableRepairOptions);
             Assert.All(aliasFindings, f => Assert.True(validator.Repair(f)));
+            Assert.False(RepairTypeEnum.CheckAliasInExternalReference.HasFlag(RepairTypeEnum.NotRepairable));
             Assert.Equal("Lib/S", removable.RefBaseSystemUnitPath);
             Assert.Null(unresolved.RefBaseSystemUnitPath);
 

@@ -124,7 +124,7 @@ namespace Valberio.Engine.Services
         /// <summary>
         ///   The Errors of this type have no repairs.
         /// </summary>
-        NotRepairable = 0x10000,
+        NotRepairable = 0x800000,
         
         /// <summary>
         ///   The error of this type can be repaired by generating a unique or valid ID for the element.

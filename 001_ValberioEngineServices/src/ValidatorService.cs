@@ -880,12 +880,18 @@ public class ValidatorService:IValidator<ValidationElement>
         }
         if (uri.Scheme == Uri.UriSchemeFtp)
         {
-            var request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(uri);
+            try
+            {
+                var request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(uri);
 
-            request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
+                request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
 
-            var response = (System.Net.FtpWebResponse)request.GetResponse();
-            return response?.StatusCode == System.Net.FtpStatusCode.CommandOK;
+                using (var response = (System.Net.FtpWebResponse)request.GetResponse())
+                {
+                    return response?.StatusCode == System.Net.FtpStatusCode.CommandOK;
+                }
+            }
+            catch { return false; }
         }
 
         return false;
