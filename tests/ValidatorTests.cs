@@ -217,7 +217,10 @@ public class ValidatorTests : IDisposable
             var all = validator.ValidateAll(doc).ToList();
             Assert.Equal(RepairTypeEnum.ChangeRootDocument, Finding(all, unresolved, ValidationTypeEnum.PathReferenceValidation).AvailableRepairOptions);
             Assert.Equal("undefined ID", Finding(all, noID, ValidationTypeEnum.IDValidation).ValidationInformation);
-            Assert.Equal("warning:\n undefined ID", Finding(validator.ValidateAllWithoutStrictID(doc), noID, ValidationTypeEnum.IDValidation).ValidationInformation);
+            Assert.Equal("undefined ID", Finding(validator.ValidateAllWithoutStrictID(doc), noID, ValidationTypeEnum.IDValidation).ValidationInformation);
+            var classMember = twin.InternalElement.Append("M");
+            classMember.Node.SetAttributeValue("ID", null);
+            Assert.Equal("warning:\n undefined ID", Finding(validator.ValidateAllWithoutStrictID(doc), classMember, ValidationTypeEnum.IDValidation).ValidationInformation);
 
             var aliasFindings = validator.ValidateAliasReferences(doc).ToList();
             Assert.Equal(2, aliasFindings.Count);

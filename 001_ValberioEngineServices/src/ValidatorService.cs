@@ -546,7 +546,8 @@ public class ValidatorService:IValidator<ValidationElement>
     {
         if (obj is InternalElementType)
         {
-            return true;
+            // Only an element inside a class counts; one in an instance hierarchy needs its ID.
+            return obj.Node.Ancestors().Any(n => n.IsCAEXClass(false));
         }
 
         if (obj is not ExternalInterfaceType) return false;
