@@ -33,31 +33,31 @@ public class PublicLibraryCatalog : IJsonOnDeserialized
         {
             foreach (Library library in libraryType.Libraries)
             {
-                foreach (var LibraryVersion in library.Versions)
+                foreach (var libraryVersion in library.Versions)
                 {
                     // Runs before Library is set, so anything in the revision chain that reads
                     // RelatedLibraryVersion.Library must wait until this pass has finished.
-                    LibraryVersion.OnDeserialized();
-                    LibraryVersion.Library = library;
+                    libraryVersion.OnDeserialized();
+                    libraryVersion.Library = library;
                     // A version without its own key falls back to the catalogue-wide key; an empty
                     // string counts as missing too.
-                    if (string.IsNullOrEmpty(LibraryVersion.PublicKey))
+                    if (string.IsNullOrEmpty(libraryVersion.PublicKey))
                     {
-                        LibraryVersion.PublicKey = PublicKey;
+                        libraryVersion.PublicKey = PublicKey;
                     }
 
                     // Old LibraryDatabases didn't have an VALBERIO Version. First Editions are installed with version 2.15, 
                     // second Editions with version 3.0
-                    if (string.IsNullOrEmpty(LibraryVersion.VALBERIOEdition))
+                    if (string.IsNullOrEmpty(libraryVersion.VALBERIOEdition))
                     {
                         // Any CAEX version other than "2.15" or "3.0" leaves VALBERIOEdition empty.
-                        switch (LibraryVersion.CAEXVersion)
+                        switch (libraryVersion.CAEXVersion)
                         {
                             case "2.15":
-                                LibraryVersion.VALBERIOEdition = "VALBERIOEd1";
+                                libraryVersion.VALBERIOEdition = "VALBERIOEd1";
                                 break;
                             case "3.0":
-                                LibraryVersion.VALBERIOEdition = "VALBERIOEd2";
+                                libraryVersion.VALBERIOEdition = "VALBERIOEd2";
                                 break;
                         }
                     }
@@ -558,11 +558,11 @@ public static class SignedLibraryVersionExtensions
     /// <returns></returns>
     public static string Description(this ISignedLibraryVersion signedLibraryVersion)
     {
-        PublicLibraryCatalog.LibraryVersion? library = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
+        PublicLibraryCatalog.LibraryVersion? libraryVersion = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
 
-        if (library is not null)
+        if (libraryVersion is not null)
         {
-            return library.Description;
+            return libraryVersion.Description;
         }
         if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
         {
@@ -574,11 +574,11 @@ public static class SignedLibraryVersionExtensions
 
     public static string LibraryName(this ISignedLibraryVersion signedLibraryVersion)
     {
-        PublicLibraryCatalog.LibraryVersion? library = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
+        PublicLibraryCatalog.LibraryVersion? libraryVersion = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
 
-        if (library is not null)
+        if (libraryVersion is not null)
         {
-            return library.Library.Name;
+            return libraryVersion.Library.Name;
         }
         if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
         {
@@ -590,11 +590,11 @@ public static class SignedLibraryVersionExtensions
 
     public static void SetDescription(this ISignedLibraryVersion signedLibraryVersion, string description)
     {
-        PublicLibraryCatalog.LibraryVersion? library = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
+        PublicLibraryCatalog.LibraryVersion? libraryVersion = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
 
-        if (library is not null)
+        if (libraryVersion is not null)
         {
-            library.Description = description;
+            libraryVersion.Description = description;
         }
         // A plain if is used here, not else-if; the two casts cannot both succeed, so only one
         // branch ever runs.
@@ -612,11 +612,11 @@ public static class SignedLibraryVersionExtensions
     /// <returns></returns>
     public static string Version(this ISignedLibraryVersion signedLibraryVersion)
     {
-        PublicLibraryCatalog.LibraryVersion? library = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
+        PublicLibraryCatalog.LibraryVersion? libraryVersion = signedLibraryVersion as PublicLibraryCatalog.LibraryVersion;
 
-        if (library is not null)
+        if (libraryVersion is not null)
         {
-            return library.Version;
+            return libraryVersion.Version;
         }
         if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
         {
