@@ -86,7 +86,7 @@ public class PublicLibraryCatalog : IJsonOnDeserialized
 
         // Pads a short version to three parts so it matches the stored form, e.g. "2" becomes
         // "2.0.0" and "2.1" becomes "2.1.0"; a version with three or more parts is left as it is.
-        for (int partCount = libraryVersion.Split('.').ToList().Count; partCount < 3; partCount++)
+        for (int partCount = libraryVersion.Split('.').Length; partCount < 3; partCount++)
         {
             libraryVersion += ".0";
         }
@@ -239,7 +239,7 @@ public class PublicLibraryCatalog : IJsonOnDeserialized
             {
                 // Reading this property can change Version: a single-part value such as "3" is
                 // stored back as "3.0" before parsing.
-                if (Version.Split('.', '-').ToList().Count < 2)
+                if (Version.Split('.', '-').Length < 2)
                     Version += ".0";
 
                 // A version that fails strict parsing is treated as 1.0.0, so in HighestVersion it
@@ -395,9 +395,7 @@ public class PublicLibraryCatalog : IJsonOnDeserialized
             return false;
         }
 
-        var v = library[version, caexVersion];
-
-        return v is not null;
+        return library[version, caexVersion] is not null;
     }
 
     public LibraryVersion? LibVersion(string tagName, string libraryName, string version, string caexVersion)
@@ -564,7 +562,7 @@ public static class SignedLibraryVersionExtensions
         {
             return libraryVersion.Description;
         }
-        if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
+        if (signedLibraryVersion is PublicLibraryCatalog.LibraryRevision revision)
         {
             return revision.RelatedLibraryVersion.Description();
         }
@@ -580,7 +578,7 @@ public static class SignedLibraryVersionExtensions
         {
             return libraryVersion.Library.Name;
         }
-        if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
+        if (signedLibraryVersion is PublicLibraryCatalog.LibraryRevision revision)
         {
             return revision.RelatedLibraryVersion.LibraryName();
         }
@@ -598,7 +596,7 @@ public static class SignedLibraryVersionExtensions
         }
         // A plain if is used here, not else-if; the two casts cannot both succeed, so only one
         // branch ever runs.
-        if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
+        if (signedLibraryVersion is PublicLibraryCatalog.LibraryRevision revision)
         {
             revision.RelatedLibraryVersion.SetDescription(description);
         }
@@ -618,7 +616,7 @@ public static class SignedLibraryVersionExtensions
         {
             return libraryVersion.Version;
         }
-        if (signedLibraryVersion as PublicLibraryCatalog.LibraryRevision is { } revision)
+        if (signedLibraryVersion is PublicLibraryCatalog.LibraryRevision revision)
         {
             return revision.RelatedLibraryVersion.Version();
         }

@@ -388,11 +388,9 @@ namespace Valberio.Engine.Resources.Files
         {
             if (_isConsistentLibtype && oldVersionModel._isConsistentLibtype)
             {
-                SemanticVersion oldSemVersion = oldVersionModel.SemanticVersion;
-
                 return SemanticVersion is not null &&
                        oldVersionModel is not null &&
-                       SemanticVersion > oldSemVersion &&
+                       SemanticVersion > oldVersionModel.SemanticVersion &&
                        Producer == oldVersionModel.Producer &&
                        Domain == oldVersionModel.Domain &&
                        Extension == oldVersionModel.Extension &&
