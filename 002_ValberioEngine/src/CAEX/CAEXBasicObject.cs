@@ -165,7 +165,7 @@ public class CAEXBasicObject : CAEXWrapper, ICAEXContainer, ICAEXBasicObject
         return caexObject switch
         {
             RevisionType o => Revision.Insert(o, asFirst) != null,
-            SourceObjectInformationType o1 => SourceObjectInformation.Insert(o1, asFirst) != null,
+            SourceObjectInformationType o => SourceObjectInformation.Insert(o, asFirst) != null,
             _ => false
         };
     }
@@ -184,7 +184,7 @@ public class CAEXBasicObject : CAEXWrapper, ICAEXContainer, ICAEXBasicObject
         return caexObject switch
         {
             RevisionType o => Revision.Import(o, name, withSubclasses),
-            SourceObjectInformationType o1 => SourceObjectInformation.Import(o1, name, withSubclasses),
+            SourceObjectInformationType o => SourceObjectInformation.Import(o, name, withSubclasses),
             _ => null
         };
     }

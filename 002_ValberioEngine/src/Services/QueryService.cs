@@ -653,11 +653,11 @@ namespace Valberio.Engine.Services
             // Walk from the CAEXFile root, taking for each path segment the first direct child
             // whose Name matches. For example, "Lib/Robot/Arm" takes three steps, and a missing
             // segment at any level returns null.
-            var parthNames = path.PathNameArrayWithSeparator(caexDocument.Schema);
+            var pathNames = path.PathNameArrayWithSeparator(caexDocument.Schema);
             start = caexDocument.CAEXFile.Node;
-            foreach (var parthPart in parthNames)
+            foreach (var pathPart in pathNames)
             {
-                start = start.Elements().FirstOrDefault(el => (el.Attribute("Name")?.Value == parthPart));
+                start = start.Elements().FirstOrDefault(el => (el.Attribute("Name")?.Value == pathPart));
                 if (start == null) return null;
             }
             return start.CreateCAEXWrapper() as CAEXObject;

@@ -372,17 +372,17 @@ namespace  Valberio.Engine.CAEX.Extensions
       {
         // Here existing means that this reference does not need to be carried across.
         var existing = false;
-        var galaxyElements = ServiceLocator.QueryService
+        var aliasReferences = ServiceLocator.QueryService
           .ElementsWithAliasReference(instanceHierarchyCopy, externalRef.Alias, "")
           .ToList();
         // When no copied element uses this alias, the reference is not needed and is skipped.
-        if (galaxyElements.Count == 0)
+        if (aliasReferences.Count == 0)
         {
           existing = true;
         }
         else
         {
-          foreach (ICAEXReference r in galaxyElements)
+          foreach (ICAEXReference r in aliasReferences)
           {
             var value = r.ReferenceAttributeValue;
             if (!string.IsNullOrEmpty(value) && r.CaexObject != null)

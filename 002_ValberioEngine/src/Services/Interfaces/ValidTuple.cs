@@ -7,10 +7,10 @@ namespace Valberio.Engine.Services.Interfaces
 	{
 		public bool IsValid;
 		public string Message;
-		public ValidTuple(bool v1, string v2)
+		public ValidTuple(bool isValid, string message)
 		{
-			this.IsValid = v1;
-			this.Message = v2;
+			this.IsValid = isValid;
+			this.Message = message;
 		}
 	}
 }
