@@ -148,7 +148,7 @@ namespace Valberio.Engine.CAEX
         /// <summary>
         /// Gets the qualified interfaces for the assigned role class referenced in the interface name.
         /// </summary>
-        public IEnumerable<(RoleClassType roleClass, ExternalInterfaceType interface1)> QualifiedRoleClassInterfaces
+        public IEnumerable<(RoleClassType roleClass, ExternalInterfaceType externalInterface)> QualifiedRoleClassInterfaces
         {
             get
             {
