@@ -205,12 +205,12 @@ public abstract class XmlSchemaManager
     {
         return Attributes(parentName, childName).FirstOrDefault(a => a.Name == attributeName)?.Use is XmlSchemaUse.Required;
     }
-    public decimal MaxOccurence(string parentName, string childName)
+    public decimal MaxOccurrence(string parentName, string childName)
     {
-        // Returns 0 when the pair is unknown. MinOccurence returns -1 instead.
+        // Returns 0 when the pair is unknown. MinOccurrence returns -1 instead.
         return XmlSchemaInfo(parentName, childName, out var info) ? info.SchemaElement.MaxOccurs : 0;
     }
-    public decimal MinOccurence(XName parentName, XName childName)
+    public decimal MinOccurrence(XName parentName, XName childName)
     {
         return XmlSchemaInfo(parentName, childName, out var info) ? info.SchemaElement.MinOccurs : -1;
     }

@@ -138,7 +138,7 @@ namespace Valberio.Engine.Xml.Extensions
 		    if (content == null)
 		    {
 			    if (child == null ||
-			        XmlCAEXSchema.SchemaManager(child).MinOccurence(owner.Name, child.Name) != 0)
+			        XmlCAEXSchema.SchemaManager(child).MinOccurrence(owner.Name, child.Name) != 0)
 			    {
 				    return child;
 			    }
