@@ -624,9 +624,8 @@ namespace Valberio.Engine.Services
 
                 if (_PathLookup == null || !_PathLookup.TryGetValue(externalReferenceType.ExternalDocument, out var lookup))
                 {
-                    var d = FindByPath(externalReferenceType.ExternalDocument, path.RemoveAlias(),
-                                       resolveAlias);
-                    return d;
+                    return FindByPath(externalReferenceType.ExternalDocument, path.RemoveAlias(),
+                                      resolveAlias);
                 }
                 else
                 {
@@ -900,8 +899,7 @@ namespace Valberio.Engine.Services
                                ? n.DescendantsAndSelf().Where(predicate)
                                : n.DescendantsAndSelf(caexObject.XName(elementName)).Where(predicate);
             }
-            IEnumerable<XElement> result = Array.Empty<XElement>();
-            return result;
+            return Array.Empty<XElement>();
         }
 
         /// <summary>
