@@ -188,20 +188,20 @@ namespace  Valberio.Engine.CAEX.Extensions
       // With six parts the fourth is read as the extension; with five it is skipped. For example,
       // "p_d_lib_ext_2_1" gives edition "2" and version "1", and "p_d_lib_2_1" gives the same
       // edition and version with a null extension.
-      string[] param = caexFile.FileName.Split('_');
+      string[] parts = caexFile.FileName.Split('_');
       int i = 0;
       // With fewer than five parts every out value stays null. With more than six parts the
       // extension is skipped and the trailing parts are left unread.
-      if (param.Length >= 5)
+      if (parts.Length >= 5)
       {
-        producer = param[i++];
-        domain = param[i++];
-        libType = param[i++];
-        if (param.Length == 6)         
-          extension = param[i++];
-        edition = param[i++];
+        producer = parts[i++];
+        domain = parts[i++];
+        libType = parts[i++];
+        if (parts.Length == 6)         
+          extension = parts[i++];
+        edition = parts[i++];
         // Version is read last, so it always follows edition in the filename.
-        version = param[i];
+        version = parts[i];
       }
     }
 
