@@ -330,14 +330,14 @@ namespace Valberio.Engine.CAEX
 
             foreach (var  roleClass in (CAEXParent as InternalElementType).SupportedRoleClass.Where(src => src.RoleClass!= null && src.RoleClass !=RoleClass).Select(s => s.RoleClass).ToList())
             {
-                foreach (var at  in roleClass.GetInheritedInterfacesAndDescendants(true))
+                foreach (var inheritedInterface  in roleClass.GetInheritedInterfacesAndDescendants(true))
                 {
                     // Matching is by object equality with interfaces inherited from the further
                     // supported role classes.
-                    if (at != externalInterface) continue;
+                    if (inheritedInterface != externalInterface) continue;
     
-                    var assignedAttributeName = roleClass.Name + "." + externalInterface.Name;
-                    if (ExternalInterface[assignedAttributeName] != null) continue;
+                    var assignedInterfaceName = roleClass.Name + "." + externalInterface.Name;
+                    if (ExternalInterface[assignedInterfaceName] != null) continue;
                     
                     var value = externalInterface.Copy(false, false, false) as ExternalInterfaceType;
                     if (value == null) continue;
@@ -345,7 +345,7 @@ namespace Valberio.Engine.CAEX
                     // The inserted copy gets a fresh ID so that it differs from the source
                     // interface.
                     value.ID = CAEXObject.NewGUID;
-                    value.Name = assignedAttributeName;
+                    value.Name = assignedInterfaceName;
                     return ExternalInterface.Insert(value , false);
                 }
             }
