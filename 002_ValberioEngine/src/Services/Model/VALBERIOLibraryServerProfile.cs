@@ -27,12 +27,11 @@ public class VALBERIOLibraryServerProfile : PasswordProtected, ICredentials, IJs
 
   public NetworkCredential Credentials(VALBERIOLibraryServerDataProfile data)
   {
-    var credentials = new NetworkCredential()
+    return new NetworkCredential()
     {
       UserName = string.IsNullOrWhiteSpace(data.UserName) ? UserName : data.UserName,
       Password = string.IsNullOrWhiteSpace(data.Password) ? Password : data.Password,
     };
-    return credentials;
   }
 
   public void LoginFailed()
