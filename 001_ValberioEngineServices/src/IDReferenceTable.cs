@@ -6,7 +6,7 @@ namespace Valberio.Engine.Services
     /// Keeps identifier-keyed elements and referencing attributes; every member defers to the
     /// CAEXReferenceTable base behaviour.
     /// </summary>
-    internal class IDRefererenceTable : CAEXReferenceTable
+    internal class IDReferenceTable : CAEXReferenceTable
     {
         public override NodeCollection AddElement(string key, XElement element)
         {
