@@ -90,7 +90,7 @@ namespace Valberio.Engine.Services
     /// Class paths are indexed before the reference attributes of the same node. Nameless classes
     /// are left out of the path table because they give no usable path key.
     /// </summary>
-    internal void AddElementAndDescandants(LookupService service, XElement element)
+    internal void AddElementAndDescendants(LookupService service, XElement element)
     {
       foreach (var node in element.DescendantsAndSelf())
       {

@@ -145,7 +145,7 @@ namespace Valberio.Engine.Services
                 lookupTables = new LookupTables(this, document);
                 // Indexes the whole file, so the new tables already contain every element present
                 // at this moment.
-                lookupTables?.AddElementAndDescandants(document.CAEXFile);
+                lookupTables?.AddElementAndDescendants(document.CAEXFile);
                 _documentsLoading.Remove(document);
             }
             catch
@@ -661,7 +661,7 @@ namespace Valberio.Engine.Services
             var wasLoaded = _caexElementDictionary.IsLoaded(e.CAEXDocument.XDocument);
             var lookupTables = _caexElementDictionary.GetOrLoadValue(e.CAEXDocument.XDocument, false);
             if (wasLoaded)
-                lookupTables?.AddElementAndDescandants(e.CAEXElement);
+                lookupTables?.AddElementAndDescendants(e.CAEXElement);
         }
 
         private void HandleDeleting(CAEXElementChangeEventArgs e)
@@ -673,7 +673,7 @@ namespace Valberio.Engine.Services
             if (!(IsAutoUpdateEnabled || _caexElementDictionary.IsLoaded(e.CAEXDocument.XDocument)))
                 return;
             var table = _caexElementDictionary.GetOrLoadValue(e.CAEXDocument.XDocument, false);
-            table?.DeleteElementAndDescandants(e.CAEXElement);
+            table?.DeleteElementAndDescendants(e.CAEXElement);
         }
 
         private void HandleIDChanged(CAEXElementChangeEventArgs e)

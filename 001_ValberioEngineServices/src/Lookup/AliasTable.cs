@@ -64,7 +64,7 @@ namespace Valberio.Engine.Services.Lookup
             var allAliasReferences = this.SelectMany(v => v.Value.Select(y => (v.Key, y)));
 
             if (!string.IsNullOrEmpty(elementName))
-                return allAliasReferences.Where(r => CAEXNodeTable.IsDecendantWithName(r.Item2.Element, root, elementName, includeSelf));
+                return allAliasReferences.Where(r => CAEXNodeTable.IsDescendantWithName(r.Item2.Element, root, elementName, includeSelf));
 
             return allAliasReferences.Where(r => CAEXNodeTable.IsDescendant(r.Item2.Element, root, includeSelf));
             
@@ -118,7 +118,7 @@ namespace Valberio.Engine.Services.Lookup
             if (string.IsNullOrEmpty(elementName))
                 return references.Where(r => CAEXNodeTable.IsDescendant(r.Element, root, false));
 
-            return references.Where(r => CAEXNodeTable.IsDecendantWithName(r.Element, root, elementName, false));
+            return references.Where(r => CAEXNodeTable.IsDescendantWithName(r.Element, root, elementName, false));
         }
 
         internal void RemoveFromAliasTable(string alias, XElement xElement, string oldReference)

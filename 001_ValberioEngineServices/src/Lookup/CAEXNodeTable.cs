@@ -20,7 +20,7 @@ namespace Valberio.Engine.Services.Lookup
         /// <summary>
         /// Without a root only the tag name is compared.
         /// </summary>
-        internal static bool IsDecendantWithName(XElement xElement, XElement root, string elementName, bool includeSelf)
+        internal static bool IsDescendantWithName(XElement xElement, XElement root, string elementName, bool includeSelf)
         {
             return root == null ? xElement.Name.LocalName == elementName :
                 xElement.Name.LocalName == elementName && xElement.IsDescendant(root, includeSelf);

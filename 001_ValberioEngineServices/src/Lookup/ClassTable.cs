@@ -88,7 +88,7 @@ namespace Valberio.Engine.Services.Lookup
         /// A direct path match wins; otherwise the path may be stale, so the node is found through
         /// the reference held by this element and attribute.
         /// </summary>
-        internal CAEXNode? FíndByReference(string path, XElement xElement, string attributeName)
+        internal CAEXNode? FindByReference(string path, XElement xElement, string attributeName)
         {
             if (FindByPath(path) is { } RefString)
                 return RefString;
@@ -203,7 +203,7 @@ namespace Valberio.Engine.Services.Lookup
             var docRoot = Root(caexObject);
 
             if (!string.IsNullOrEmpty(elementName))
-                return FilteredPathReferences(e => IsDecendantWithName(e, docRoot, elementName, includeSelf));
+                return FilteredPathReferences(e => IsDescendantWithName(e, docRoot, elementName, includeSelf));
 
             return FilteredPathReferences(e => IsDescendant(e, docRoot, includeSelf));
         }

@@ -248,7 +248,7 @@ namespace Valberio.Engine.Services.Lookup
             }
 
             return findByID.IDReferences.Where(r =>
-                IsDecendantWithName(r.Element, root, elementName, false));
+                IsDescendantWithName(r.Element, root, elementName, false));
         }
 
         internal IEnumerable<SystemUnitClassType> ElementsWithInternalLinkRelations(CAEXBasicObject caexObject)
@@ -275,7 +275,7 @@ namespace Valberio.Engine.Services.Lookup
             return value;
         }
 
-        internal CAEXNode FíndByReference(string ID, XElement xElement, string attributeName)
+        internal CAEXNode FindByReference(string ID, XElement xElement, string attributeName)
         {
             var findByID = FindByID(ID);
             if (findByID != null)
@@ -324,7 +324,7 @@ namespace Valberio.Engine.Services.Lookup
             if (!string.IsNullOrEmpty(elementName))
             {
                 return AllIDReferences.Where(r =>
-                         IsDecendantWithName(r.Element, root, elementName, includeSelf));
+                         IsDescendantWithName(r.Element, root, elementName, includeSelf));
             }
 
             return AllIDReferences.Where(r =>

@@ -49,17 +49,17 @@ namespace Valberio.Engine.Services.Lookup
 
         internal NameReferenceTable NameRefTable { get; }
 
-        internal void AddElementAndDescandants(CAEXFileType caexFile)
+        internal void AddElementAndDescendants(CAEXFileType caexFile)
         {
             if (caexFile?.Node != null)
-                AddElementAndDescandants(caexFile.Node);
+                AddElementAndDescendants(caexFile.Node);
         }
 
         /// <summary>
         /// Classes and elements with ID are registered first, so that the references of the same
         /// subtree find their targets.
         /// </summary>
-        internal void AddElementAndDescandants(XElement element)
+        internal void AddElementAndDescendants(XElement element)
         {
             var nodes = element.DescendantsAndSelf().ToList();
             foreach (var node in nodes)
@@ -82,7 +82,7 @@ namespace Valberio.Engine.Services.Lookup
         /// classes and IDs. References from outside that pointed into the subtree are registered
         /// again by their (possibly auto-updated) values.
         /// </summary>
-        internal void DeleteElementAndDescandants(XElement element)
+        internal void DeleteElementAndDescendants(XElement element)
         {
             var nodes = element.DescendantsAndSelf().ToList();
             var removed = new HashSet<XElement>(nodes);
@@ -147,7 +147,7 @@ namespace Valberio.Engine.Services.Lookup
             return IDTable.IDReferencesByFilter(caexObject, elementName, includeSelf)
                 .Concat(_blankIDReferences.Where(r => string.IsNullOrEmpty(elementName)
                     ? CAEXNodeTable.IsDescendant(r.Element, root, includeSelf)
-                    : CAEXNodeTable.IsDecendantWithName(r.Element, root, elementName, includeSelf)))
+                    : CAEXNodeTable.IsDescendantWithName(r.Element, root, elementName, includeSelf)))
                 .Concat(AliasTable.AliasReferencesByFilter(caexObject, elementName, includeSelf)
                     .Select(a => a.Item2)
                     .Where(a => !a.IsPathReference));

@@ -71,7 +71,7 @@ namespace Valberio.Engine.Services.Lookup
             return Values.SelectMany(r => r)
                 .Where(r => string.IsNullOrEmpty(elementName)
                     ? CAEXNodeTable.IsDescendant(r.Element, root, false)
-                    : CAEXNodeTable.IsDecendantWithName(r.Element, root, elementName, false))
+                    : CAEXNodeTable.IsDescendantWithName(r.Element, root, elementName, false))
                 .Where(r => !r.Element.IsAttributeOrType() ||
                             CAEXPathBuilder.AttributePathInAttributeReference(r.ReferenceAttributeValue ?? "",
                                 r.Element.CaexDocument(), out _).Length == 0);

@@ -67,7 +67,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
 
             // Must run before PrepareAttributeTypeLibrary, because that step reads
             // _libraryCatalog, which is loaded here.
-            ExchangeExtenals(libService, transformedDocument, edition);
+            ExchangeExternals(libService, transformedDocument, edition);
 
             // Each CAEX class gets an ID and version when it lacks them, because the newer schema
             // expects both.
@@ -96,7 +96,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
             return transformedDocument;
         }
 
-        private void ExchangeExtenals(IAMLLibraryService libService, CAEXDocument transformedDocument, VALBERIOEditionEnum edition)
+        private void ExchangeExternals(IAMLLibraryService libService, CAEXDocument transformedDocument, VALBERIOEditionEnum edition)
         {
             if (transformedDocument.CAEXFile.ExternalReference.Count == 0)
             {
@@ -300,7 +300,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
                 return string.Empty;
             }
 
-            // The lookup depends on the catalogue loaded in ExchangeExtenals; when that step
+            // The lookup depends on the catalogue loaded in ExchangeExternals; when that step
             // returned early, this yields an empty path and the reference is logged as an error.
             PublicLibraryCatalog.LibraryType libraryType = _libraryCatalog["AttributeTypeLib"];
             if (libraryType == null)
