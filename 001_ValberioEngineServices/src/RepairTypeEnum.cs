@@ -3,7 +3,7 @@ namespace Valberio.Engine.Services
     using System;
 
     /// <summary>
-    /// RepairErrorEnum reperesents the different types of repair.
+    /// RepairTypeEnum reperesents the different types of repair.
     /// </summary>
     [Flags]
     public enum RepairTypeEnum

@@ -1,7 +1,7 @@
 namespace Valberio.Engine.Services
 {
     /// <summary>
-    /// ValidationErrorTypeEnum reperesents the different types of validation error.
+    /// ValidationTypeEnum reperesents the different types of validation error.
     /// </summary>
     public enum ValidationTypeEnum
     {
