@@ -73,11 +73,11 @@ namespace Valberio.Engine.Services
             LookUpService?.Dispose();
             // Only a LookupService found in the locator is unregistered; any other IAutoUpdate
             // registration is left alone.
-            if (ServiceLocator.GetService<IAutoUpdate>() is LookupService cs)
+            if (ServiceLocator.GetService<IAutoUpdate>() is LookupService lookupService)
             {
                 ServiceLocator.UnRegister<IQuery>();
                 ServiceLocator.UnRegister<IAutoUpdate>();
-                cs.Dispose();
+                lookupService.Dispose();
             }
         }
 
@@ -473,12 +473,12 @@ namespace Valberio.Engine.Services
                 var refType = doc.ExternalReferenceFromAlias(alias);
                 if (refType == null)
                     return null;
-                var xD = refType.ExternalDocument;
-                if (xD == null)
+                var externalDocument = refType.ExternalDocument;
+                if (externalDocument == null)
                     return null;
                 // The alias is removed before the lookup, because IDs inside the external document
                 // carry no alias.
-                return xD.FindByID(CAEXPathBuilder.RemoveAlias(id, null), true);
+                return externalDocument.FindByID(CAEXPathBuilder.RemoveAlias(id, null), true);
             }
 
             return _caexElementDictionary.GetOrLoadValue(doc.XDocument)?

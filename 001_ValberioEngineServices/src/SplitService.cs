@@ -222,7 +222,7 @@ namespace Valberio.Engine.Services
 
             // The unique-name service is active only during the split. It is ended before the
             // external reference is added to the source.
-            ServiceLocator.BeginService<IUniqueName>(UniqueNameService.Register, out var c);
+            ServiceLocator.BeginService<IUniqueName>(UniqueNameService.Register, out var uniqueNameService);
             var splitDocument = CAEXDocument.New_CAEXDocument(sourceDocument.Schema);
             // Undo recording for the new document is paused while content is moved into it, and
             // resumed once it is saved. An exception before the save leaves it paused.
@@ -267,7 +267,7 @@ namespace Valberio.Engine.Services
             }
             finally
             {
-                ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+                ServiceLocator.EndService(UniqueNameService.UnRegister, uniqueNameService);
                 ServiceLocator.UndoRedoService?.Resume(splitDocument);
             }
 
@@ -315,7 +315,7 @@ namespace Valberio.Engine.Services
                 splitPointList.Remove(splitPoint);
             }
 
-            ServiceLocator.BeginService<IUniqueName>(UniqueNameService.Register, out var c);
+            ServiceLocator.BeginService<IUniqueName>(UniqueNameService.Register, out var uniqueNameService);
             var splitDocument = CAEXDocument.New_CAEXDocument(sourceDocument.Schema);
             ServiceLocator.UndoRedoService?.Pause(splitDocument);
 
@@ -338,7 +338,7 @@ namespace Valberio.Engine.Services
             }
             finally
             {
-                ServiceLocator.EndService(UniqueNameService.UnRegister, c);
+                ServiceLocator.EndService(UniqueNameService.UnRegister, uniqueNameService);
                 ServiceLocator.UndoRedoService?.Resume(splitDocument);
             }
 
@@ -424,15 +424,15 @@ namespace Valberio.Engine.Services
 
             if (!string.IsNullOrEmpty(sourceDocument.FilePath))
             {
-                var posFilePath = Path.GetDirectoryName(sourceDocument.FilePath);
+                var sourceFolder = Path.GetDirectoryName(sourceDocument.FilePath);
 
                 // A target in the source folder or below it is stored relative, e.g. source
                 // "C:\m\a.valberio" and target "C:\m\sub\b.valberio" give ".\sub\b.valberio". Only the
                 // folder prefix is replaced, and only when a separator follows it.
-                if (!string.IsNullOrEmpty(posFilePath) && !string.IsNullOrEmpty(sourceDocument.FilePath) &&
-                    filePath.StartsWith(posFilePath + Path.DirectorySeparatorChar))
+                if (!string.IsNullOrEmpty(sourceFolder) && !string.IsNullOrEmpty(sourceDocument.FilePath) &&
+                    filePath.StartsWith(sourceFolder + Path.DirectorySeparatorChar))
                 {
-                    filePath = "." + filePath.Substring(posFilePath.Length);
+                    filePath = "." + filePath.Substring(sourceFolder.Length);
                 }
             }
 
@@ -452,9 +452,9 @@ namespace Valberio.Engine.Services
         {
             var ret = new List<ICAEXReference>();
             var refs = sourceDocument.AllElementsWithIDReference();
-            foreach (var re in refs)
+            foreach (var group in refs)
             {
-                var caexObject = sourceDocument.FindByID(re.Key, true);
+                var caexObject = sourceDocument.FindByID(group.Key, true);
                 // IDs that do not resolve in the source are ignored.
                 if (caexObject == null)
                 {
@@ -468,7 +468,7 @@ namespace Valberio.Engine.Services
 
                 // Keeps only references whose owner lies outside the library that holds the
                 // target. Those are the ones that cross into the moved library.
-                ret.AddRange(re.ToList().Select(reference => new
+                ret.AddRange(group.ToList().Select(reference => new
                     {
                         reference, caex = reference.CaexObject
                     })

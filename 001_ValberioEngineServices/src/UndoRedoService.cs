@@ -214,8 +214,8 @@ namespace Valberio.Engine.Services
 			// failed parse yields DateTime.MinValue, which is also what an empty stack returns.
 			if (CanUndo(document) & undo)
 			{
-				DateTime.TryParse(GetOrLoadStacks(document.XDocument)?[UndoCommandStackNr].Peek().Item2, out var undoLT);
-				return undoLT;
+				DateTime.TryParse(GetOrLoadStacks(document.XDocument)?[UndoCommandStackNr].Peek().Item2, out var undoTime);
+				return undoTime;
 			}
 
 			// Reached when undo is true but there is nothing to undo, or when undo is false and
@@ -225,8 +225,8 @@ namespace Valberio.Engine.Services
 				return new DateTime();
 			}
 
-			DateTime.TryParse(GetOrLoadStacks(document.XDocument)?[RedoCommandStackNr].Peek().Item2, out var redoLT);
-			return redoLT;
+			DateTime.TryParse(GetOrLoadStacks(document.XDocument)?[RedoCommandStackNr].Peek().Item2, out var redoTime);
+			return redoTime;
 		}
 
 		/// <summary>

@@ -519,8 +519,8 @@ public class ValidatorService:IValidator<ValidationElement>
 
             if (xmlCharError != null)
             {
-                var validationKey1 = new ValidationKey(name.Value, ValidationTypeEnum.NameValidation);
-                yield return new ValidationElement(node, validationKey1)
+                var invalidCharsKey = new ValidationKey(name.Value, ValidationTypeEnum.NameValidation);
+                yield return new ValidationElement(node, invalidCharsKey)
                 {
                     ValidatedAttribute ="Name", ValidationInformation = "Name contains invalid xml charachters",
                     LongDescription = generateLongDescription ? xmlCharError : "",

@@ -114,11 +114,11 @@ namespace Valberio.Engine.Services.Lookup
             {
                 if (RestArray.Length == 0)
                 {
-                    var UntouchedNodesMacth = Value.GetUpdatedNode(xElement, CAEXNode.Identifier.NAME, out var NewNode);
+                    var UntouchedNodesMatch = Value.GetUpdatedNode(xElement, CAEXNode.Identifier.NAME, out var NewNode);
 
                     // Clearing path references with null names marks them as pointing to a removed
                     // element.
-                    UntouchedNodesMacth?.UpdatePathReferences(null, null);
+                    UntouchedNodesMatch?.UpdatePathReferences(null, null);
 
                     if (NewNode is null)
                     {
@@ -126,8 +126,8 @@ namespace Valberio.Engine.Services.Lookup
                         // still referenced it, it is kept in the shared deleted list.
                         Remove(pathParts[0]);
 
-                        if (UntouchedNodesMacth?.ElementReferences?.Any() == true)
-                            DeletedNodesWithReference.Add(UntouchedNodesMacth);
+                        if (UntouchedNodesMatch?.ElementReferences?.Any() == true)
+                            DeletedNodesWithReference.Add(UntouchedNodesMatch);
                     }
                     else
                         this[pathParts[0]] = NewNode;
@@ -256,7 +256,7 @@ namespace Valberio.Engine.Services.Lookup
                 return;
 
             // The node that doesn't match oldPath
-            var UntouchedNodesMacth = currentNode.GetUpdatedNode(xElement, CAEXNode.Identifier.NAME, out var NewNode);
+            var UntouchedNodesMatch = currentNode.GetUpdatedNode(xElement, CAEXNode.Identifier.NAME, out var NewNode);
 
             // Remove the old name from the reference.
             if (NewNode is not null)
@@ -264,13 +264,13 @@ namespace Valberio.Engine.Services.Lookup
             else
                 Remove(oldName);
 
-            if(UntouchedNodesMacth is not null)
+            if(UntouchedNodesMatch is not null)
             {
                 // The moved part is registered under the new name before its references are
                 // rewritten.
-                AddNode(newName, CAEXNode.Identifier.NAME, ref UntouchedNodesMacth);
+                AddNode(newName, CAEXNode.Identifier.NAME, ref UntouchedNodesMatch);
 
-                UntouchedNodesMacth.UpdatePathReferences(oldName, newName);
+                UntouchedNodesMatch.UpdatePathReferences(oldName, newName);
             }
         }
         #endregion Move to Nodes

@@ -26,9 +26,9 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
 
         public static VALBERIOEditionTransformer Register()
         {
-            VALBERIOEditionTransformer tranform = new VALBERIOEditionTransformer();
-            ServiceLocator.Register<IAMLEditionTransform>(tranform);
-            return tranform;
+            VALBERIOEditionTransformer transformer = new VALBERIOEditionTransformer();
+            ServiceLocator.Register<IAMLEditionTransform>(transformer);
+            return transformer;
         }
 
         public static void UnRegister()
@@ -214,11 +214,11 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
                         {
                             continue;
                         }
-                        string lowCase = attributeType.Name.ToLower();
-                        if (!attributeTypeReferences.TryGetValue(lowCase, out List<AttributeType> attributeTypes))
+                        string lowerCaseName = attributeType.Name.ToLower();
+                        if (!attributeTypeReferences.TryGetValue(lowerCaseName, out List<AttributeType> attributeTypes))
                         {
                             attributeTypes = new List<AttributeType>();
-                            attributeTypeReferences[lowCase] = attributeTypes;
+                            attributeTypeReferences[lowerCaseName] = attributeTypes;
                         }
                         attributeTypes.Add(attributeType);
                     }
