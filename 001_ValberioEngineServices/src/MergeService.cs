@@ -411,9 +411,9 @@ namespace Valberio.Engine.Services
             }
 
             // Check schema version and possibly update source
-            if (Version.TryParse(document.SchemaVersionString, out Version sourceVersion) && Version.TryParse(source.SchemaVersionString, out Version libraryVersion))
+            if (Version.TryParse(document.SchemaVersionString, out Version documentVersion) && Version.TryParse(source.SchemaVersionString, out Version sourceVersion))
             {
-                if (sourceVersion != libraryVersion)
+                if (documentVersion != sourceVersion)
                 {
                     if (!autoTransform)
                     {

@@ -261,12 +261,12 @@ namespace Valberio.Engine.Services
         /// <returns>Repair was successful</returns>
         internal bool RemoveAttributeValue()
         {
-            CAEXWrapper replacement = Element.CreateCAEXWrapper();
-            string oldRef = replacement.GetXAttributeValue(this.ValidatedAttribute);
+            CAEXWrapper element = Element.CreateCAEXWrapper();
+            string oldRef = element.GetXAttributeValue(this.ValidatedAttribute);
             // Setting null clears the validated attribute's value; the old value is kept only in
             // the message.
-            replacement.SetXAttributeValue(this.ValidatedAttribute, null);
-            RepairResult = "Reference '" + oldRef + "' removed in " + replacement.Name();
+            element.SetXAttributeValue(this.ValidatedAttribute, null);
+            RepairResult = "Reference '" + oldRef + "' removed in " + element.Name();
             return true;
         }
 
@@ -293,13 +293,13 @@ namespace Valberio.Engine.Services
         /// <returns>Repair was successful</returns>
         internal bool RemoveAlias()
         {
-            CAEXBasicObject replacement = Element.CreateCAEXWrapper() as CAEXBasicObject;
-            string reference = replacement.GetXAttributeValue(this.ValidatedAttribute);
+            CAEXBasicObject element = Element.CreateCAEXWrapper() as CAEXBasicObject;
+            string reference = element.GetXAttributeValue(this.ValidatedAttribute);
             // A missing attribute leaves the element unchanged and reports failure.
             if (reference == null) return false;
-            replacement.SetXAttributeValue(this.ValidatedAttribute,
-                reference.Replace(CAEXPathBuilder.AliasFromReference(reference, replacement.CAEXSchema())+"@", ""));
-            RepairResult = "Alias in '" + reference + "' removed in " + replacement.Name();
+            element.SetXAttributeValue(this.ValidatedAttribute,
+                reference.Replace(CAEXPathBuilder.AliasFromReference(reference, element.CAEXSchema())+"@", ""));
+            RepairResult = "Alias in '" + reference + "' removed in " + element.Name();
             return true;
 
         }

@@ -1158,11 +1158,11 @@ public class ValidatorService:IValidator<ValidationElement>
                 if (item.CaexObject == null || item.ReferenceAttributeName == "NewVersion" || item.ReferenceAttributeName == "OldVersion") continue;
                 var validate = new ValidationElement(item.CaexObject.Node, validationKey)
                     { ValidatedAttribute = item.ReferenceAttributeName };
-                string? id = item.CaexObject.GetXAttributeValue(item.ReferenceAttributeName);
+                string? value = item.CaexObject.GetXAttributeValue(item.ReferenceAttributeName);
                 
                 validate.AvailableRepairOptions |=
-                    (string.IsNullOrEmpty(id) ? RepairTypeEnum.RemoveEmptyReference : RepairTypeEnum.PathReferenceOption);
-                validate.ValidationInformation = string.IsNullOrEmpty(id) ? "undefined path" : "unresolvable path";
+                    (string.IsNullOrEmpty(value) ? RepairTypeEnum.RemoveEmptyReference : RepairTypeEnum.PathReferenceOption);
+                validate.ValidationInformation = string.IsNullOrEmpty(value) ? "undefined path" : "unresolvable path";
                 if (generateLongDescription)
                 {
                     validate.LongDescription = "The '" + item.ReferenceAttributeName + "' - Attribute has no value and shall be removed.";

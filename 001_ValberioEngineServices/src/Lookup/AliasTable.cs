@@ -75,7 +75,7 @@ namespace Valberio.Engine.Services.Lookup
         {
             // References whose path resolves to nothing, to another tag, or to a non-class element
             // (when only classes are wanted) are skipped before the derivation test.
-            foreach ((var alias, var refClass) in AllPathReferences().Select(aliasReference => new
+            foreach ((var aliasReference, var refClass) in AllPathReferences().Select(aliasReference => new
                 { aliasReference, refClass = Document.FindByPath(aliasReference.ReferenceAttributeValue, true) })
                 .Select(a => (a.aliasReference, a.refClass)))
             {
@@ -83,12 +83,12 @@ namespace Valberio.Engine.Services.Lookup
                     continue;
                 if (!string.IsNullOrEmpty(elementName) && refClass.TagName != elementName)
                     continue;
-                if (onlyClasses && alias.Element.IsCAEXClass() == false)
+                if (onlyClasses && aliasReference.Element.IsCAEXClass() == false)
                     continue;
                 if (refClass is not IClassWithBaseClassReference classWithBaseClass) continue;
                 // The comparison with true is needed because the derivation check may return null.
                 if (classWithBaseClass.ClassIsDerivedFrom(classPath)==true)
-                    yield return alias;
+                    yield return aliasReference;
             }
         }
 

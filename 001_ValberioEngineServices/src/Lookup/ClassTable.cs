@@ -29,8 +29,8 @@ namespace Valberio.Engine.Services.Lookup
         {
             // The path is split into name parts; without a document the CAEX 2.15 schema decides
             // how it is split.
-            var ParentPath = CAEXPathBuilder.PathNameArray(path, Document?.Schema ?? CAEXDocument.CAEXSchema.CAEX2_15, false);
-            var ParentPathArray = ParentPath[..^1];
+            var PathParts = CAEXPathBuilder.PathNameArray(path, Document?.Schema ?? CAEXDocument.CAEXSchema.CAEX2_15, false);
+            var ParentPathArray = PathParts[..^1];
 
             if (ParentPathArray.Length > 0)
             {
@@ -39,11 +39,11 @@ namespace Valberio.Engine.Services.Lookup
                 if (this[ParentPathArray, 0] is not { } ParentNode)
                     ParentNode = AddPathElement(string.Join(@"/", ParentPathArray), null);
 
-                return ParentNode.AddNewChildNode(ParentPath[^1], CAEXNode.Identifier.NAME, xElement);
+                return ParentNode.AddNewChildNode(PathParts[^1], CAEXNode.Identifier.NAME, xElement);
             }
 
             // A path with a single part becomes a top-level node of this table.
-            return AddNewNode(ParentPath[^1], CAEXNode.Identifier.NAME, xElement);
+            return AddNewNode(PathParts[^1], CAEXNode.Identifier.NAME, xElement);
         }
 
         internal IEnumerable<IClassWithBaseClassReference> AllClasses()
@@ -90,15 +90,15 @@ namespace Valberio.Engine.Services.Lookup
         /// </summary>
         internal CAEXNode? FindByReference(string path, XElement xElement, string attributeName)
         {
-            if (FindByPath(path) is { } RefString)
-                return RefString;
+            if (FindByPath(path) is { } node)
+                return node;
 
             // Search all the nodes for a reverse reference to this path.
-            foreach (var Element in this)
+            foreach (var entry in this)
             {
-                if (Element.Value.PathReferences.FirstOrDefault(r => r.ReferenceAttributeName == attributeName && ReferenceEquals(r.Element, xElement)) is { } reference)
-                    if (reference.ReferenceName != Element.Key)
-                        return Element.Value;
+                if (entry.Value.PathReferences.FirstOrDefault(r => r.ReferenceAttributeName == attributeName && ReferenceEquals(r.Element, xElement)) is { } reference)
+                    if (reference.ReferenceName != entry.Key)
+                        return entry.Value;
             }
 
             return null;
