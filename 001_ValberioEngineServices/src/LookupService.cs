@@ -244,8 +244,7 @@ namespace Valberio.Engine.Services
             // A blank class path yields an empty result rather than matching every class.
             if (document?.XDocument == null || string.IsNullOrWhiteSpace(classPath))
                 return Array.Empty<CAEXObject>();
-            var xDoc = document.XDocument;
-            var table = _caexElementDictionary.GetOrLoadValue(xDoc);
+            var table = _caexElementDictionary.GetOrLoadValue(document.XDocument);
             if (table == null)
                 return Array.Empty<CAEXObject>();
             return table.AllClassReferencesDeep(classPath, elementName, true, null)
@@ -326,8 +325,7 @@ namespace Valberio.Engine.Services
             // found.
             if (caexObject?.Document == null)
                 throw new ArgumentNullException(nameof(caexObject));
-            var doc = caexObject.Document;
-            var table = _caexElementDictionary.GetOrLoadValue(doc);
+            var table = _caexElementDictionary.GetOrLoadValue(caexObject.Document);
             return table == null
                 ? EmptyLookup<string, ICAEXReference>.Instance
                 : table
@@ -350,8 +348,7 @@ namespace Valberio.Engine.Services
         {
             if (string.IsNullOrEmpty(interfaceClassPath))
                 throw new ArgumentNullException(nameof(interfaceClassPath));
-            var xDoc = document.XDocument;
-            var table = _caexElementDictionary.GetOrLoadValue(xDoc);
+            var table = _caexElementDictionary.GetOrLoadValue(document.XDocument);
             // Matches interfaces whose class is the given path or derives from it; caexObject,
             // when given, limits the search.
             return table == null

@@ -400,13 +400,12 @@ namespace Valberio.Engine.Services
         {
             // This returns either a document, or null together with a message that becomes the
             // protocol.
-            var (document2Merge, result) = ServiceLocator.ExternalReferenceResolverService.LoadOrGetReferencedDocument(externalReference);
-            source = document2Merge;
+            (source, var message) = ServiceLocator.ExternalReferenceResolverService.LoadOrGetReferencedDocument(externalReference);
 
             // Unable to resolve document - return false
             if (source == null)
             {
-                mergeProtocol = [result];
+                mergeProtocol = [message];
                 return false;
             }
 
@@ -430,8 +429,7 @@ namespace Valberio.Engine.Services
 
                     // The source is transformed to the target's schema. The target is never
                     // changed.
-                    var sourceTransformed = caexTransformer.TransformTo(source, document.Schema);
-                    source = sourceTransformed;
+                    source = caexTransformer.TransformTo(source, document.Schema);
 
                     if (schemaTransformerToUnregistrate)
                     {

@@ -547,9 +547,7 @@ namespace Valberio.Engine.Services
 
             foreach (var reference in splitReferences)
             {
-                var refName = reference.ReferenceAttributeValue;
-                var newRefName = alias + "@" + refName;
-                reference.SetValue(newRefName);
+                reference.SetValue(alias + "@" + reference.ReferenceAttributeValue);
             }
         }
 
@@ -567,9 +565,7 @@ namespace Valberio.Engine.Services
 
             foreach (var reference in refs.ToList())
             {
-                var refName = reference.ReferenceAttributeValue;
-                var newRefName = alias + "@" + refName;
-                reference.SetValue(newRefName);
+                reference.SetValue(alias + "@" + reference.ReferenceAttributeValue);
             }
 
             // Same reason as for the internal element: references already rewritten must not be

@@ -189,8 +189,7 @@ public class ValidatorService:IValidator<ValidationElement>
         foreach(var validationElement in GetMetaDataValidationIssues(doc, generateLongDescription))
              yield return validationElement;
 
-        var idValidationIssues = GetIDValidationIssues(doc, generateLongDescription, strictIDValidation);
-        foreach(var validationElement in idValidationIssues)
+        foreach(var validationElement in GetIDValidationIssues(doc, generateLongDescription, strictIDValidation))
             yield return validationElement;
 
         foreach(var validationElement in GetNameValidationIssues(doc, generateLongDescription))
@@ -199,8 +198,7 @@ public class ValidatorService:IValidator<ValidationElement>
         foreach(var validationElement in GetPathValidationIssues(doc, generateLongDescription))
              yield return validationElement;
 
-        var iDReferenceValidationIssues = GetIDReferenceValidationIssues(doc, generateLongDescription);
-        foreach(var validationElement in iDReferenceValidationIssues)
+        foreach(var validationElement in GetIDReferenceValidationIssues(doc, generateLongDescription))
              yield return validationElement;
 
         foreach(var validationElement in GetCardinalityValidationIssues(doc, generateLongDescription))

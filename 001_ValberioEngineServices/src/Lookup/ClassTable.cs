@@ -174,10 +174,7 @@ namespace Valberio.Engine.Services.Lookup
 
             var pathParts = CAEXPathBuilder.PathNameArray(caexPath, Document?.Schema ?? CAEXDocument.CAEXSchema.CAEX2_15, false);
 
-            if (this[pathParts, 0] is not { } foundNode)
-                return null;
-
-            return foundNode;
+            return this[pathParts, 0];
         }
 
         /// <summary>

@@ -317,8 +317,7 @@ namespace Valberio.Engine.Services.VALBERIOTransformer
             {
                 return string.Empty;
             }
-            string link = version.AllDownloadLinks.FirstOrDefault(l => l.Item1.EndsWith(".valberio")).Item1;
-            return link;
+            return version.AllDownloadLinks.FirstOrDefault(l => l.Item1.EndsWith(".valberio")).Item1;
         }
 
         private void ReferenceExternalAttributeType(CAEXDocument transformedDocument, ClassRepositoryItem latestVersion, List<AttributeType> attributeTypes)
