@@ -96,9 +96,9 @@ namespace Valberio.Engine.Services.Lookup
                     .Select(n => (n.Key, new ReferenceElement(n.Element, "ID")));
             }
 
-            if (TryGetValue(iD, out var v))
+            if (TryGetValue(iD, out var entry))
             {
-                return v.AllNodes(CAEXNode.Identifier.ID)
+                return entry.AllNodes(CAEXNode.Identifier.ID)
                         .Where(node => node.Element != null && IsDescendant(node.Element, root, true))
                         .Select(n => (iD, new ReferenceElement(n.Element, "ID")));
             }
@@ -114,15 +114,15 @@ namespace Valberio.Engine.Services.Lookup
                 return Array.Empty<AttributeType>();
             }
 
-            var v = GetFromAttribute(master);
-            if (v == null)
+            var ownerNode = GetFromAttribute(master);
+            if (ownerNode == null)
             {
                 return Array.Empty<AttributeType>();
             }
 
             var path = AttributeReferencePath(master);
             // A mirror is an attribute whose reference value equals the master's attribute reference.
-            return v.AttributeReferences.Where(a => a.ReferenceAttributeValue.Equals(path))
+            return ownerNode.AttributeReferences.Where(a => a.ReferenceAttributeValue.Equals(path))
                 .Select(r => (AttributeType)r.CaexObject);
         }
 
@@ -134,8 +134,8 @@ namespace Valberio.Engine.Services.Lookup
             }
 
             var attribute = new AttributeType(xElement);
-            var v = GetFromAttribute(attribute);
-            if (v == null)
+            var ownerNode = GetFromAttribute(attribute);
+            if (ownerNode == null)
             {
                 return;
             }
@@ -147,7 +147,7 @@ namespace Valberio.Engine.Services.Lookup
             // "Len" gives "ID/Len", so references holding the old path are moved to the
             // current one.
             var oldPath = path[..(path.LastIndexOf('/') + 1)] + oldName;
-            v.UpdateAttributeReferences(oldPath, path);
+            ownerNode.UpdateAttributeReferences(oldPath, path);
         }
 
         internal void ChangeInterfaceName(XElement xElement, string oldName, string newName)
@@ -163,8 +163,8 @@ namespace Valberio.Engine.Services.Lookup
             }
 
             var interfaceElement = new ExternalInterfaceType(xElement);
-            var v = GetFromInterface(interfaceElement);
-            v?.UpdateInterfaceReferences(oldName, newName);
+            var ownerNode = GetFromInterface(interfaceElement);
+            ownerNode?.UpdateInterfaceReferences(oldName, newName);
         }
 
         internal void Delete(XElement xElement)
@@ -177,15 +177,15 @@ namespace Valberio.Engine.Services.Lookup
                 id = " ";
             }
 
-            if (TryGetValue(id, out var v))
+            if (TryGetValue(id, out var node))
             {
                 // GetUpdatedNode detaches this element from the entry; singleNode is what remains
                 // under the key, and null means nothing is left, so the key is dropped instead of
                 // kept empty.
-                v = v.GetUpdatedNode(xElement, CAEXNode.Identifier.ID, out var singleNode);
+                node = node.GetUpdatedNode(xElement, CAEXNode.Identifier.ID, out var singleNode);
                 // Passing null for both IDs clears every reference that pointed at the deleted
                 // element.
-                v?.UpdateIDReferences(null, null);
+                node?.UpdateIDReferences(null, null);
                 if (singleNode == null)
                 {
                     this.Remove(id);
@@ -205,14 +205,14 @@ namespace Valberio.Engine.Services.Lookup
             }
 
             var attribute = new AttributeType(xElement);
-            var v = GetFromAttribute(attribute);
-            if (v == null)
+            var ownerNode = GetFromAttribute(attribute);
+            if (ownerNode == null)
             {
                 return;
             }
 
             var path = AttributeReferencePath(attribute);
-            v.UpdateAttributeReferences(path, null);
+            ownerNode.UpdateAttributeReferences(path, null);
         }
 
         internal void DeleteInterfaceReference(XElement xElement)
@@ -434,7 +434,7 @@ namespace Valberio.Engine.Services.Lookup
 
             // The element was not indexed yet, so it is only added: under the new ID if one is
             // given, otherwise under the single-space key when its type requires an ID.
-            if (!TryGetValue(oldID, out var v))
+            if (!TryGetValue(oldID, out var node))
             {
                 if (!string.IsNullOrWhiteSpace(newID))
                 {
@@ -449,7 +449,7 @@ namespace Valberio.Engine.Services.Lookup
 
             // The element is first removed from the old key so it does not stay registered under
             // both identifiers.
-            v = v.GetUpdatedNode(xElement, CAEXNode.Identifier.ID, out var singleNode);
+            node = node.GetUpdatedNode(xElement, CAEXNode.Identifier.ID, out var singleNode);
             if (singleNode == null)
             {
                 this.Remove(oldID);
@@ -469,12 +469,12 @@ namespace Valberio.Engine.Services.Lookup
                 }
                 else return;
             }
-            if (v != null)
+            if (node != null)
             {
                 // Registers the detached node under the new ID before rewriting its references
                 // from oldID to newID, so both steps act on the same node.
-                this.AddIDElement(newID, xElement, v);
-                v.UpdateIDReferences(oldID, newID);
+                this.AddIDElement(newID, xElement, node);
+                node.UpdateIDReferences(oldID, newID);
             }
         }
 
