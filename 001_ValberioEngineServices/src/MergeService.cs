@@ -64,12 +64,12 @@ namespace Valberio.Engine.Services
             }
             // A schema transformer is registered only for the duration of this call, and only when
             // none is registered already, so an existing registration is left in place.
-            bool schemaTransformerToUnregistrate = false;
+            bool schemaTransformerToUnregister = false;
             var caexTransformer = ServiceLocator.GetService<ISchemaTransform>();
             if (caexTransformer == null)
             {
                 caexTransformer = CAEXSchemaTransformer.Register();
-                schemaTransformerToUnregistrate = true;
+                schemaTransformerToUnregister = true;
             }
 
             // With a null target, the source is passed on untransformed.
@@ -78,7 +78,7 @@ namespace Valberio.Engine.Services
                 source = caexTransformer.TransformTo(source, document.Schema);
             }
 
-            if (schemaTransformerToUnregistrate)
+            if (schemaTransformerToUnregister)
             {
                 CAEXSchemaTransformer.UnRegister();
             }
@@ -419,19 +419,19 @@ namespace Valberio.Engine.Services
                         mergeProtocol = ["External source has a different CAEX schema version.", "Please transform the current document to the same schema version."];
                         return false;
                     }
-                    bool schemaTransformerToUnregistrate = false;
+                    bool schemaTransformerToUnregister = false;
                     var caexTransformer = ServiceLocator.GetService<ISchemaTransform>();
                     if (caexTransformer == null)
                     {
                         caexTransformer = CAEXSchemaTransformer.Register();
-                        schemaTransformerToUnregistrate = true;
+                        schemaTransformerToUnregister = true;
                     }
 
                     // The source is transformed to the target's schema. The target is never
                     // changed.
                     source = caexTransformer.TransformTo(source, document.Schema);
 
-                    if (schemaTransformerToUnregistrate)
+                    if (schemaTransformerToUnregister)
                     {
                         CAEXSchemaTransformer.UnRegister();
                     }

@@ -104,13 +104,13 @@ namespace Valberio.Engine.Services.Generique
             lock (_semaphore)
             {
                 // The lookup happens under the lock, so no other thread adds or removes in between.
-                if (!TryGetValue(document, out T temp))
+                if (!TryGetValue(document, out T value))
                 {
                     return false;
                 }
 
                 // The action sees the value while it is still in the dictionary.
-                action?.Invoke(temp);
+                action?.Invoke(value);
                 return Remove(document);
             }
         }

@@ -59,14 +59,14 @@ namespace Valberio.Engine.Services.Lookup
             // An existing placeholder takes over the element, and the caller's node is swapped for
             // it through ref; otherwise the new node is appended to the end of the ambiguity
             // chain.
-            if (TryGetValue(identifier, out var xNode))
-                if (xNode.Element == null)
+            if (TryGetValue(identifier, out var existingNode))
+                if (existingNode.Element == null)
                 {
-                    xNode.Element = node.Element;
-                    node = xNode;
+                    existingNode.Element = node.Element;
+                    node = existingNode;
                 }
                 else
-                    xNode.LastAmbiguousNode(identType).SetIdenticalNode(identType, node);
+                    existingNode.LastAmbiguousNode(identType).SetIdenticalNode(identType, node);
             else
                 this[identifier] = node;
         }

@@ -347,15 +347,15 @@ namespace Valberio.Engine.Services.Lookup
             if (element.IsElementWithPathReference())
             {
                 foreach (var name in element.PathReferenceAttributes())
-                    if (IsReferenceAttribute(element, name, attributeName) && AddPathReference(element, name) is { } added1)
-                        added.Add(added1);
+                    if (IsReferenceAttribute(element, name, attributeName) && AddPathReference(element, name) is { } pathReference)
+                        added.Add(pathReference);
             }
 
             if (element.IsElementWithIDReference())
             {
                 foreach (var name in element.IDReferenceAttributes())
-                    if (IsReferenceAttribute(element, name, attributeName) && AddIDReference(element, name) is { } added2)
-                        added.Add(added2);
+                    if (IsReferenceAttribute(element, name, attributeName) && AddIDReference(element, name) is { } idReference)
+                        added.Add(idReference);
             }
 
             return added;
