@@ -148,10 +148,6 @@ namespace Valberio.Engine.Services
                 lookupTables?.AddElementAndDescendants(document.CAEXFile);
                 _documentsLoading.Remove(document);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 ServiceLocator.Register<IQuery>(this);

@@ -58,18 +58,11 @@ namespace Valberio.Engine.Services.Generique
                     {
                         return default;
                     }
-                    try
-                    {
-                        // Added only after CreateNew succeeds, so a throwing factory leaves no
-                        // entry behind.
-                        _lastUsedTable = CreateNew.Invoke(caexDocument);
+                    // Added only after CreateNew succeeds, so a throwing factory leaves no
+                    // entry behind.
+                    _lastUsedTable = CreateNew.Invoke(caexDocument);
 
-                        Add(document, _lastUsedTable);
-                    }
-                    catch
-                    {
-                        throw;
-                    }
+                    Add(document, _lastUsedTable);
                 }
 
                 return _lastUsedTable;
