@@ -159,7 +159,7 @@ namespace Valberio.Engine.Services
           service.OnReferenceUpdate(nodeList.Element, attribute, attribute?.Value);
         }
         return nodeList;
-      }, @add: true);
+      }, add: true);
     }
 
     internal void AddWithNameReference(LookupService service, XElement node)
@@ -775,7 +775,7 @@ namespace Valberio.Engine.Services
     /// Invokes the action for each present ID reference attribute whose key is non-empty and which
     /// IsIdReference accepts. Alias tables of other documents are updated first.
     /// </summary>
-    private void ActionWithIDReference(XElement node, Func<string, XAttribute, NodeDictionary<NodeCollection>, NodeCollection> action, bool @add)
+    private void ActionWithIDReference(XElement node, Func<string, XAttribute, NodeDictionary<NodeCollection>, NodeCollection> action, bool add)
     {
       foreach (var attributeName in node.IDReferenceAttributes())
       {
@@ -795,7 +795,7 @@ namespace Valberio.Engine.Services
           continue;  // some other attribute named e.g. RefID or ExternalInterfaceID
 
         if (isAlias)
-          UpdateAliasReference(node, attribute, attribute.Value, attributeName, @add);
+          UpdateAliasReference(node, attribute, attribute.Value, attributeName, add);
 
         action.Invoke(result, attribute, idTable);
       }
@@ -1042,7 +1042,7 @@ namespace Valberio.Engine.Services
         }
         // Removal actions return null, so callers get no node list back.
         return null;
-      }, @add: false);
+      }, add: false);
     }
 
     private void RemoveWithNameReference(LookupService service, XElement node)

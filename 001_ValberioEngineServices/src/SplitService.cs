@@ -191,7 +191,7 @@ namespace Valberio.Engine.Services
                 throw new ArgumentNullException(nameof(sourceDocument));
             }
 
-            if (string.IsNullOrEmpty(@alias))
+            if (string.IsNullOrEmpty(alias))
             {
                 throw new ArgumentNullException(nameof(alias));
             }
@@ -289,7 +289,7 @@ namespace Valberio.Engine.Services
                 throw new ArgumentNullException(nameof(sourceDocument));
             }
 
-            if (string.IsNullOrEmpty(@alias))
+            if (string.IsNullOrEmpty(alias))
             {
                 throw new ArgumentNullException(nameof(alias));
             }
