@@ -751,32 +751,32 @@ namespace Valberio.Engine.Services
             string elementName = "")
         {
             IEnumerable<ICAEXReference> result = Array.Empty<ICAEXReference>();
-            foreach (var p in AllElementsWithAliasReference(document.CAEXFile).ToArray())
+            foreach (var aliasGroup in AllElementsWithAliasReference(document.CAEXFile).ToArray())
             {
-                foreach (var i in p.GroupBy(a => a.ReferenceAttributeValue).ToArray())
+                foreach (var pathGroup in aliasGroup.GroupBy(a => a.ReferenceAttributeValue).ToArray())
                 {
-                    var c = document.FindByPath(i.Key, true) as IClassWithBaseClassReference;
+                    var referencedClass = document.FindByPath(pathGroup.Key, true) as IClassWithBaseClassReference;
                     // A tag name that differs from elementName drops the target here, before it is
                     // compared with classPath.
-                    c = (c != null && !string.IsNullOrEmpty(elementName) && c.TagName != elementName) ? null : c;
-                    if (c?.CAEXPath() == classPath)
+                    referencedClass = (referencedClass != null && !string.IsNullOrEmpty(elementName) && referencedClass.TagName != elementName) ? null : referencedClass;
+                    if (referencedClass?.CAEXPath() == classPath)
                     {
-                        result = result.Concat(i);
+                        result = result.Concat(pathGroup);
                     }
-                    else if (c != null)
+                    else if (referencedClass != null)
                     {
                         // The reference hierarchy is only followed for the four class family
                         // types; any other target matches only an exact path.
-                        IEnumerable<IClassWithBaseClassReference> classHierarchy = c switch
+                        IEnumerable<IClassWithBaseClassReference> classHierarchy = referencedClass switch
                         {
-                            InterfaceFamilyType _ => c.GetReferenceHierarchy<InterfaceFamilyType>(),
-                            SystemUnitFamilyType _ => c.GetReferenceHierarchy<SystemUnitFamilyType>(),
-                            RoleFamilyType _ => c.GetReferenceHierarchy<RoleFamilyType>(),
-                            AttributeFamilyType _ => c.GetReferenceHierarchy<AttributeFamilyType>(),
+                            InterfaceFamilyType _ => referencedClass.GetReferenceHierarchy<InterfaceFamilyType>(),
+                            SystemUnitFamilyType _ => referencedClass.GetReferenceHierarchy<SystemUnitFamilyType>(),
+                            RoleFamilyType _ => referencedClass.GetReferenceHierarchy<RoleFamilyType>(),
+                            AttributeFamilyType _ => referencedClass.GetReferenceHierarchy<AttributeFamilyType>(),
                             _ => Array.Empty<IClassWithBaseClassReference>(),
                         };
                         if (classHierarchy.Any(h => h.CAEXPath() == classPath))
-                            result = result.Concat(i);
+                            result = result.Concat(pathGroup);
                     }
                 }
             }
